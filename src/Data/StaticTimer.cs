@@ -1,0 +1,40 @@
+using System.Timers;
+
+namespace SelraNor.Data
+{
+    /// <summary>
+    /// Shared timers for the main control loops. Each one is assigned elsewhere before use.
+    /// </summary>
+    public static class StaticTimer
+    {
+        private static Timer clientControlMainTmr;
+        public static Timer ClientControlMainTmr { get => clientControlMainTmr; set => clientControlMainTmr = value; }
+
+        private static Timer accountCountrolMainTmr;
+        public static Timer AccountCountrolMainTmr { get => accountCountrolMainTmr; set => accountCountrolMainTmr = value; }
+
+        private static Timer requestControlMainTmr;
+        public static Timer RequestControlMainTmr { get => requestControlMainTmr; set => requestControlMainTmr = value; }
+
+        private static Timer serviceCountrolMainTmr;
+        public static Timer ServiceControlMainTmr { get => serviceCountrolMainTmr; set => serviceCountrolMainTmr = value; }
+        private static Timer transactionCountrolMainTmr;
+        public static Timer TransactionControlMainTmr { get => transactionCountrolMainTmr; set => transactionCountrolMainTmr = value; }
+        private static Timer backupTmr;
+        public static Timer BackupTmr { get => backupTmr; set => backupTmr = value; }
+
+        /// <summary>
+        /// Stops the timers in this fixed order. If any property is still null, it throws at that
+        /// timer and the ones after it keep running.
+        /// </summary>
+        public static void StopAll()
+        {
+            ClientControlMainTmr.Stop();
+            AccountCountrolMainTmr.Stop();
+            RequestControlMainTmr.Stop();
+            ServiceControlMainTmr.Stop();
+            TransactionControlMainTmr.Stop();
+            BackupTmr.Stop();
+        }
+    }
+}

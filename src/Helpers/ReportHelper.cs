@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Documents;
+using System.Windows.Media;
+using SelraNor.Classes;
+using SelraNor.Models;
+using SelraNor.Views;
+using SelraNor.Views.Options;
+using static SelraNor.Views.Options.ReportForm1;
+
+namespace SelraNor.Helpers
+{
+    public class ReportHelper
+    {
+        public void PrintGeneralReport(DateTime fromDate, DateTime toDate, int empId, string empName)
+        {
+            decimal totalCashIn = 0;
+            decimal totalCashOut = 0;
+            decimal totalService = 0;
+
+            // Danh sách hiển thị trên Form
+            List<GeneralReportItem> previewList = new List<GeneralReportItem>();
+
+            using (var db = new DBContext())
+            {
+                // Loaded once into memory so each row's staff name is looked up locally instead of
+                // issuing one query per order.
+                var employees = db.Users.Select(u => new { u.Id, u.UserName }).ToList();
+
+                // Lấy tất cả giao dịch trong khoảng thời gian
+                var query = db.Orders.Where(x =>
+                    x.CreateAt >= fromDate && x.CreateAt <= toDate
+                    && x.OrderTypeId != 5
+                    && x.OrderStatus == 2);
+
+                // Zero or a negative id means every staff member; orders with no approver are only
+                // kept in that case.
+                if (empId > 0)
+                {
+                    query = query.Where(x => x.ApprovedUserId == empId);
+                }
+
+                var rawData = query.Select(o => new
+                {
+                    o.Id,
+                    o.Username,
+                    o.CreateAt,
+                    o.OrderTypeId,
+                    o.Price,
+                    o.ApprovedUserId
+                }).OrderByDescending(x => x.CreateAt).ToList();
+
+                // Row numbers follow the newest-first order, so row 1 is the latest transaction in
+                // the period.
+                int rowNum = 1;
+
+                foreach (var item in rawData)
+                {
+                    var generalItem = new GeneralReportItem
+                    {
+                        Stt = rowNum++,
+                        Username = item.Username ?? "Khách vãng lai",
+                        CreatedAt = item.CreateAt,
+                        StaffName = employees.FirstOrDefault(u => u.Id == item.ApprovedUserId)?.UserName ?? "Hệ thống"
+                    };
+
+                    // Orders whose OrderTypeId is not 1 to 4 still get a row and a number, but no
+                    // type name or fee, and add nothing to any total.
+                    switch (item.OrderTypeId)
+                    {
+                        case 1: // Nạp
+                            generalItem.OrderTypeName = "Nạp tiền";
+                            generalItem.TimeFee = item.Price;
+                            totalCashIn += item.Price;
+                            break;
+                        case 2: // Rút
+                            generalItem.OrderTypeName = "Rút tiền";
+                            // Withdrawals are stored as a positive Price, so the sign is flipped
+                            // here for display, while totalCashOut still accumulates the positive
+                            // amount so that balance subtracts it once.
+                            generalItem.TimeFee = -item.Price;
+                            totalCashOut += item.Price;
+                            break;
+                        case 3: // Đồ ăn
+                        case 4: // Thức uống
+                            generalItem.OrderTypeName = "Dịch vụ";
+                            generalItem.ServiceFee = item.Price;
+                            totalService += item.Price;
+                            break;
+                    }
+                    previewList.Add(generalItem);
+                }
+            }
+
+            // Net cash is top-ups minus withdrawals only; service sales are reported beside it but
+            // not added in, e.g. 500,000 in, 100,000 out, 80,000 service gives 400,000.
+            decimal balance = totalCashIn - totalCashOut;
+
+            // --- BẮT ĐẦU XUẤT PDF QUA FLOWDOCUMENT ---
+            FlowDocument doc = new FlowDocument();
+            // 1123 x 794 device-independent pixels at 96 per inch is about 297 x 210 mm, an A4
+            // sheet turned sideways.
+            doc.PageWidth = 1123;  // A4 Landscape width
+            doc.PageHeight = 794;  // A4 Landscape height
+            // An infinite column width stops the FlowDocument from splitting the page into several
+            // text columns, so the tables span the full width.
+            doc.ColumnWidth = double.PositiveInfinity;
+            doc.PagePadding = new Thickness(30, 20, 30, 20);
+            doc.FontFamily = new FontFamily("Times New Roman");
+            doc.FontSize = 13;
+
+            // 1. Header
+            Paragraph header = new Paragraph();
+            header.TextAlignment = TextAlignment.Center;
+            header.Inlines.Add(new Run("BÁO CÁO TỔNG HỢP DOANH THU") { FontWeight = FontWeights.Bold, FontSize = 22, Foreground = Brushes.DarkBlue });
+            header.Inlines.Add(new LineBreak());
+            header.Inlines.Add(new Run($"Từ: {fromDate:dd/MM/yyyy HH:mm:ss}   Đến: {toDate:dd/MM/yyyy HH:mm:ss}") { FontStyle = FontStyles.Italic });
+            header.Inlines.Add(new LineBreak());
+            header.Inlines.Add(new Run($"Nhân viên: {empName}"));
+            doc.Blocks.Add(header);
+
+            // 2. Bảng Tóm Tắt Tài Chính (Summary Box)
+            Table summaryTable = new Table();
+            summaryTable.CellSpacing = 0;
+            summaryTable.BorderBrush = Brushes.Black;
+            summaryTable.BorderThickness = new Thickness(1);
+
+            // Define columns
+            for (int i = 0; i < 4; i++) summaryTable.Columns.Add(new TableColumn() { Width = new GridLength(1, GridUnitType.Star) });
+
+            // Header Row
+            TableRowGroup summaryHeader = new TableRowGroup();
+            summaryHeader.FontWeight = FontWeights.Bold;
+            summaryHeader.Background = Brushes.LightGray;
+            summaryHeader.Rows.Add(CreateRow(new[] { "Tổng Nạp (+)", "Tổng Rút (-)", "Tổng Dịch Vụ (Info)", "THỰC THU (=)" }));
+            summaryTable.RowGroups.Add(summaryHeader);
+
+            // Data Row
+            TableRowGroup summaryBody = new TableRowGroup();
+            summaryBody.FontWeight = FontWeights.Bold;
+            summaryBody.FontSize = 14;
+            TableRow dataRow = new TableRow();
+            dataRow.Cells.Add(CreateCell(totalCashIn.ToString("N0"), TextAlignment.Center));
+            dataRow.Cells.Add(CreateCell(totalCashOut.ToString("N0"), TextAlignment.Center));
+            dataRow.Cells.Add(CreateCell(totalService.ToString("N0"), TextAlignment.Center));
+            dataRow.Cells.Add(CreateCell(balance.ToString("N0"), TextAlignment.Center, true, Brushes.Red));
+            summaryBody.Rows.Add(dataRow);
+            summaryTable.RowGroups.Add(summaryBody);
+
+            doc.Blocks.Add(summaryTable);
+            doc.Blocks.Add(new Paragraph(new Run(" "))); // Spacer
+
+            // 3. Bảng Chi Tiết (Detail Table)
+            Table detailTable = new Table();
+            detailTable.CellSpacing = 0;
+            detailTable.BorderBrush = Brushes.Gray;
+            detailTable.BorderThickness = new Thickness(0.5);
+
+            // Columns width: STT(0.5), User(2), Time(1.5), Staff(1.5), Money(1.2), Service(1.2)
+            detailTable.Columns.Add(new TableColumn() { Width = new GridLength(0.5, GridUnitType.Star) });
+            detailTable.Columns.Add(new TableColumn() { Width = new GridLength(2, GridUnitType.Star) });
+            detailTable.Columns.Add(new TableColumn() { Width = new GridLength(1.5, GridUnitType.Star) });
+            detailTable.Columns.Add(new TableColumn() { Width = new GridLength(1.5, GridUnitType.Star) });
+            detailTable.Columns.Add(new TableColumn() { Width = new GridLength(1.2, GridUnitType.Star) });
+            detailTable.Columns.Add(new TableColumn() { Width = new GridLength(1.2, GridUnitType.Star) });
+
+            // Header
+            TableRowGroup detailHeader = new TableRowGroup();
+            detailHeader.Background = Brushes.AliceBlue;
+            detailHeader.FontWeight = FontWeights.Bold;
+            detailHeader.Rows.Add(CreateRow(new[] { "STT", "Tên Đăng Nhập", "Ngày Giờ", "Nhân Viên", "Phí Giờ", "Phí Dịch Vụ" }));
+            detailTable.RowGroups.Add(detailHeader);
+
+            // Body
+            TableRowGroup detailBody = new TableRowGroup();
+            foreach (var item in previewList)
+            {
+                TableRow row = new TableRow();
+                row.Cells.Add(CreateCell(item.Stt.ToString(), TextAlignment.Center));
+                row.Cells.Add(CreateCell(item.Username, TextAlignment.Left)); // Username Left Align
+                row.Cells.Add(CreateCell(item.CreatedAt.ToString("dd/MM/yy HH:mm"), TextAlignment.Center));
+                row.Cells.Add(CreateCell(item.StaffName, TextAlignment.Left));
+
+                // Cột Phí Giờ (Có thể âm)
+                var timeCell = CreateCell(item.TimeFee == 0 ? "-" : item.TimeFee.ToString("N0"), TextAlignment.Right);
+                // Only withdrawals produce a negative time fee, so red marks money paid out.
+                if (item.TimeFee < 0) timeCell.Foreground = Brushes.Red;
+                row.Cells.Add(timeCell);
+
+                row.Cells.Add(CreateCell(item.ServiceFee == 0 ? "-" : item.ServiceFee.ToString("N0"), TextAlignment.Right));
+
+                detailBody.Rows.Add(row);
+            }
+            detailTable.RowGroups.Add(detailBody);
+            doc.Blocks.Add(detailTable);
+
+            // 4. Footer
+            Paragraph footer = new Paragraph();
+            footer.Margin = new Thickness(0, 20, 20, 0);
+            footer.TextAlignment = TextAlignment.Right;
+            // The footer carries the print date taken from the local clock, not the report period.
+            footer.Inlines.Add(new Run($"Ngày {DateTime.Now.Day} tháng {DateTime.Now.Month} năm {DateTime.Now.Year}"));
+            footer.Inlines.Add(new LineBreak());
+            footer.Inlines.Add(new Run("Người lập báo cáo   ") { FontWeight = FontWeights.Bold });
+            doc.Blocks.Add(footer);
+
+            // Hiển thị Form Preview mới
+            string fileName = "Bao_Cao_Doanh_Thu_Tong_Hop";
+            var previewForm = new ReportPreviewForm(doc, previewList, fileName);
+            // Modal, so this method returns only after the preview window closes; the plain list
+            // is passed along with the document for the form's own use.
+            previewForm.ShowDialog();
+        }
+
+        // Helper tạo dòng table
+        private TableRow CreateRow(string[] cells)
+        {
+            TableRow row = new TableRow();
+            foreach (var text in cells)
+            {
+                row.Cells.Add(CreateCell(text, TextAlignment.Center, true));
+            }
+            return row;
+        }
+
+        // Helper tạo ô table
+        private TableCell CreateCell(string text, TextAlignment align, bool bold = false, Brush color = null)
+        {
+            var p = new Paragraph(new Run(text));
+            if (bold) p.FontWeight = FontWeights.Bold;
+            if (color != null) p.Foreground = color;
+
+            return new TableCell(p)
+            {
+                Padding = new Thickness(5),
+                TextAlignment = align,
+                BorderBrush = Brushes.Black,
+                BorderThickness = new Thickness(0.5)
+            };
+        }
+    }
+}

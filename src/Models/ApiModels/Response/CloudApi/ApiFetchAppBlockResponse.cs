@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace SelraNor.Models.ApiModels.Response.CloudApi
+{
+    public class ApiFetchAppBlockResponse
+    {
+        /// <summary>
+        /// Despite its name, Message holds the boolean success flag, not text.
+        /// </summary>
+        [JsonProperty("success")]
+        public bool Message { set; get; }
+        [JsonProperty("data")]
+        public IList<AppBlockModel> Data { set; get; }
+    }
+}

@@ -1,0 +1,97 @@
+using SelraNor.Classes;
+using SelraNor.Data;
+using SelraNor.Models;
+using SelraNor.Views;
+using System.Collections.ObjectModel;
+using System.Linq;
+
+namespace SelraNor.ViewModel
+{
+    public class PermissionsViewModel : BaseViewModel
+    {
+        #region =========== Properties =============
+
+        private UserTempModel _selectedEmpItem;
+        public UserTempModel SelectedEmpItem
+        {
+            get => _selectedEmpItem;
+            set
+            {
+                _selectedEmpItem = value;
+                OnPropertyChanged(nameof(SelectedEmpItem));
+            }
+        }
+
+        public ObservableCollection<UserTempModel> EmployeeLst { get; set; }
+        public ObservableCollection<PermissionsTempModel> PermissionsLst { get; set; }
+        #endregion =========== Properties =============
+
+        #region =========== Constructor =============
+        public PermissionsViewModel()
+        {
+            EmployeeLst = new ObservableCollection<UserTempModel>();
+            PermissionsLst = new ObservableCollection<PermissionsTempModel>();
+            UpdateEmpData();
+
+        }
+        #endregion =========== Constructor =============
+
+
+        #region ============ Methods =============
+
+        /// <summary>
+        /// Lấy về Employee lst
+        /// </summary>
+        public void UpdateEmpData()
+        {
+            EmployeeLst.Clear();
+            using (var _db = new DBContext())
+            {
+                // Staff are users with role id 2 or 3; id 1 and the customer ids 4 and above are
+                // left out.
+                var lstuser = _db.Users.Where(u => u.UserRole.Id <= 3 && u.UserRole.Id > 1).ToList();
+                foreach (var item in lstuser)
+                {
+                    var userTemp = new UserTempModel()
+                    {
+                        Id = item.Id,
+                        UserName = item.UserName,
+                        UserRole = item.UserRole,
+                        Permissions = item.Permissions
+                    };
+                    EmployeeLst.Add(userTemp);
+                }
+            };
+        }
+
+        public void UpdatePermissions()
+        {
+
+        }
+        #endregion
+
+    }
+
+    #region ============ TempModel =============
+    /// <summary>
+    /// Staff row for the permissions screen; Permissions keeps the stored string unchanged.
+    /// </summary>
+    public class UserTempModel
+    {
+        public int Id { get; set; }
+        public string UserName { get; set; }
+        public UserRole UserRole { get; set; }
+        public string Permissions { get; set; }
+    }
+
+    /// <summary>
+    /// Code-and-name pair for the permission list, which is created empty and never filled here.
+    /// </summary>
+    public class PermissionsTempModel
+    {
+        public string PermissionsCode { get; set; }
+        public string PermissionsName { get; set; }
+    }
+
+    #endregion
+}

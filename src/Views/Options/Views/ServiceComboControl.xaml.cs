@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SelraNor.Views.Options.Views
+{
+    /// <summary>
+    /// Interaction logic for ServiceComboControl.xaml
+    /// </summary>
+    public partial class ServiceComboControl : System.Windows.Controls.UserControl
+    {
+        /// <summary>
+        /// The layout is an empty Grid, and the constructor only loads it.
+        /// </summary>
+        public ServiceComboControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

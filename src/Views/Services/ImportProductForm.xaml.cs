@@ -1,0 +1,170 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Globalization;
+using SelraNor.Classes;
+using SelraNor.Models;
+using SelraNor.Helpers;
+using SelraNor.Data;
+using System.Windows.Controls;
+
+namespace SelraNor.Views.Services
+{
+    /// <summary>
+    /// Interaction logic for ImportProductForm.xaml
+    /// </summary>
+    public partial class ImportProductForm : Window
+    {
+        readonly DBContext db;
+        readonly SelraNor.Models.Product product;
+
+        public ImportProductForm(int id)
+        {
+            InitializeComponent();
+            db = new DBContext();
+            // The product is loaded once and kept tracked by this db context, so the later
+            // SaveChangesAsync calls write the stock change on it.
+            product = db.Products.FirstOrDefault(x => x.Id == id);
+
+            txtName.Text = product.Name;
+            txtPrice.Text = $"{product.Price:N0}";
+        }
+
+        private async void btnOK_Click(object sender, RoutedEventArgs e)
+        {
+            if(
+                  string.IsNullOrWhiteSpace(txtImportPrice.Text) ||
+                  string.IsNullOrWhiteSpace(txtQuantity.Text)
+                )
+            {
+                MessageBoxCustom.Show("Hãy nhập đầy đủ thông tin!");
+                return;
+            }
+            
+            // Parsing uses the current culture, so text formatted with group separators, such as
+            // "12,000", still parses.
+            if(!decimal.TryParse(txtImportPrice.Text, out decimal importPrice))
+            {
+                MessageBoxCustom.Show("Đơn giá nhập không hợp lệ!");
+                return;
+            }
+
+            // AllowThousands lets formatted quantities such as "1,000" parse.
+            if(!int.TryParse(txtQuantity.Text, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out int quantity))
+            {
+                MessageBoxCustom.Show("Số lượng nhập không hợp lệ!");
+                return;
+            }
+
+            // Stock is increased and saved first, and the transaction row is added in a separate
+            // save after it.
+            product.IncreaseStock(quantity);
+            product.NeedSync = true;
+            await db.SaveChangesAsync();
+
+            // PricePerUnit keeps the unit price, and Price keeps the line total, e.g. 12,000 x 3 =
+            // 36,000. Every import is written with TypeId 5.
+            StorageTransaction trans = new StorageTransaction()
+            {
+                ProductId = product.Id,
+                PricePerUnit = importPrice,
+                Price = importPrice * quantity,
+                Quantity = quantity,
+                TypeId = 5,
+                CreateAt = DateTime2.Now,
+                UpdateAt = DateTime2.Now,
+                ApproverUserId = StaticData.User.Id,
+                NeedSync = true,
+            };
+
+            db.StorageTransactions.Add(trans);
+            await db.SaveChangesAsync();
+
+            // This runs after the save, so trans.Id holds the key that the database assigned.
+            LogHelper.WriteLine($"Imported {this.txtQuantity.Text}x {this.txtName.Text}. Transaction ID: {trans.Id}");
+            UpdateDataHelper.UpdateProducts();
+
+            DialogResult = true;
+            this.Close();
+        }
+
+        private void btnClose_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = false;
+            this.Close();
+        }
+
+        private void txtImportPrice_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            // Lưu vị trí con trỏ trước khi format
+            var currentText = txtImportPrice.Text;
+            var selectionStart = txtImportPrice.SelectionStart;
+
+            // Xóa tất cả dấu chấm và dấu phẩy từ text hiện tại
+            var cleanText = currentText.Replace(",", "").Replace(".", "");
+
+            // Nếu text là số hợp lệ, thực hiện format
+            if (decimal.TryParse(cleanText, out decimal value))
+            {
+                // Format theo kiểu số nguyên với dấu phẩy phân cách
+                var formattedText = string.Format("{0:N0}", value);
+
+                // Chỉ cập nhật nếu có sự thay đổi
+                if (currentText != formattedText)
+                {
+                    txtImportPrice.Text = formattedText;
+
+                    // Tính toán vị trí con trỏ mới
+                    var lengthDiff = formattedText.Length - currentText.Length;
+                    var newSelectionStart = selectionStart + lengthDiff;
+
+                    // Đảm bảo vị trí con trỏ hợp lệ
+                    if (newSelectionStart < 0) newSelectionStart = 0;
+                    if (newSelectionStart > formattedText.Length) newSelectionStart = formattedText.Length;
+
+                    txtImportPrice.SelectionStart = newSelectionStart;
+                }
+            }
+        }
+
+        private void txtQuantity_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            // Lưu vị trí con trỏ trước khi format
+            var currentText = txtQuantity.Text;
+            var selectionStart = txtQuantity.SelectionStart;
+
+            // Xóa tất cả dấu chấm và dấu phẩy từ text hiện tại
+            var cleanText = currentText.Replace(",", "").Replace(".", "");
+
+            // Nếu text là số hợp lệ, thực hiện format
+            if (decimal.TryParse(cleanText, out decimal value))
+            {
+                // Format theo kiểu số nguyên với dấu phẩy phân cách
+                var formattedText = string.Format("{0:N0}", value);
+
+                // Chỉ cập nhật nếu có sự thay đổi
+                if (currentText != formattedText)
+                {
+                    txtQuantity.Text = formattedText;
+
+                    // Tính toán vị trí con trỏ mới
+                    var lengthDiff = formattedText.Length - currentText.Length;
+                    var newSelectionStart = selectionStart + lengthDiff;
+
+                    // Đảm bảo vị trí con trỏ hợp lệ
+                    if (newSelectionStart < 0) newSelectionStart = 0;
+                    if (newSelectionStart > formattedText.Length) newSelectionStart = formattedText.Length;
+
+                    txtQuantity.SelectionStart = newSelectionStart;
+
+                    // Tính giá vốn nếu có giá nhập
+                    if (txtImportPrice != null && txtQuantity != null && txtTotal != null && decimal.TryParse(txtImportPrice.Text, out decimal importPrice))
+                    {
+                        var total = value * importPrice;
+                        txtTotal.Text = $"{total:N0}";
+                    }
+                }
+            }
+        }
+    }
+}
