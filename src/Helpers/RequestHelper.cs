@@ -64,7 +64,7 @@ namespace SelraNor.Helpers
                         }
                         // An accepted order is refused so that approving it twice does not credit
                         // the balance twice.
-                        if (order.OrderStatus == (int)RequestStatus.Accepted)
+                        if (order.OrderStatus == (int)RequestState.FINISH)
                         {
                             LogHelper.WriteLine($"Order '{orderId}' was already processed.");
                             dbTransaction.Rollback();
@@ -89,7 +89,7 @@ namespace SelraNor.Helpers
                         user.NeedSync = true;
 
                         order.PromotionValue = promotionValue;
-                        order.OrderStatus = (int)RequestStatus.Accepted;
+                        order.OrderStatus = (int)RequestState.FINISH;
                         order.ApprovedUserId = StaticData.User.Id;
                         order.UpdateAt = now;
                         order.NeedSync = true;
@@ -191,7 +191,7 @@ namespace SelraNor.Helpers
                             dbTransaction.Rollback();
                             return false;
                         }
-                        if (order.OrderStatus == (int)RequestStatus.Accepted)
+                        if (order.OrderStatus == (int)RequestState.FINISH)
                         {
                             LogHelper.WriteLine($"Order '{orderId}' was already processed.");
                             dbTransaction.Rollback();
@@ -213,7 +213,7 @@ namespace SelraNor.Helpers
                         user.UpdateAt = now;
                         user.NeedSync = true;
 
-                        order.OrderStatus = (int)RequestStatus.Accepted;
+                        order.OrderStatus = (int)RequestState.FINISH;
                         order.ApprovedUserId = StaticData.User.Id;
                         order.UpdateAt = now;
                         order.NeedSync = true;
@@ -392,7 +392,7 @@ namespace SelraNor.Helpers
 
                 order.PromotionValue = promotionValue;
                 order.PromotionValueLost = newPromoValue >= 0 ? 0 : Math.Abs(newPromoValue);
-                order.OrderStatus = (int)RequestStatus.Accepted;
+                order.OrderStatus = (int)RequestState.FINISH;
                 order.ApprovedUserId = StaticData.User.Id;
                 order.UpdateAt = now;
                 order.NeedSync = true;
@@ -465,8 +465,8 @@ namespace SelraNor.Helpers
 
                 switch (state)
                 {
-                    case (int)RequestStatus.Ready:
-                        if (order.OrderStatus == (int)RequestStatus.Pending)
+                    case (int)RequestState.DOING:
+                        if (order.OrderStatus == (int)RequestState.PENDING)
                         {
                             // The balance is charged only for payment method 0.
                             if (order.OrderPaymentMethodId == 0)
@@ -490,7 +490,7 @@ namespace SelraNor.Helpers
                                 product.NeedSync = true;
                             }
 
-                            order.OrderStatus = (int)RequestStatus.Ready;
+                            order.OrderStatus = (int)RequestState.DOING;
                             order.ApprovedUserId = StaticData.User.Id;
                             order.UpdateAt = now;
                             order.NeedSync = true;
@@ -498,16 +498,16 @@ namespace SelraNor.Helpers
                             await db.SaveChangesAsync();
                             // The receipt is printed only after the Ready state is saved.
                             await PrintReceiptAsync(order);
-                            LogHelper.WriteLine($"Order '{order.Id}' has changed its state to '{(int)RequestStatus.Ready}'.");
+                            LogHelper.WriteLine($"Order '{order.Id}' has changed its state to '{(int)RequestState.DOING}'.");
                         }
                         break;
-                    case (int)RequestStatus.Accepted:
-                        if (order.OrderStatus == (int)RequestStatus.Pending)
+                    case (int)RequestState.FINISH:
+                        if (order.OrderStatus == (int)RequestState.PENDING)
                         {
                             // A Pending order is first taken through the Ready step in its own
                             // context and call, so it is charged and its stock is reduced exactly
                             // once. If that step fails, acceptance is abandoned.
-                            if (!await RequestHelper.BuyRequest(orderId, (int)RequestStatus.Ready)) return false;
+                            if (!await RequestHelper.BuyRequest(orderId, (int)RequestState.DOING)) return false;
                             // The order is reloaded so that this context sees the Ready status
                             // saved by the inner call. Without the reload the check below would
                             // still see Pending.
@@ -515,16 +515,16 @@ namespace SelraNor.Helpers
                         }
                         // Orders that are already Accepted, or in any other state, pass through
                         // without a second transaction.
-                        if (order.OrderStatus == (int)RequestStatus.Ready)
+                        if (order.OrderStatus == (int)RequestState.DOING)
                         {
-                            order.OrderStatus = (int)RequestStatus.Accepted;
+                            order.OrderStatus = (int)RequestState.FINISH;
                             order.ApprovedUserId = StaticData.User.Id;
                             order.UpdateAt = now;
                             order.NeedSync = true;
 
                             var transaction = new Transaction
                             {
-                                TypeId = (int)TransactionType.Buy,
+                                TypeId = (int)TransactionType.BuyProduct,
                                 UserId = StaticData.User.Id,
                                 CustomerId = order.CustomerId,
                                 OrderId = order.Id,
@@ -664,7 +664,7 @@ namespace SelraNor.Helpers
                 };
                 db.Transactions.Add(transaction);
 
-                order.OrderStatus = (int)RequestStatus.Accepted;
+                order.OrderStatus = (int)RequestState.FINISH;
                 order.ApprovedUserId = StaticData.User.Id;
                 order.UpdateAt = now;
                 order.NeedSync = true;
@@ -732,13 +732,13 @@ namespace SelraNor.Helpers
                 var user = await db.Users.FirstOrDefaultAsync(x => x.Id == order.CustomerId);
                 if (order == null || user == null) return false;
 
-                // This relies on the RequestStatus ordering. Any status after Ready, such as
+                // This relies on the RequestState ordering. Any status after Ready, such as
                 // Accepted, can no longer be cancelled.
-                if (order.OrderStatus > (int)RequestStatus.Ready) return false;
+                if (order.OrderStatus > (int)RequestState.DOING) return false;
 
                 // Only a Ready order has had its price and stock taken, so only a Ready order gets
                 // the price and stock back. A Pending order just changes status.
-                if (order.OrderStatus == (int)RequestStatus.Ready)
+                if (order.OrderStatus == (int)RequestState.DOING)
                 {
                     user.AccountBalance += order.Price;
                     user.UpdateAt = now;
@@ -757,7 +757,7 @@ namespace SelraNor.Helpers
                     }
                 }
 
-                order.OrderStatus = (int)RequestStatus.Cancelled;
+                order.OrderStatus = (int)RequestState.CANCELED;
                 order.Reason = reason;
                 order.ApprovedUserId = StaticData.User.Id;
                 order.UpdateAt = now;
@@ -806,7 +806,7 @@ namespace SelraNor.Helpers
             var config = ConfigHelper.Load();
             var defautPrinter = config.Printers.Where(p => p.IsDefaultService == true).ToList();
 
-            if (order.OrderTypeId == (int)OrderType.Combo)
+            if (order.OrderTypeId == (int)OrderType.BuyCombo)
             {
                 using var db = new DBContext();
                 var orderDetails = new List<OrderDetail>();
@@ -841,7 +841,7 @@ namespace SelraNor.Helpers
                     printer.PrintInvoice(item);
                 }
             }
-            else if (order.OrderTypeId == (int)OrderType.Shop)
+            else if (order.OrderTypeId == (int)OrderType.BuyProduct)
             {
                 using var db = new DBContext();
                 var orderDetails = db.OrderDetails.Where(x => x.OrderId == order.Id).ToList();
@@ -863,7 +863,7 @@ namespace SelraNor.Helpers
             var config = ConfigHelper.Load();
             var defautPrinter = config.Printers.Where(p => p.IsDefaultService == true).ToList();
 
-            if (order.OrderTypeId == (int)OrderType.Combo)
+            if (order.OrderTypeId == (int)OrderType.BuyCombo)
             {
                 using var db = new DBContext();
 
@@ -896,7 +896,7 @@ namespace SelraNor.Helpers
                     printer.PrintInvoice(item);
                 }
             }
-            else if (order.OrderTypeId == (int)OrderType.Shop)
+            else if (order.OrderTypeId == (int)OrderType.BuyProduct)
             {
                 using var db = new DBContext();
                 var orderDetails = await db.OrderDetails.Where(x => x.OrderId == order.Id).ToListAsync();

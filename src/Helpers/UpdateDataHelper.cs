@@ -70,7 +70,7 @@ namespace SelraNor.Helpers
                         client.Pc.PersonalComputerType = db.PersonalComputerTypes.First(x => x.Id == client.Pc.PersonalComputerTypeId);
                     }
 
-                    List<ClientModel> ClientList = StaticData.ClientList.Where(x => x.Status != Enums.ClientStatus.DOWNED).ToList();
+                    List<ClientModel> ClientList = StaticData.ClientList.Where(x => x.Status != Enums.ClientStatus.OFFLINE).ToList();
                     foreach (ClientModel client in ClientList)
                     {
                         SocketServerMessage ssm = new SocketServerMessage()
@@ -90,7 +90,7 @@ namespace SelraNor.Helpers
             {
                 using (DBContext db = new DBContext())
                 {
-                    var ClientList = StaticData.ClientList.Where(x => x.Status != Enums.ClientStatus.DOWNED).ToList();
+                    var ClientList = StaticData.ClientList.Where(x => x.Status != Enums.ClientStatus.OFFLINE).ToList();
                     var ComboList = db.Combos.Where(x => x.DeletedAt == null).ToList();
                     foreach (ClientModel client in ClientList)
                     {

@@ -84,27 +84,27 @@ namespace SelraNor.Models
 
             // Codes are compared as whole strings, so an entry matches only when it is exactly
             // equal.
-            string globalPermission = $"{(int)PermissionLocation.Global}{(int)PermissionAction.All}";
-            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermission}{(int)PermissionAction.Allow}") != null)
+            string globalPermission = $"{(int)PermissionLocation.Global}{(int)PermissionAction.ALL}";
+            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermission}{(int)PermissionType.ALLOW}") != null)
                 isPermit = true;
-            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermission}{(int)PermissionAction.Deny}") != null)
+            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermission}{(int)PermissionType.DENY}") != null)
                 isPermit = false;
 
-            string globalPermissionName = $"{(int)name}{(int)PermissionAction.All}";
-            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermissionName}{(int)PermissionAction.Allow}") != null)
+            string globalPermissionName = $"{(int)name}{(int)PermissionAction.ALL}";
+            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermissionName}{(int)PermissionType.ALLOW}") != null)
                 isPermit = true;
-            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermissionName}{(int)PermissionAction.Deny}") != null)
+            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermissionName}{(int)PermissionType.DENY}") != null)
                 isPermit = false;
 
             // Find permission
             string permissionToFind = $"{(int)name}{(int)action}";
 
             // Check allow
-            if (permissionDetailList.FirstOrDefault(x => x == $"{permissionToFind}{(int)PermissionAction.Allow}") != null)
+            if (permissionDetailList.FirstOrDefault(x => x == $"{permissionToFind}{(int)PermissionType.ALLOW}") != null)
                 isPermit = true;
 
             // Check deny
-            if (permissionDetailList.FirstOrDefault(x => x == $"{permissionToFind}{(int)PermissionAction.Deny}") != null)
+            if (permissionDetailList.FirstOrDefault(x => x == $"{permissionToFind}{(int)PermissionType.DENY}") != null)
                 isPermit = false;
             #endregion
 

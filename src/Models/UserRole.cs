@@ -40,25 +40,25 @@ namespace SelraNor.Models
 
             // Codes are joined enum integers, for example the global location and All action
             // followed by the Allow value.
-            string globalPermission = $"{(int)PermissionLocation.Global}{(int)PermissionAction.All}";
-            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermission}{(int)PermissionAction.Allow}") != null)
+            string globalPermission = $"{(int)PermissionLocation.Global}{(int)PermissionAction.ALL}";
+            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermission}{(int)PermissionType.ALLOW}") != null)
                 isPermit = true;
-            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermission}{(int)PermissionAction.Deny}") != null)
+            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermission}{(int)PermissionType.DENY}") != null)
                 isPermit = false;
 
-            string globalPermissionName = $"{(int)name}{(int)PermissionAction.All}";
-            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermissionName}{(int)PermissionAction.Allow}") != null)
+            string globalPermissionName = $"{(int)name}{(int)PermissionAction.ALL}";
+            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermissionName}{(int)PermissionType.ALLOW}") != null)
                 isPermit = true;
-            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermissionName}{(int)PermissionAction.Deny}") != null)
+            if (permissionDetailList.FirstOrDefault(x => x == $"{globalPermissionName}{(int)PermissionType.DENY}") != null)
                 isPermit = false;
 
             string permissionToFind = $"{(int)name}{(int)action}";
             // Check allow
-            if (permissionDetailList.FirstOrDefault(x => x == $"{permissionToFind}{(int)PermissionAction.Allow}") != null)
+            if (permissionDetailList.FirstOrDefault(x => x == $"{permissionToFind}{(int)PermissionType.ALLOW}") != null)
                 isPermit = true;
 
             // Check deny
-            if (permissionDetailList.FirstOrDefault(x => x == $"{permissionToFind}{(int)PermissionAction.Deny}") != null)
+            if (permissionDetailList.FirstOrDefault(x => x == $"{permissionToFind}{(int)PermissionType.DENY}") != null)
                 isPermit = false;
             #endregion
 

@@ -235,7 +235,7 @@ namespace SelraNor.ViewModel
                 // Đồng bộ lại OriginalPcTypeId trong cache
                 foreach (var item in updatedPcs) item.OriginalPcTypeId = item.PcTypeId;
 
-                MessageBoxCustom.Show("Đổi loại máy thành công!", "Thông báo", MessageDialogButtonType.OK);
+                MessageBoxCustom.Show("Đổi loại máy thành công!", "Thông báo", MessageDialogButtonType.Ok);
             }
         }
 

@@ -489,7 +489,7 @@ namespace SelraNor.ViewModel
                 await MessageDialog.ShowAsync("Bạn không có quyền truy cập!");
                 return;
             }
-            var result = await MessageDialog.ShowAsync("Xác nhận xoá sản phẩm đang chọn?", MessageDialogButtonType.OkAndCancel);
+            var result = await MessageDialog.ShowAsync("Xác nhận xoá sản phẩm đang chọn?", MessageDialogButtonType.OkCancel);
             using (var db = new DBContext())
             {
                 if (result)
@@ -509,15 +509,15 @@ namespace SelraNor.ViewModel
                         await MessageDialog.ShowAsync("Vẫn còn sản phẩm tồn, không thể xoá!");
                         return;
                     }
-                    List<Order> orders = await db.Orders.Where(x => x.OrderStatus < (byte)OrderStatusName.HOAN_THANH).ToListAsync();
+                    List<Order> orders = await db.Orders.Where(x => x.OrderStatus < (byte)RequestState.FINISH).ToListAsync();
                     // Combo orders refer to the product through ComboProductId rather than through
                     // order details, so they are checked separately.
-                    if (orders.Where(x => x.OrderTypeId == (byte)OrderTypeName.GOI_COMBO && x.ComboProductId == product.Id).Count() > 0)
+                    if (orders.Where(x => x.OrderTypeId == (byte)OrderType.BuyCombo && x.ComboProductId == product.Id).Count() > 0)
                     {
                         await MessageDialog.ShowAsync("Đang có đơn hàng liên quan đến sản phẩm này, không thể xoá!");
                         return;
                     }
-                    List<Order> productOrders = orders.Where(x => x.OrderTypeId == (byte)OrderTypeName.BAN_SAN_PHAM).ToList();
+                    List<Order> productOrders = orders.Where(x => x.OrderTypeId == (byte)OrderType.BuyProduct).ToList();
                     if(productOrders.Count > 0)
                     {
                         foreach (var order in productOrders)

@@ -83,7 +83,7 @@ namespace SelraNor.Views
                 return;
             }
 
-            bool? result = MessageBoxCustom.Show("Xác nhận xoá ?", MessageType.Confirm, MessageDialogButtonType.YesNo);
+            bool? result = MessageBoxCustom.Show("Xác nhận xoá ?", MessageType.Confirmation, MessageDialogButtonType.YesNo);
             if (result.HasValue && result.Value)
             {
                 var item = dataGrid.SelectedItem as TempModel;
@@ -232,7 +232,7 @@ namespace SelraNor.Views
                 return;
             }
 
-            bool? result = MessageBoxCustom.Show("Xác nhận xoá ?", MessageType.Confirm, MessageDialogButtonType.YesNo);
+            bool? result = MessageBoxCustom.Show("Xác nhận xoá ?", MessageType.Confirmation, MessageDialogButtonType.YesNo);
             if (result.HasValue && result.Value)
             {
                 var item = dataGrid.SelectedItem as TempModel;

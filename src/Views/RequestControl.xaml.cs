@@ -94,7 +94,7 @@ namespace SelraNor.Views
                 return;
             }
 
-            var result = MessageBoxCustom.Show("Xác nhận xoá đơn hàng đã chọn ?", MessageType.QUESTION, MessageDialogButtonType.YesNo);
+            var result = MessageBoxCustom.Show("Xác nhận xoá đơn hàng đã chọn ?", MessageType.Confirmation, MessageDialogButtonType.YesNo);
             if (result != true) return;
 
             DBContext db = new DBContext();
@@ -292,11 +292,11 @@ namespace SelraNor.Views
                 var orderTypes = db.OrderTypes.ToList();
                 var orders = db.Orders.ToList();
 
-                // Only orders below APPLYING are listed, and weapon orders are left out. The inner
+                // Only orders below FINISH are listed, and withdraw orders are left out. The inner
                 // join drops any order whose type id has no row in OrderTypes. The filter runs in
                 // memory after loading every order and type, so each refresh reads both tables in
                 // full.
-                var ordList = (from ord in orders.Where(x => x.OrderStatus < (int)OrderStatus.APPLYING && x.OrderTypeId != (int)OrderTypeIds.WEAPON).OrderByDescending(x => x.CreateAt)
+                var ordList = (from ord in orders.Where(x => x.OrderStatus < (int)RequestState.FINISH && x.OrderTypeId != (int)OrderType.Withdraw).OrderByDescending(x => x.CreateAt)
                                join type in orderTypes on ord.OrderTypeId equals type.Id
                                select new TempModel()
                                {
@@ -306,7 +306,7 @@ namespace SelraNor.Views
                                    Type = type.Name,
                                    TotalPrice = ord.Price,
                                    StartTime = ord.CreateAt,
-                                   Status = ord.OrderStatus == (int)OrderStatus.PENDING ? "Chờ duyệt" : "Đang thực hiện",
+                                   Status = ord.OrderStatus == (int)RequestState.PENDING ? "Chờ duyệt" : "Đang thực hiện",
                                    Note = ord.Note,
                                    CanEdit = canEdit,
                                    CanDelete = canDelete,
@@ -374,7 +374,7 @@ namespace SelraNor.Views
                 var orderTypes = db.OrderTypes.ToList();
                 var orders = db.Orders.ToList();
 
-                var ordList = (from ord in orders.Where(x => x.OrderStatus < (int)OrderStatus.APPLYING && x.OrderTypeId != (int)OrderTypeIds.WEAPON).OrderByDescending(x => x.CreateAt)
+                var ordList = (from ord in orders.Where(x => x.OrderStatus < (int)RequestState.FINISH && x.OrderTypeId != (int)OrderType.Withdraw).OrderByDescending(x => x.CreateAt)
                                join type in orderTypes on ord.OrderTypeId equals type.Id
                                select new TempModel()
                                {
@@ -384,7 +384,7 @@ namespace SelraNor.Views
                                    Type = type.Name,
                                    TotalPrice = ord.Price,
                                    StartTime = ord.CreateAt,
-                                   Status = ord.OrderStatus == (int)OrderStatus.PENDING ? "Chờ duyệt" : "Đang thực hiện",
+                                   Status = ord.OrderStatus == (int)RequestState.PENDING ? "Chờ duyệt" : "Đang thực hiện",
                                    Note = ord.Note,
                                    CanEdit = canEdit,
                                    CanDelete = canDelete,
@@ -456,7 +456,7 @@ namespace SelraNor.Views
                 // list does nothing here, though the grid is still reloaded.
                 switch (order.OrderTypeId)
                 {
-                    case (int)OrderTypeIds.CREDIT:
+                    case (int)OrderType.Topup:
                         TopupRequestForm topupForm = new TopupRequestForm(order.Id);
                         // ShowDialog blocks until the form closes. The timer keeps ticking
                         // meanwhile, because its Invoke calls are dispatched inside the modal
@@ -464,12 +464,12 @@ namespace SelraNor.Views
                         topupForm.ShowDialog();
                         break;
 
-                    case (int)OrderTypeIds.SERVICE:
+                    case (int)OrderType.BuyProduct:
                         ServiceRequestForm serviceForm = new ServiceRequestForm(order.Id);
                         serviceForm.ShowDialog();
                         break;
 
-                    case (int)OrderTypeIds.COMBO:
+                    case (int)OrderType.BuyCombo:
                         ComboRequestForm comboForm = new ComboRequestForm(order.Id);
                         comboForm.ShowDialog();
                         break;

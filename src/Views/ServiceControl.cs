@@ -121,7 +121,7 @@ namespace SelraNor.Views
                 return;
             }
 
-            bool result = await MessageDialog.ShowAsync("Xác nhận xoá sản phẩm đang chọn?", MessageDialogButtonType.ConfirmCancel);
+            bool result = await MessageDialog.ShowAsync("Xác nhận xoá sản phẩm đang chọn?", MessageDialogButtonType.OkCancel);
             if (result)
             {
                 var context = db;
@@ -150,14 +150,14 @@ namespace SelraNor.Views
                 var orders = await context.Orders.Where(x => x.OrderStatus < 2).ToListAsync();
 
                 //Kiểm tra loại đơn combo có sử dụng sản phẩm
-                var comboOrder = orders.Where(x => x.OrderTypeId == (int)OrderType.COMBO && x.ComboProductId == product.Id).Count();
+                var comboOrder = orders.Where(x => x.OrderTypeId == (int)OrderType.BuyCombo && x.ComboProductId == product.Id).Count();
                 if (comboOrder > 0)
                 {
                     await MessageDialog.ShowAsync("Đang có đơn hàng liên quan đến sản phẩm này, không thể xoá!");
                     return;
                 }
 
-                var productOrders = orders.Where(x => x.OrderTypeId == (int)OrderType.PRODUCT).ToList();
+                var productOrders = orders.Where(x => x.OrderTypeId == (int)OrderType.BuyProduct).ToList();
                 if (productOrders.Count > 0)
                 {
                     //Kiểm tra cả trong bảng chi tiết

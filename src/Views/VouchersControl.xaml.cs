@@ -101,7 +101,7 @@ namespace SelraNor.Views
                 return;
             }
 
-            if (await MessageDialog.ShowAsync("Xác nhận xoá phiếu đang chọn?", Enums.MessageDialogButtonType.YESNO))
+            if (await MessageDialog.ShowAsync("Xác nhận xoá phiếu đang chọn?", Enums.MessageDialogButtonType.YesNo))
             {
                 using (var db = new Classes.DBContext())
                 {

@@ -91,7 +91,7 @@ namespace SelraNor.Views
 
 
             var selectedItem = dataGrid.SelectedItem as TempModel;
-            var rs = MessageBoxCustom.Show("Xác nhận xoá ?", Enums.MessageType.Question, Enums.MessageDialogButtonType.YesNo);
+            var rs = MessageBoxCustom.Show("Xác nhận xoá ?", Enums.MessageType.Confirmation, Enums.MessageDialogButtonType.YesNo);
             // The dialog result is nullable; only an explicit yes deletes, while no or a closed
             // dialog just refreshes the list.
             if (rs != null && rs == true)
@@ -245,7 +245,7 @@ namespace SelraNor.Views
 
 
             var selectedItem = dataGrid.SelectedItem as TempModel;
-            var rs = MessageBoxCustom.Show("Xác nhận xoá ?", Enums.MessageType.Question, Enums.MessageDialogButtonType.YesNo);
+            var rs = MessageBoxCustom.Show("Xác nhận xoá ?", Enums.MessageType.Confirmation, Enums.MessageDialogButtonType.YesNo);
             if (rs != null && rs == true)
             {
                 db = new DBContext();

@@ -90,7 +90,7 @@ namespace SelraNor.ViewModel.Option
                 return;
             }
             var selectedItem = SelectedItem;
-            var mebox = MessageBoxCustom.Show("Bạn có chắc chắn muốn xoá nhóm máy này?", MessageType.Warning, MessageDialogButtonType.OkAndCancel);
+            var mebox = MessageBoxCustom.Show("Bạn có chắc chắn muốn xoá nhóm máy này?", MessageType.Warning, MessageDialogButtonType.OkCancel);
             if (mebox == true)
             {
                 var pcType = db.PersonalComputerTypes.FirstOrDefault(x => x.Id == selectedItem.Id);

@@ -94,7 +94,7 @@ namespace SelraNor.Views.Options
             }
 
             var selectedItem = dataGrid.SelectedItem as PersonalComputerType;
-            bool? dialogResult = MessageBoxCustom.Show("Bạn có chắc chắn muốn xoá nhóm máy này?", MessageType.Question, MessageDialogButtonType.YesNo);
+            bool? dialogResult = MessageBoxCustom.Show("Bạn có chắc chắn muốn xoá nhóm máy này?", MessageType.Confirmation, MessageDialogButtonType.YesNo);
             // Show returns a nullable bool, and only an explicit Yes deletes. Closing the dialog
             // counts as No.
             if (dialogResult.HasValue && dialogResult.Value)

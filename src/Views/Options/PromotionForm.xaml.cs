@@ -127,7 +127,7 @@ public partial class PromotionForm : Window
             return;
         }
         PromotionTempModel item = dataGrid.SelectedItem as PromotionTempModel;
-        bool? res = MessageBoxCustom.Show($"Xác nhận xoá khuyến mãi đã chọn?", MessageType.YesNo, MessageDialogButtonType.YesNo);
+        bool? res = MessageBoxCustom.Show($"Xác nhận xoá khuyến mãi đã chọn?", MessageType.Confirmation, MessageDialogButtonType.YesNo);
         // A dialog closed without an answer returns null, which counts as "no".
         if (res == null || res == false) return;
 

@@ -49,7 +49,7 @@ namespace SelraNor.Views.Clients.AddClient
             if (types.Count == 0)
             {
                 var result = MessageBoxCustom.Show("Hiện tại chưa có loại máy, bạn có muốn thêm loại máy mới không?",
-                                  Enums.MessageType.INFO_YESNO, Enums.MessageDialogButtonType.YESNO);
+                                  Enums.MessageType.Confirmation, Enums.MessageDialogButtonType.YesNo);
 
                 if(result == true)
                 {

@@ -64,7 +64,7 @@ namespace SelraNor.Views.Options.ServiceCategories
                 // This is asked before saving, so answering No still saves the category itself.
                 var res = MessageBoxCustom.Show(
                     $"Bạn có muốn đồng thời {(cate.Show ? "HIỆN" : "ẨN")} tất cả dịch vụ thuộc danh mục này không?",
-                    Enums.MessageType.QUESTION,
+                    Enums.MessageType.Confirmation,
                     Enums.MessageDialogButtonType.YesNo);
                 if (res == true)
                 {
