@@ -182,7 +182,7 @@ namespace SelraNor
                 await MessageDialog.ShowAsync("Bạn không có quyền truy cập!");
                 return;
             }
-            var result = MessageBoxCustom.Show("Việc khôi phục dữ liệu sẽ làm mất toàn bộ dữ liệu hiện tại!\nBạn có chắc chắn muốn tiếp tục?", "Khôi phục dữ liệu");
+            var result = MessageBoxCustom.Show("Việc khôi phục dữ liệu sẽ làm mất toàn bộ dữ liệu hiện tại!\nBạn có chắc chắn muốn tiếp tục?", "Khôi phục dữ liệu", MessageDialogButtonType.YesNo);
             if (result != true)
                 return;
 

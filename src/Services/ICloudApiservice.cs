@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SelraNor.Models.ApiModels.Request;
-using SelraNor.Models.ApiModels.Response.CloudApi;
 using SelraNor.Models.ApiCloudModels.Request;
 using SelraNor.Models.ApiCloudModels.Response;
+using static SelraNor.Services.Impl.CloudApiService;
 
 namespace SelraNor.Services
 {
@@ -12,17 +11,17 @@ namespace SelraNor.Services
     /// </summary>
     public interface ICloudApiservice
     {
-        Task<IList<ApiFetchAppBlockResponse>> GetAppBlocksAsync();
-        Task<IList<ApiFetchWebBlockResponse>> GetWebBlocksAsync();
+        Task<IList<AppBlockModel>> GetAppBlocksAsync();
+        Task<IList<WebBlockModel>> GetWebBlocksAsync();
         Task<ApiUserResponseModel> RegisterAsync(ApiUserCloudRequestModel userRequest);
         /// <summary>
         /// Takes the bearer token as an argument rather than holding it inside the service.
         /// </summary>
-        Task<bool> CreateCyber(ApiCyberRequestModel cyberRequest, string bearer);
-        Task<IList<ApiProvinceResponseModel>> FetchProvince();
+        Task<ApiCyberResponseModel> CreateCyberAsync(ApiCyberRequestModel cyberRequest, string bearer);
+        Task<IList<ApiProvinceResponseModel>> FetchProvinceAsync();
         /// <summary>
         /// Wards are fetched for the area whose code is given.
         /// </summary>
-        Task<IList<ApiWardResponseModel>> FetchWard(int code);
+        Task<IList<ApiWardResponseModel>> FetchWardAsync(int code);
     }
 }

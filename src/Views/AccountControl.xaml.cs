@@ -3,7 +3,6 @@ using SelraNor.Data;
 using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.Models;
-using SelraNor.Models.Dto;
 using SelraNor.Services;
 using SelraNor.Views.Accounts;
 using System;

@@ -19,7 +19,7 @@ using SelraNor.Models.SocketModel;
 using SelraNor.Services;
 using SelraNor.Views.Accounts;
 using SelraNor.Views.Clients;
-using static SelraNor.Dialogs.MessageDialog;
+using static SelraNor.MessageDialog;
 using static SelraNor.Models.SocketModel.SocketServerMessage;
 
 namespace SelraNor.Views

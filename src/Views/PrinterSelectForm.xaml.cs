@@ -79,7 +79,7 @@ namespace SelraNor.Views
         {
             var selectedPrinter = (sender as FrameworkElement)?.DataContext as TempModel ?? dgPrinter.SelectedItem as TempModel;
             if (selectedPrinter == null) return;
-            var result = MessageBoxCustom.Show($"Bạn có chắc chắn muốn xóa máy in '{selectedPrinter.Name}' không?", "Xác nhận xóa");
+            var result = MessageBoxCustom.Show($"Bạn có chắc chắn muốn xóa máy in '{selectedPrinter.Name}' không?", "Xác nhận xóa", MessageDialogButtonType.YesNo);
             if (result == true)
             {
                 // Config is reloaded before removing by Id, so the grid's copies are never what

@@ -154,7 +154,10 @@ namespace SelraNor.Views
             var fileName = $"{dbName}_{timestamp}.bak";
 
             var destinationFile = System.IO.Path.Combine(FolderAdd, fileName);
-            DatabaseHelper.Backup(dbName, destinationFile);
+            if (DatabaseHelper.Backup(dbName, destinationFile))
+                MessageBoxCustom.Show($"Sao lưu thành công!\n{destinationFile}");
+            else
+                MessageBoxCustom.Show("Sao lưu thất bại! Xem chi tiết trong thư mục Log.", MessageType.Error);
         }
 
         /// <summary>

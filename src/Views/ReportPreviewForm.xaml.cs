@@ -1,4 +1,4 @@
-using SelraNor.Views.Options.ReportForm1;
+using static SelraNor.Views.Options.ReportForm1;
 using ClosedXML.Excel;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using SelraNor.Classes;
 using SelraNor.Data;
-using SelraNor.Handler;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using System;

@@ -196,16 +196,16 @@ namespace SelraNor.Views
                 {
                     db.SaveChanges();
                     UpdateData();
-                    Helpers.MessageBoxCustom.Show("Cập nhật dữ liệu thành công!");
+                    MessageBoxCustom.Show("Cập nhật dữ liệu thành công!");
                 }
                 else
                 {
-                    Helpers.MessageBoxCustom.Show("Không có dữ liệu mới.");
+                    MessageBoxCustom.Show("Không có dữ liệu mới.");
                 }
             }
             else
             {
-                Helpers.MessageBoxCustom.Show("Không thể tải dữ liệu từ máy chủ. Vui lòng thử lại.");
+                MessageBoxCustom.Show("Không thể tải dữ liệu từ máy chủ. Vui lòng thử lại.");
             }
             btnDownload.IsEnabled = true;
         }

@@ -1,8 +1,6 @@
 using SelraNor.Helpers;
 using SelraNor.Models.ApiCloudModels.Request;
 using SelraNor.Models.ApiCloudModels.Response;
-using SelraNor.Models.ApiModels.Request;
-using SelraNor.Models.ApiModels.Response.CloudApi;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -17,7 +15,7 @@ namespace SelraNor.Services.Impl
     /// Wraps one shared HttpClient whose base address points at the billing cloud; relative paths
     /// like "register" resolve against it.
     /// </summary>
-    public class CloudApiService
+    public class CloudApiService : ICloudApiservice
     {
         public HttpClient ApiClient;
         public CloudApiService()

@@ -156,7 +156,7 @@ namespace SelraNor.ViewModel.Option
             // cannot change while the dialog is open.
             var selectedItem = SelectedItem;
 
-            var r = MessageBoxCustom.Show("Xác nhận xoá khuyến mãi đã chọn?", MessageType.Warning);
+            var r = MessageBoxCustom.Show("Xác nhận xoá khuyến mãi đã chọn?", MessageType.Warning, MessageDialogButtonType.YesNo);
             if (r.HasValue && r.Value)
             {
                 var pId = selectedItem.Id;

@@ -3,7 +3,7 @@ using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.ViewModel;
 using SelraNor.Models;
-using SelraNor.Views.Options.ReportForm;
+using static SelraNor.Views.Options.ReportForm;
 using LiveCharts;
 using System;
 using System.Collections.ObjectModel;

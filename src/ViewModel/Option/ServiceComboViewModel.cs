@@ -4,7 +4,6 @@ using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.ViewModel;
 using SelraNor.Models;
-using SelraNor.Views.Options.ServiceCombos;
 using System.Windows;
 
 namespace SelraNor.ViewModel.Option

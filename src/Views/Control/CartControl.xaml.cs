@@ -2,7 +2,6 @@ using SelraNor.Classes;
 using SelraNor.Data;
 using SelraNor.Helpers;
 using SelraNor.Models;
-using SelraNor.Models.Third;
 using SelraNor.Services;
 using System.Data.SqlClient;
 using System.Net.Http;

@@ -1,7 +1,6 @@
 using SelraNor.Classes;
 using SelraNor.Data;
 using SelraNor.Helpers;
-using SelraNor.Interfaces;
 using SelraNor.Models;
 using ClosedXML.Excel;
 using Microsoft.Win32;

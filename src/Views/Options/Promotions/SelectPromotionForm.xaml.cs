@@ -1,6 +1,5 @@
 using SelraNor.Classes;
 using SelraNor.Models;
-using SelraNor.Templates;
 using System.Windows;
 
 namespace SelraNor.Views.Options.Promotions
