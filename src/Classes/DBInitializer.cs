@@ -1,4 +1,5 @@
 using SelraNor.Models;
+using SelraNor.Models.Entities;
 using System;
 using System.Data.Entity;
 using System.Data.Entity.Migrations;
