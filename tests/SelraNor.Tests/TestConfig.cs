@@ -13,4 +13,9 @@ namespace SelraNor.Tests
         public static void Write(string text) =>
             File.WriteAllText(Path.Combine(Environment.CurrentDirectory, "config.ini"), text);
     }
+
+    /// <summary>EF's configuration, named in App.config.</summary>
+    public class TestDbConfiguration : System.Data.Entity.DbConfiguration
+    {
+    }
 }
