@@ -24,17 +24,16 @@ namespace SelraNor.Data
         public static Timer BackupTmr { get => backupTmr; set => backupTmr = value; }
 
         /// <summary>
-        /// Stops the timers in this fixed order. If any property is still null, it throws at that
-        /// timer and the ones after it keep running.
+        /// Stops the timers that exist; one never made (its control was not loaded) is skipped.
         /// </summary>
         public static void StopAll()
         {
-            ClientControlMainTmr.Stop();
-            AccountCountrolMainTmr.Stop();
-            RequestControlMainTmr.Stop();
-            ServiceControlMainTmr.Stop();
-            TransactionControlMainTmr.Stop();
-            BackupTmr.Stop();
+            ClientControlMainTmr?.Stop();
+            AccountCountrolMainTmr?.Stop();
+            RequestControlMainTmr?.Stop();
+            ServiceControlMainTmr?.Stop();
+            TransactionControlMainTmr?.Stop();
+            BackupTmr?.Stop();
         }
     }
 }
