@@ -3,6 +3,7 @@ using SelraNor.Data;
 using SelraNor.Models;
 using SelraNor.Views;
 using System.Collections.ObjectModel;
+using System.Data.Entity;
 using System.Linq;
 
 namespace SelraNor.ViewModel
@@ -49,7 +50,7 @@ namespace SelraNor.ViewModel
             {
                 // Staff are users with role id 2 or 3; id 1 and the customer ids 4 and above are
                 // left out.
-                var lstuser = _db.Users.Where(u => u.UserRole.Id <= 3 && u.UserRole.Id > 1).ToList();
+                var lstuser = _db.Users.Include(u => u.UserRole).Where(u => u.UserRole.Id <= 3 && u.UserRole.Id > 1).ToList();
                 foreach (var item in lstuser)
                 {
                     var userTemp = new UserTempModel()
@@ -64,9 +65,20 @@ namespace SelraNor.ViewModel
             };
         }
 
+        /// <summary>
+        /// Writes each staff member's permission code string back to its Users row.
+        /// </summary>
         public void UpdatePermissions()
         {
-
+            using (var _db = new DBContext())
+            {
+                foreach (var item in EmployeeLst)
+                {
+                    var user = _db.Users.Find(item.Id);
+                    if (user != null) user.Permissions = item.Permissions;
+                }
+                _db.SaveChanges();
+            }
         }
         #endregion
 
@@ -74,7 +86,8 @@ namespace SelraNor.ViewModel
 
     #region ============ TempModel =============
     /// <summary>
-    /// Staff row for the permissions screen; Permissions keeps the stored string unchanged.
+    /// Staff row for the permissions screen; Permissions is the stored code string, edited in the
+    /// grid and written back by UpdatePermissions.
     /// </summary>
     public class UserTempModel
     {

@@ -22,6 +22,9 @@ namespace SelraNor.Views
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
+            ((ViewModel.PermissionsViewModel)DataContext).UpdatePermissions();
+            MessageBoxCustom.Show("Lưu phân quyền thành công!");
+            this.Close();
         }
     }
 }

@@ -22,7 +22,7 @@ namespace SelraNor.Views.Login
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            
+            this.Close();
         }
 
         private async void OkButton_Click(object sender, RoutedEventArgs e)
@@ -34,7 +34,7 @@ namespace SelraNor.Views.Login
 
             // Checks the current password against the signed-in user name. Role 4 is excluded, as
             // at login.
-            User staff = await db.Users.Where(x => x.Active && x.DeletedAt == null
+            User staff = await db.Users.Include(x => x.UserRole).Where(x => x.Active && x.DeletedAt == null
                     && x.UserName == StaticData.User.UserName
                     && x.Password == psw && x.UserRoleId != 4).FirstOrDefaultAsync();
 
