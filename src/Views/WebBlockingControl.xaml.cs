@@ -163,7 +163,7 @@ namespace SelraNor.Views
             // Disabled while the cloud request runs so a second click cannot start a parallel
             // import that adds the same sites twice.
             btnDownload.IsEnabled = false;
-            var cloudApiService = new Services.Impl.CloudApiService();
+            var cloudApiService = new SelraNor.Services.Impl.CloudApiService();
             var dataWebBlock = await cloudApiService.GetWebBlocksAsync();
             // An empty result is treated as a failed download, so a cloud list with no entries
             // shows the retry message and not the no-new-data one.

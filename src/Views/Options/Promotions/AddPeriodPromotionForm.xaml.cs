@@ -20,8 +20,8 @@ namespace SelraNor.Views.Options.Promotions
         }
 
         /// <summary>
-        /// Neither radio starts checked, so this call puts the form in the else branch: percent
-        /// enabled, value box cleared and disabled.
+        /// The value radio starts checked, so this call enables the value box and clears and
+        /// disables the percent box.
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
