@@ -151,7 +151,7 @@ namespace SelraNor
             if (StaticData.ReportForm != null)
                 StaticData.ReportForm.Close();
             StaticData.User = null;
-            var loginForm = new Login();
+            var loginForm = new Views.Login.Login();
             loginForm.Show();
             var window = Window.GetWindow(this);
             window.Close();

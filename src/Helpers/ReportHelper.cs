@@ -5,10 +5,12 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using SelraNor.Classes;
+using SelraNor.Enums;
 using SelraNor.Models;
 using SelraNor.Views;
 using SelraNor.Views.Options;
 using static SelraNor.Views.Options.ReportForm1;
+using static SelraNor.Views.Options.ProductReportForm1;
 
 namespace SelraNor.Helpers
 {
@@ -211,6 +213,177 @@ namespace SelraNor.Helpers
             var previewForm = new ReportPreviewForm(doc, previewList, fileName);
             // Modal, so this method returns only after the preview window closes; the plain list
             // is passed along with the document for the form's own use.
+            previewForm.ShowDialog();
+        }
+
+        /// <summary>
+        /// Service revenue of the finished product and combo orders in the range, grouped by
+        /// category. Product lines come from the order details (a combo's bundled product is a
+        /// detail at price 0); each combo order adds one line at the order price under "Combo",
+        /// which only shows when every category is reported.
+        /// </summary>
+        public void PrintShiftRevenueReport(string title, DateTime fromDate, DateTime toDate, int employeeId, string employeeName, int categoryId, string categoryName)
+        {
+            decimal totalMoney = 0;
+
+            // One group per category, shown in the preview
+            List<ReportCategoryGroup> groups = new List<ReportCategoryGroup>();
+
+            using (var db = new DBContext())
+            {
+                // Finished product and combo orders in the period
+                var query = db.Orders.Where(x =>
+                    x.CreateAt >= fromDate && x.CreateAt <= toDate
+                    && (x.OrderTypeId == OrderType.BuyProduct || x.OrderTypeId == OrderType.BuyCombo)
+                    && x.OrderStatus == RequestState.FINISH);
+
+                // Zero means every staff member, as in PrintGeneralReport.
+                if (employeeId > 0)
+                {
+                    query = query.Where(x => x.ApprovedUserId == employeeId);
+                }
+
+                var orders = query.ToList();
+                var orderIds = orders.Select(x => x.Id).ToList();
+                var details = db.OrderDetails.Where(x => orderIds.Contains(x.OrderId)).ToList();
+                var products = db.Products.Select(p => new { p.Id, p.CategoryId }).ToList();
+                var categories = db.Categories.Select(c => new { c.Id, c.Name }).ToList();
+
+                // One line per sold item; CategoryId -1 marks the combo lines, 0 a product that no
+                // longer exists.
+                var lines = details.Select(d => new
+                {
+                    CategoryId = products.FirstOrDefault(p => p.Id == d.ProductId)?.CategoryId ?? 0,
+                    d.ProductName,
+                    Price = d.ProductPrice,
+                    d.Quantity
+                }).Concat(orders.Where(o => o.OrderTypeId == OrderType.BuyCombo).Select(o => new
+                {
+                    CategoryId = -1,
+                    ProductName = o.ComboName,
+                    Price = o.Price,
+                    Quantity = 1
+                }));
+
+                // Zero means every category.
+                if (categoryId > 0)
+                {
+                    lines = lines.Where(x => x.CategoryId == categoryId);
+                }
+
+                foreach (var cate in lines.GroupBy(x => x.CategoryId))
+                {
+                    var group = new ReportCategoryGroup
+                    {
+                        CategoryName = cate.Key == -1 ? "Combo" : categories.FirstOrDefault(c => c.Id == cate.Key)?.Name ?? "Khác",
+                        // The same product sold at two prices gets two lines.
+                        Products = cate.GroupBy(x => new { x.ProductName, x.Price }).Select(p => new ReportProductItem
+                        {
+                            ProductName = p.Key.ProductName,
+                            Price = p.Key.Price,
+                            Quantity = p.Sum(x => x.Quantity),
+                            TotalMoney = p.Sum(x => x.Price * x.Quantity)
+                        }).OrderBy(p => p.ProductName).ToList()
+                    };
+                    group.TotalCategoryMoney = group.Products.Sum(p => p.TotalMoney);
+                    totalMoney += group.TotalCategoryMoney;
+                    groups.Add(group);
+                }
+            }
+
+            // --- BẮT ĐẦU XUẤT PDF QUA FLOWDOCUMENT ---
+            FlowDocument doc = new FlowDocument();
+            doc.PageWidth = 1123;  // A4 Landscape width
+            doc.PageHeight = 794;  // A4 Landscape height
+            doc.ColumnWidth = double.PositiveInfinity;
+            doc.PagePadding = new Thickness(30, 20, 30, 20);
+            doc.FontFamily = new FontFamily("Times New Roman");
+            doc.FontSize = 13;
+
+            // 1. Header
+            Paragraph header = new Paragraph();
+            header.TextAlignment = TextAlignment.Center;
+            header.Inlines.Add(new Run(title) { FontWeight = FontWeights.Bold, FontSize = 22, Foreground = Brushes.DarkBlue });
+            header.Inlines.Add(new LineBreak());
+            header.Inlines.Add(new Run($"Từ: {fromDate:dd/MM/yyyy HH:mm:ss}   Đến: {toDate:dd/MM/yyyy HH:mm:ss}") { FontStyle = FontStyles.Italic });
+            header.Inlines.Add(new LineBreak());
+            header.Inlines.Add(new Run($"Nhân viên: {employeeName}   Danh mục: {categoryName}"));
+            doc.Blocks.Add(header);
+
+            // 2. One detail table per category
+            foreach (var group in groups.OrderBy(g => g.CategoryName))
+            {
+                doc.Blocks.Add(new Paragraph(new Run(group.CategoryName)) { FontWeight = FontWeights.Bold, FontSize = 15 });
+
+                Table detailTable = new Table();
+                detailTable.CellSpacing = 0;
+                detailTable.BorderBrush = Brushes.Gray;
+                detailTable.BorderThickness = new Thickness(0.5);
+
+                // Columns width: STT(0.5), Product(3), Price(1.2), Quantity(1), Money(1.2)
+                detailTable.Columns.Add(new TableColumn() { Width = new GridLength(0.5, GridUnitType.Star) });
+                detailTable.Columns.Add(new TableColumn() { Width = new GridLength(3, GridUnitType.Star) });
+                detailTable.Columns.Add(new TableColumn() { Width = new GridLength(1.2, GridUnitType.Star) });
+                detailTable.Columns.Add(new TableColumn() { Width = new GridLength(1, GridUnitType.Star) });
+                detailTable.Columns.Add(new TableColumn() { Width = new GridLength(1.2, GridUnitType.Star) });
+
+                // Header
+                TableRowGroup detailHeader = new TableRowGroup();
+                detailHeader.Background = Brushes.AliceBlue;
+                detailHeader.FontWeight = FontWeights.Bold;
+                detailHeader.Rows.Add(CreateRow(new[] { "STT", "Tên Sản Phẩm", "Đơn Giá", "Số Lượng", "Thành Tiền" }));
+                detailTable.RowGroups.Add(detailHeader);
+
+                // Body
+                TableRowGroup detailBody = new TableRowGroup();
+                int rowNum = 1;
+                foreach (var item in group.Products)
+                {
+                    TableRow row = new TableRow();
+                    row.Cells.Add(CreateCell((rowNum++).ToString(), TextAlignment.Center));
+                    row.Cells.Add(CreateCell(item.ProductName, TextAlignment.Left));
+                    row.Cells.Add(CreateCell(item.Price.ToString("N0"), TextAlignment.Right));
+                    row.Cells.Add(CreateCell(item.Quantity.ToString("N0"), TextAlignment.Center));
+                    row.Cells.Add(CreateCell(item.TotalMoney.ToString("N0"), TextAlignment.Right));
+                    detailBody.Rows.Add(row);
+                }
+
+                // Category total row
+                TableRow totalRow = new TableRow();
+                totalRow.Cells.Add(new TableCell(new Paragraph(new Run($"Tổng {group.CategoryName}")) { FontWeight = FontWeights.Bold })
+                {
+                    ColumnSpan = 4,
+                    Padding = new Thickness(5),
+                    TextAlignment = TextAlignment.Right,
+                    BorderBrush = Brushes.Black,
+                    BorderThickness = new Thickness(0.5)
+                });
+                totalRow.Cells.Add(CreateCell(group.TotalCategoryMoney.ToString("N0"), TextAlignment.Right, true));
+                detailBody.Rows.Add(totalRow);
+
+                detailTable.RowGroups.Add(detailBody);
+                doc.Blocks.Add(detailTable);
+            }
+
+            // 3. Grand total
+            Paragraph total = new Paragraph();
+            total.Margin = new Thickness(0, 20, 0, 0);
+            total.TextAlignment = TextAlignment.Right;
+            total.Inlines.Add(new Run($"TỔNG DOANH THU: {totalMoney:N0}") { FontWeight = FontWeights.Bold, FontSize = 16, Foreground = Brushes.Red });
+            doc.Blocks.Add(total);
+
+            // 4. Footer
+            Paragraph footer = new Paragraph();
+            footer.Margin = new Thickness(0, 20, 20, 0);
+            footer.TextAlignment = TextAlignment.Right;
+            footer.Inlines.Add(new Run($"Ngày {DateTime.Now.Day} tháng {DateTime.Now.Month} năm {DateTime.Now.Year}"));
+            footer.Inlines.Add(new LineBreak());
+            footer.Inlines.Add(new Run("Người lập báo cáo   ") { FontWeight = FontWeights.Bold });
+            doc.Blocks.Add(footer);
+
+            // Hiển thị Form Preview mới
+            string fileName = "Bao_Cao_Doanh_Thu_Dich_Vu";
+            var previewForm = new ReportPreviewForm(doc, fileName);
             previewForm.ShowDialog();
         }
 

@@ -26,6 +26,11 @@ namespace SelraNor.Views
             _reportTitle = title;
         }
         /// <summary>
+        /// For reports without GeneralReportItem rows: only the document is shown, there is nothing
+        /// for the Excel export.
+        /// </summary>
+        public ReportPreviewForm(FlowDocument doc, string title) : this(doc, null, title) { }
+        /// <summary>
         /// Writes the title in row 1, merged across columns 1 to 6, leaves row 2 empty and puts the
         /// data table from row 3. The first two header columns are renamed, so GeneralReportItem
         /// must expose at least two public properties.

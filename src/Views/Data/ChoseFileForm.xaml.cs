@@ -36,6 +36,7 @@ namespace SelraNor.Views.Data
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
+            Close();
         }
 
         /// <summary>

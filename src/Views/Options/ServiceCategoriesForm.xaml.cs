@@ -36,7 +36,7 @@ namespace SelraNor.Views.Options
 
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
-            if (Data.StaticData.User == null || !Data.StaticData.User.HavePermission(PermissionName.SERVICE_CATEGORY, PermissionAction.CREATE))
+            if (SelraNor.Data.StaticData.User == null || !SelraNor.Data.StaticData.User.HavePermission(PermissionName.SERVICE_CATEGORY, PermissionAction.CREATE))
             {
                 MessageBoxCustom.Show("Bạn không có quyền thực hiện thao tác này!");
                 return;
@@ -50,7 +50,7 @@ namespace SelraNor.Views.Options
         private void btnEdit_Click(object sender, RoutedEventArgs e)
         {
             if (dataGrid.SelectedIndex < 0) return;
-            if (Data.StaticData.User == null || !Data.StaticData.User.HavePermission(PermissionName.SERVICE_CATEGORY, PermissionAction.UPDATE))
+            if (SelraNor.Data.StaticData.User == null || !SelraNor.Data.StaticData.User.HavePermission(PermissionName.SERVICE_CATEGORY, PermissionAction.UPDATE))
             {
                 MessageBoxCustom.Show("Bạn không có quyền thực hiện thao tác này!");
                 return;
@@ -77,7 +77,7 @@ namespace SelraNor.Views.Options
             if (dataGrid.SelectedIndex < 0) return;
             // Double-click fails silently when the user lacks SERVICE_CATEGORY UPDATE, unlike the
             // Sửa button.
-            if (Data.StaticData.User == null || !Data.StaticData.User.HavePermission(PermissionName.SERVICE_CATEGORY, PermissionAction.UPDATE)) return;
+            if (SelraNor.Data.StaticData.User == null || !SelraNor.Data.StaticData.User.HavePermission(PermissionName.SERVICE_CATEGORY, PermissionAction.UPDATE)) return;
 
             var selectedItem = dataGrid.SelectedItem as TempModel;
 
@@ -96,7 +96,7 @@ namespace SelraNor.Views.Options
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
             if (dataGrid.SelectedIndex < 0) return;
-            if (Data.StaticData.User == null || !Data.StaticData.User.HavePermission(PermissionName.SERVICE_CATEGORY, PermissionAction.DELETE))
+            if (SelraNor.Data.StaticData.User == null || !SelraNor.Data.StaticData.User.HavePermission(PermissionName.SERVICE_CATEGORY, PermissionAction.DELETE))
             {
                 MessageBoxCustom.Show("Bạn không có quyền thực hiện thao tác này!");
                 return;

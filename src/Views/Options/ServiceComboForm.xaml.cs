@@ -45,7 +45,7 @@ namespace SelraNor.Views.Options
         {
             // Every add, edit and delete re-checks the COMBO permission of the logged-in user at
             // click time. A null user is always refused.
-            if (Data.StaticData.User == null || !Data.StaticData.User.HavePermission(PermissionName.COMBO, PermissionAction.CREATE))
+            if (SelraNor.Data.StaticData.User == null || !SelraNor.Data.StaticData.User.HavePermission(PermissionName.COMBO, PermissionAction.CREATE))
             {
                 MessageBoxCustom.Show("Bạn không có quyền thực hiện thao tác này!");
                 return;
@@ -59,7 +59,7 @@ namespace SelraNor.Views.Options
         {
             // Returns silently when no row is selected, before any permission message is shown.
             if (dataGrid.SelectedIndex < 0) return;
-            if (Data.StaticData.User == null || !Data.StaticData.User.HavePermission(PermissionName.COMBO, PermissionAction.UPDATE))
+            if (SelraNor.Data.StaticData.User == null || !SelraNor.Data.StaticData.User.HavePermission(PermissionName.COMBO, PermissionAction.UPDATE))
             {
                 MessageBoxCustom.Show("Bạn không có quyền thực hiện thao tác này!");
                 return;
@@ -75,7 +75,7 @@ namespace SelraNor.Views.Options
         {
             if (dataGrid.SelectedIndex < 0) return;
             // Unlike the Sửa button, double-click fails silently when the permission is missing.
-            if (Data.StaticData.User == null || !Data.StaticData.User.HavePermission(PermissionName.COMBO, PermissionAction.UPDATE)) return;
+            if (SelraNor.Data.StaticData.User == null || !SelraNor.Data.StaticData.User.HavePermission(PermissionName.COMBO, PermissionAction.UPDATE)) return;
             var selectedItem = dataGrid.SelectedItem as ServiceComboTempModel;
             ServicesCombo.EditServiceComboForm form = new ServicesCombo.EditServiceComboForm(selectedItem.Id);
             form.ShowDialog();
@@ -84,7 +84,7 @@ namespace SelraNor.Views.Options
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
             if (dataGrid.SelectedIndex < 0) return;
-            if (Data.StaticData.User == null || !Data.StaticData.User.HavePermission(PermissionName.COMBO, PermissionAction.DELETE))
+            if (SelraNor.Data.StaticData.User == null || !SelraNor.Data.StaticData.User.HavePermission(PermissionName.COMBO, PermissionAction.DELETE))
             {
                 MessageBoxCustom.Show("Bạn không có quyền thực hiện thao tác này!");
                 return;
