@@ -534,7 +534,7 @@ namespace SelraNor.Views
                             OrderDetails = orderDetail,
                         };
 
-                        tasks.Add(Services.SocketService.SendToAsync(item.IpAddress, serverMsg));
+                        tasks.Add(SelraNor.Services.SocketService.SendToAsync(item.IpAddress, serverMsg));
                     }
                 }
 
