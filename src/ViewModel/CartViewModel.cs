@@ -20,7 +20,7 @@ namespace SelraNor.ViewModel
         #region ============ Properties ============
 
         private UserTempModel selectedUser;
-        private bool _isCartNull;
+        private bool _isCartNull = true;
         private string _note;
 
         public UserTempModel SelectedUser
@@ -160,7 +160,7 @@ namespace SelraNor.ViewModel
                     if (cartItem != null)
                     {
                         // So sánh số lượng trong giỏ và tồn kho
-                        if (cartItem.Quantity >= product.Stock || product.Stock == 0)
+                        if (cartItem.Quantity >= product.GetStock || product.GetStock == 0)
                         {
                             MessageBoxCustom.Show("Số lượng sản phẩm trong kho không đủ!", "Lỗi");
                             return;
@@ -176,7 +176,7 @@ namespace SelraNor.ViewModel
                             ProductId = product.Id,
                             ProductName = product.Name,
                             Price = product.Price,
-                            Stock = product.Stock,
+                            Stock = product.GetStock,
                             Quantity = 1
                         }); // Nếu chưa tồn tại, thêm vào giỏ hàng
                     }

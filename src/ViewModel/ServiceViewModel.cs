@@ -272,6 +272,10 @@ namespace SelraNor.ViewModel
             ImportProductCommand = new RelayCommand((o) => OnImportProduct(o), null);
             ExportProductCommand = new RelayCommand((o) => OnExportProduct(o), null);
             DeleteProductCommand = new RelayCommand((o) => OnDeleteProduct(o), null);
+            // Read once, as ServiceControl does on load; GetData copies them into every card.
+            CanEdit = StaticData.User != null && StaticData.User.HavePermission(PermissionName.SERVICE, PermissionAction.UPDATE);
+            CanImport = StaticData.User != null && StaticData.User.HavePermission(PermissionName.SERVICE, PermissionAction.IMPORT);
+            CanExport = StaticData.User != null && StaticData.User.HavePermission(PermissionName.SERVICE, PermissionAction.EXPORT);
 
             LoadCategories();
             GetUserlst();
@@ -358,18 +362,21 @@ namespace SelraNor.ViewModel
             {
                 using (var db = new DBContext())
                 {
-                    // This collection is cleared and filled from a worker thread, not through the
+                    // Categories is bound to the UI, so it is cleared and filled through the
                     // dispatcher as GetData does.
                     var cbData = db.Categories.ToList();
-                    Categories.Clear();
-                    // Id 0 is a placeholder entry for "all categories". It is always first and
-                    // becomes the default selection.
-                    Categories.Add(new Category { Id = 0, Name = "Tất cả" });
-                    foreach (var item in cbData)
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        Categories.Add(item);
-                    }
-                    CbSelectedItem = Categories.FirstOrDefault();
+                        Categories.Clear();
+                        // Id 0 is a placeholder entry for "all categories". It is always first and
+                        // becomes the default selection.
+                        Categories.Add(new Category { Id = 0, Name = "Tất cả" });
+                        foreach (var item in cbData)
+                        {
+                            Categories.Add(item);
+                        }
+                        CbSelectedItem = Categories.FirstOrDefault();
+                    });
                 }
             });
         }

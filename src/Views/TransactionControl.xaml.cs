@@ -37,7 +37,7 @@ namespace SelraNor.Views
             txtCurrentPage.Text = page.ToString();
             txtTotalPage.Text = totalPage.ToString();
             // If the config read throws, the page size stays 25.
-            try { step = Data.Config.GetDecimal("UI", "TransactionPageSize"); } catch { }
+            try { step = Config.GetDecimal("UI", "TransactionPageSize"); } catch { }
 
             // The timer lives in a shared static slot, so each new instance replaces the
             // reference. It refreshes every 60 seconds, and Elapsed fires on a pool thread, hence

@@ -38,16 +38,17 @@ namespace SelraNor.Views.Accounts
 
         private async void btnOk_Click(object sender, RoutedEventArgs e)
         {
+            decimal price;
             if (string.IsNullOrEmpty(txtWithdrawValue.Text))
             {
-                MessageBoxCustom.Show("Hãy nhập số tiền cần nạp!");
+                MessageBoxCustom.Show("Hãy nhập số tiền cần rút!");
                 return;
             }
             else
             {
                 // The text box holds group separators such as "1,500,000", so parsing depends on
                 // the current culture accepting them.
-                if (!decimal.TryParse(txtWithdrawValue.Text, out decimal price))
+                if (!decimal.TryParse(txtWithdrawValue.Text, out price))
                 {
                     MessageBoxCustom.Show("Số tiền không hợp lệ!");
                     return;
