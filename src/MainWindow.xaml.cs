@@ -74,7 +74,10 @@ namespace SelraNor
             if (!user.HavePermission(PermissionName.VOUCHER, PermissionAction.READ))
                 tabControl.Items.Remove(tabItemVoucher);
             if (!user.HavePermission(PermissionName.SERVICE, PermissionAction.READ))
+            {
                 tabControl.Items.Remove(tabItemService);
+                tabControl.Items.Remove(tabItemSale);
+            }
             if (!user.HavePermission(PermissionName.APP_BLOCK, PermissionAction.READ))
                 tabControl.Items.Remove(tabItemAppBlock);
             if (!user.HavePermission(PermissionName.WEB_BLOCK, PermissionAction.READ))
