@@ -199,8 +199,9 @@ namespace SelraNor
                 Verb = "runas"            // pop-up UAC sẽ xuất hiện
             };
 
-            Application.Current.Shutdown();
+            // Started first: Shutdown closes this window, whose Closing handler ends the process.
             Process.Start(psi);
+            Application.Current.Shutdown();
         }
 
         private async void btnBackupData_Click(object sender, RoutedEventArgs e)

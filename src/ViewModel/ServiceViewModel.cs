@@ -279,18 +279,18 @@ namespace SelraNor.ViewModel
 
             LoadCategories();
             GetUserlst();
-            // The timer is stored in a shared static slot. Each new instance replaces the
-            // reference without stopping or unsubscribing the previous timer.
-            StaticTimer.ServiceControlMainTmr = new Timer();
-            StaticTimer.ServiceControlMainTmr.Interval = 2000;
-            StaticTimer.ServiceControlMainTmr.AutoReset = true;
+            // The timer has its own static slot, apart from ServiceControl's, so StopAll stops
+            // both. Each new instance replaces the reference without stopping the previous timer.
+            StaticTimer.ServiceControl1MainTmr = new Timer();
+            StaticTimer.ServiceControl1MainTmr.Interval = 2000;
+            StaticTimer.ServiceControl1MainTmr.AutoReset = true;
             // Elapsed fires on a thread-pool thread. The handler marshals to the UI dispatcher
             // before calling GetData, which itself starts a background task.
-            StaticTimer.ServiceControlMainTmr.Elapsed += (s, ev) => System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            StaticTimer.ServiceControl1MainTmr.Elapsed += (s, ev) => System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 GetData();
             });
-            StaticTimer.ServiceControlMainTmr.Start();
+            StaticTimer.ServiceControl1MainTmr.Start();
         }
         public void GetData(bool reloadAll = false)
         {
