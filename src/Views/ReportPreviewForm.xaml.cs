@@ -24,10 +24,11 @@ namespace SelraNor.Views
             docReader.Document = doc;
             _data = data;
             _reportTitle = title;
+            btnExportExcel.IsEnabled = data != null;
         }
         /// <summary>
         /// For reports without GeneralReportItem rows: only the document is shown, there is nothing
-        /// for the Excel export.
+        /// for the Excel export, so its button is disabled.
         /// </summary>
         public ReportPreviewForm(FlowDocument doc, string title) : this(doc, null, title) { }
         /// <summary>
