@@ -1,5 +1,6 @@
 using SelraNor.Classes;
 using SelraNor.Data;
+using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
@@ -16,6 +17,7 @@ namespace SelraNor.Views.Data
     /// </summary>
     public partial class ChoseFolderForm : Window
     {
+        private string folderPath;
         public ChoseFolderForm()
         {
             InitializeComponent();
@@ -31,6 +33,7 @@ namespace SelraNor.Views.Data
             DialogResult result = folderBrowserDialog.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK)
             {
+                folderPath = folderBrowserDialog.SelectedPath;
             }
         }
 
@@ -40,39 +43,30 @@ namespace SelraNor.Views.Data
         }
 
         /// <summary>
-        /// BackupDatabase catches its own exceptions and reports them, so the window closes after
-        /// both success and error messages.
+        /// BackupDatabase reports success or failure, so the window closes after either message.
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
+            if (string.IsNullOrEmpty(folderPath))
+            {
+                MessageBoxCustom.Show("Vui lòng chọn thư mục lưu trữ!");
+                return;
+            }
             BackupDatabase();
             Close();
         }
         /// <summary>
-        /// Each call opens its own DBContext, which is disposed when the using block ends.
+        /// Backs up into the chosen folder under the name PriodicBackupForm gives its files, e.g.
+        /// "Db_14h05_310124.bak"; DatabaseHelper.Backup logs why a backup failed.
         /// </summary>
         public void BackupDatabase()
         {
-            using (var dbContext = new DBContext())
-            {
-                string databaseName = Config.GetString("Database", "Database");
-
-                try
-                {
-                    // CommandTimeout is in seconds, so commands on this context may run up to five
-                    // minutes.
-                    dbContext.Database.CommandTimeout = 300;
-                    MessageBoxCustom.Show("Backup thành công!");
-                }
-                catch (SqlException ex)
-                {
-                    MessageBoxCustom.Show($"Lỗi SQL: {ex.Message}\nCode: {ex.Number}");
-                }
-                catch (Exception ex)
-                {
-                    MessageBoxCustom.Show($"Lỗi chung: {ex.Message}");
-                }
-            }
+            string databaseName = Config.GetString("Database", "Database");
+            string file = System.IO.Path.Combine(folderPath, $"{databaseName}_{DateTime.Now:HH'h'mm_ddMMyy}.bak");
+            if (DatabaseHelper.Backup(databaseName, file))
+                MessageBoxCustom.Show($"Sao lưu thành công!\n{file}");
+            else
+                MessageBoxCustom.Show("Sao lưu thất bại! Xem chi tiết trong thư mục Log.", MessageType.Error);
         }
     }
 }
