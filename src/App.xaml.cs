@@ -20,6 +20,7 @@ namespace SelraNor
             SocketService.InitServerSocket();
             PaymentService.Init();
             _ = new TaskSchedulerHelper().Execute();
+            DatabaseHelper.StartBackupTimer();
         }
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Timers;
 using SelraNor.Classes;
+using SelraNor.Data;
 using SelraNor.Enums;
 
 namespace SelraNor.Helpers
@@ -42,6 +45,44 @@ namespace SelraNor.Helpers
                 LogHelper.Exception($"DatabaseHelper.Backup: {ex.Message}");
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Makes StaticTimer.BackupTmr, which checks once a minute whether the schedule saved by
+        /// PriodicBackupForm is due. The timer is stopped while a backup runs, so a slow backup
+        /// never overlaps the next check.
+        /// </summary>
+        public static void StartBackupTimer()
+        {
+            StaticTimer.BackupTmr = new Timer(60 * 1000);
+            StaticTimer.BackupTmr.Elapsed += (sender, e) =>
+            {
+                StaticTimer.BackupTmr.Stop();
+                try
+                {
+                    RunDueBackup(DateTime2.Now);
+                }
+                finally
+                {
+                    StaticTimer.BackupTmr.Start();
+                }
+            };
+            StaticTimer.BackupTmr.Start();
+        }
+
+        /// <summary>
+        /// When NextBackupTime is set and has come, backs up to FolderAddress under the name
+        /// PriodicBackupForm gives its files, then saves the next run time. The next time is saved
+        /// even when the backup fails, so a failing backup is not retried every minute.
+        /// </summary>
+        public static void RunDueBackup(DateTime now)
+        {
+            var config = ConfigHelper.Load();
+            if (config.NextBackupTime == DateTime.MinValue || config.NextBackupTime > now) return;
+            var dbName = Config.GetString("Database", "Database");
+            Backup(dbName, Path.Combine(config.FolderAddress, $"{dbName}_{now:HH'h'mm_ddMMyy}.bak"));
+            config.NextBackupTime = CalculateNextRunTime(config, now);
+            ConfigHelper.Save(config);
         }
 
         public static DateTime CalculateNextRunTime(AppConfig config)

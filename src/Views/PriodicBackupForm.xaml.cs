@@ -77,7 +77,7 @@ namespace SelraNor.Views
                 FolderAdd = config.FolderAddress;
                 txtBackupAdd.Text = FolderAdd;
             }
-            chkEnable.IsChecked = true;
+            chkEnable.IsChecked = false;
             Enable = false;
             if(config.MethodBackup != BackupMethod.None)
             {
@@ -109,10 +109,9 @@ namespace SelraNor.Views
         }
 
         /// <summary>
-        /// Copies the checkbox state into Enable. The handler is wired to IsEnabledChanged, so it
-        /// runs when the control's enabled state changes, not on every check or uncheck.
+        /// Copies the checkbox state into Enable on every check and uncheck.
         /// </summary>
-        private void chkEnable_IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void chkEnable_Checked(object sender, RoutedEventArgs e)
         {
             if (chkEnable.IsChecked == true)
             {
@@ -223,11 +222,18 @@ namespace SelraNor.Views
             }
             else
             {
-                // DateTime.MinValue is the value written when periodic backup is switched off.
+                // DateTime.MinValue is the value written when periodic backup is switched off;
+                // None makes Window_Loaded show it off next time.
                 config.NextBackupTime = DateTime.MinValue;
+                config.MethodBackup = BackupMethod.None;
             }
             ConfigHelper.Save(config);
             MessageBoxCustom.Show($"Lưu thành công! Lần chạy tới: {config.NextBackupTime}");
+            Close();
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
             Close();
         }
         // INotifyPropertyChanged

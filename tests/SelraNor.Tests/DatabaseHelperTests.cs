@@ -36,5 +36,11 @@ namespace SelraNor.Tests
             Assert.Equal(new DateTime(2026, 12, 21, 9, 0, 0), DatabaseHelper.CalculateNextRunTime(Schedule(BackupMethod.Weekly, 9, 0, DayOfWeek.Monday), Now));
             Assert.Equal(new DateTime(2026, 12, 23, 9, 0, 0), DatabaseHelper.CalculateNextRunTime(Schedule(BackupMethod.Weekly, 9, 0, DayOfWeek.Wednesday), Now));
         }
+
+        [Fact]
+        public void NoMethodLeavesTheScheduleOff()
+        {
+            Assert.Equal(DateTime.MinValue, DatabaseHelper.CalculateNextRunTime(Schedule(BackupMethod.None, 9, 0, interval: 45), Now));
+        }
     }
 }
