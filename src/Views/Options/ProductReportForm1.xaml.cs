@@ -90,6 +90,12 @@ public partial class ProductReportForm1 : Window
         TimeSpan toShiftTime = this.tpToShiftRevenue.SelectedTime?.TimeOfDay ?? new TimeSpan(23, 59, 59);
         DateTime toDate = toShiftDate.Date + toShiftTime;
 
+        // "Doanh thu theo ngày" covers whole days from the day pickers, as in ReportForm1.
+        if (rdoDayRevenue.IsChecked == true)
+        {
+            fromDate = (dtpFromDayRevenue.SelectedDate ?? DateTime2.Now).Date;
+            toDate = (dtpToDayRevenue.SelectedDate ?? DateTime2.Now).Date + new TimeSpan(23, 59, 59);
+        }
 
         string employeeName = "Tất cả";
         // [LOGIC MỚI] Lấy ID NHÂN VIÊN

@@ -526,7 +526,7 @@ namespace SelraNor.Views.Options
                 Labels.Clear();
                 for (DateTime time = DateTime2.StartOfHour(startTime); time < endTime; time = time.AddHours(1))
                 {
-                    DateTime tempEndTime = DateTime2.EndOfHour(time.AddHours(1));
+                    DateTime tempEndTime = DateTime2.EndOfHour(time);
                     Labels.Add(string.Format("{0:HH:mm}", time));
                     ParseData(time, tempEndTime, transList, storageTransList, voucherList, out decimal totalReceipt, out decimal totalPayment, out decimal totalRevenue);
                     tempTotalReceipt += totalReceipt;
