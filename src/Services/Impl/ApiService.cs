@@ -18,7 +18,8 @@ namespace SelraNor.Services.Impl
         public HttpClient ApiClient;
 
         public ApiService()
-        {        
+        {
+            InitializeClient();
         }
 
         /// <summary>
