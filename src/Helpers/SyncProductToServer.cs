@@ -218,7 +218,7 @@ namespace SelraNor.Helpers
                                                                select x.global_id.Value;
 
                                         IQueryable<Product> products = from x in db.Products
-                                                        where x.DeletedAt != null && x.GlobalId != null
+                                                        where x.DeletedAt == null && x.GlobalId != null
                                                         select x;
 
                                         foreach (Product product in products)
@@ -514,6 +514,8 @@ namespace SelraNor.Helpers
                                     bool response = await api.FetchProductResult(success, failed);
                                     if (response)
                                     {
+                                        await db.SaveChangesAsync();
+                                        transaction.Commit();
                                         LogHelper.API_WriteLine($"GetProducts: Data has been sent, operation finished.");
                                     }
                                     else
@@ -522,8 +524,6 @@ namespace SelraNor.Helpers
                                         transaction.Rollback();
                                     }
                                 }
-                                await db.SaveChangesAsync();
-                                transaction.Commit();
                                 LogHelper.API_WriteLine($"GetProducts: Finish processing products.");
                             }
                             catch
