@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using System.Windows;
 using SelraNor.Classes;
@@ -64,7 +65,7 @@ namespace SelraNor.Helpers
         {
             using (var dbContext = new DBContext())
             {
-                var pc = dbContext.PersonalComputers.Where(x => x.Name == message.Name).FirstOrDefault();
+                var pc = dbContext.PersonalComputers.Include(x => x.PersonalComputerType).Where(x => x.Name == message.Name).FirstOrDefault();
 
                 if (pc == null)
                 {
@@ -134,14 +135,14 @@ namespace SelraNor.Helpers
                 }
                 else
                 {
-                    StaticData.ClientList.Add(new ClientModel() { Pc = pc });
+                    StaticData.ClientList.Add(new ClientModel() { Pc = pc, Status = ClientStatus.AVAILABLE });
                 }
 
                 var products = dbContext.Products.Where(x => x.DeletedAt == null).ToList(); // Lấy danh sách sản phẩm
 
                 var categories = dbContext.Categories.Where(x => x.DeletedAt == null).ToList(); // Lấy danh sách loại sản phẩm
 
-                products.Join(categories, prod => prod.CategoryId, cate => cate.Id, (prod, cate) => prod).ToList(); // Join hai bảng trên với nhau
+                products = products.Join(categories, prod => prod.CategoryId, cate => cate.Id, (prod, cate) => prod).ToList(); // Join hai bảng trên với nhau
 
                 products.ForEach(x => x.Stock = x.GetStock);
 
@@ -707,7 +708,7 @@ namespace SelraNor.Helpers
 
                 var categories = dbContext.Categories.Where(x => x.DeletedAt == null).ToList(); // Lấy danh sách loại sản phẩm
 
-                products.Join(categories, prod => prod.CategoryId, cate => cate.Id, (prod, cate) => prod).ToList(); // Join hai bảng trên với nhau
+                products = products.Join(categories, prod => prod.CategoryId, cate => cate.Id, (prod, cate) => prod).ToList(); // Join hai bảng trên với nhau
 
                 products.ForEach(x => x.Stock = x.GetStock);
 
