@@ -122,7 +122,7 @@ namespace SelraNor.Views.Accounts
             DataContext = this.user;
         }
 
-        private async void btnWithdrawal_Click(object sender, RoutedEventArgs e)
+        private async void btnBonus_Click(object sender, RoutedEventArgs e)
         {
             if (StaticData.User == null || !StaticData.User.HavePermission(PermissionName.ACCOUNT, PermissionAction.BONUS))
             {
@@ -130,10 +130,25 @@ namespace SelraNor.Views.Accounts
                 return;
             }
 
-
-            // The Bonus and Withdraw buttons share this handler, so both open the bonus dialog and
-            // both check the bonus permission.
             new AccountBonusForm(userId).ShowDialog();
+
+            db = new DBContext();
+            var user = db.Users.FirstOrDefault(x => x.Id == userId);
+
+            DataContext = null;
+            this.user = user;
+            DataContext = this.user;
+        }
+
+        private async void btnWithdrawal_Click(object sender, RoutedEventArgs e)
+        {
+            if (StaticData.User == null || !StaticData.User.HavePermission(PermissionName.ACCOUNT, PermissionAction.WITHDRAW))
+            {
+                await MessageDialog.ShowAsync("Bạn không có quyền truy cập!");
+                return;
+            }
+
+            new AccountWithdrawForm(userId).ShowDialog();
 
             db = new DBContext();
             var user = db.Users.FirstOrDefault(x => x.Id == userId);
