@@ -225,7 +225,7 @@ namespace SelraNor.Helpers
                             UserId = StaticData.User.Id,
                             CustomerId = order.CustomerId,
                             Value = 0,
-                            PromotionValue = order.PromotionValue,
+                            PromotionValue = order.Price,
                             OrderId = orderId,
                             CreateAt = now,
                             UpdateAt = now,
