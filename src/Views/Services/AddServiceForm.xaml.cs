@@ -110,8 +110,8 @@ namespace SelraNor.Views.Services
             // The product must be saved first so the database assigns its Id, which names the
             // image file "{Id}.jpg".
             await db.SaveChangesAsync();
-            // Only the productimages folder under the app base directory is created here, if it
-            // does not exist.
+            // The chosen picture is copied to productimages/{Id}.jpg under the app base directory,
+            // creating the folder if it does not exist.
             if (imgProduct.Uri != null)
             {
                 var oldFile = imgProduct.Uri.LocalPath;
@@ -122,6 +122,7 @@ namespace SelraNor.Views.Services
                 {
                     Directory.CreateDirectory(csPath);
                 }
+                File.Copy(oldFile, des, true);
             }
             // Runs after the save, so the refresh sees the new row.
             Helpers.UpdateDataHelper.UpdateProducts();

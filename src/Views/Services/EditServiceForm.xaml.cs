@@ -108,14 +108,16 @@ namespace SelraNor.Views.Services
             chkDisplay.IsChecked = product.DisplayOnCustomerComputer;
 
             // A combined product takes its stock from its components, so its own import and export
-            // are turned off here.
+            // are turned off here, on top of what PermissionCheck allowed.
             hasIngredient = product.HasIngredient();
             chkCombine.IsChecked = hasIngredient;
-            btnImport.IsEnabled = !hasIngredient;
-            btnExport.IsEnabled = !hasIngredient;
+            btnImport.IsEnabled &= !hasIngredient;
+            btnExport.IsEnabled &= !hasIngredient;
 
             if (File.Exists(product.ImagePath))
                 ImagePath = product.ImagePath;
+            // Shows the stored picture, so saving without picking another keeps it.
+            SetImageSelectorUri(imgProduct, ImagePath);
 
 
         }

@@ -131,13 +131,14 @@ namespace SelraNor.Views.Services
                     if (newSelectionStart > formattedText.Length) newSelectionStart = formattedText.Length;
 
                     txtQuantity.SelectionStart = newSelectionStart;
+                }
 
-                    // Tính giá vốn nếu có giá xuất
-                    if (txtExportPrice != null && txtQuantity != null && txtTotal != null && decimal.TryParse(txtExportPrice.Text, out decimal exportPrice))
-                    {
-                        var total = value * exportPrice;
-                        txtTotal.Text = $"{total:N0}";
-                    }
+                // Tính giá vốn nếu có giá xuất. This runs on every valid edit, not only when the
+                // text was regrouped, so the total never lags behind the boxes.
+                if (txtExportPrice != null && txtQuantity != null && txtTotal != null && decimal.TryParse(txtExportPrice.Text, out decimal exportPrice))
+                {
+                    var total = value * exportPrice;
+                    txtTotal.Text = $"{total:N0}";
                 }
             }
         }
@@ -171,14 +172,14 @@ namespace SelraNor.Views.Services
                     if (newSelectionStart > formattedText.Length) newSelectionStart = formattedText.Length;
 
                     txtExportPrice.SelectionStart = newSelectionStart;
+                }
 
-                    // Tính giá vốn nếu có số lượng
-                    if (txtExportPrice != null && txtQuantity != null && txtTotal != null && decimal.TryParse(txtQuantity.Text, out decimal quantity))
-                    {
-                        // Total is quantity times export price, e.g. 3 x 12,000 = 36,000.
-                        var total = quantity * value;
-                        txtTotal.Text = $"{total:N0}";
-                    }
+                // Tính giá vốn nếu có số lượng
+                if (txtExportPrice != null && txtQuantity != null && txtTotal != null && decimal.TryParse(txtQuantity.Text, out decimal quantity))
+                {
+                    // Total is quantity times export price, e.g. 3 x 12,000 = 36,000.
+                    var total = quantity * value;
+                    txtTotal.Text = $"{total:N0}";
                 }
             }
         }

@@ -124,6 +124,10 @@ namespace SelraNor.Views.Services
 
                     txtImportPrice.SelectionStart = newSelectionStart;
                 }
+
+                // The total follows the price as well, once a quantity is typed.
+                if (txtQuantity != null && txtTotal != null && decimal.TryParse(txtQuantity.Text, out decimal quantity))
+                    txtTotal.Text = $"{quantity * value:N0}";
             }
         }
 
@@ -156,13 +160,14 @@ namespace SelraNor.Views.Services
                     if (newSelectionStart > formattedText.Length) newSelectionStart = formattedText.Length;
 
                     txtQuantity.SelectionStart = newSelectionStart;
+                }
 
-                    // Tính giá vốn nếu có giá nhập
-                    if (txtImportPrice != null && txtQuantity != null && txtTotal != null && decimal.TryParse(txtImportPrice.Text, out decimal importPrice))
-                    {
-                        var total = value * importPrice;
-                        txtTotal.Text = $"{total:N0}";
-                    }
+                // Tính giá vốn nếu có giá nhập. This runs on every valid edit, not only when the
+                // text was regrouped, so the total never lags behind the boxes.
+                if (txtImportPrice != null && txtQuantity != null && txtTotal != null && decimal.TryParse(txtImportPrice.Text, out decimal importPrice))
+                {
+                    var total = value * importPrice;
+                    txtTotal.Text = $"{total:N0}";
                 }
             }
         }
