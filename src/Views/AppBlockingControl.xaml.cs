@@ -183,7 +183,8 @@ namespace SelraNor.Views
                 }
                 // SaveChanges runs once for the whole batch, and only when at least one new row
                 // was added.
-                if (countSucces > 0) { db.SaveChanges(); UpdateData(); MessageBoxCustom.Show("Cập nhật dữ liệu thành công!"); } else { MessageBoxCustom.Show("Không có dữ liệu mới."); }
+                // The new rows are pushed to the client PCs, as after add, edit and delete.
+                if (countSucces > 0) { db.SaveChanges(); Helpers.UpdateDataHelper.UpdateBlocking(); UpdateData(); MessageBoxCustom.Show("Cập nhật dữ liệu thành công!"); } else { MessageBoxCustom.Show("Không có dữ liệu mới."); }
             }
             else
             {

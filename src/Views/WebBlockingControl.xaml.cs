@@ -116,9 +116,11 @@ namespace SelraNor.Views
                 var serverMsg = new Models.SocketModel.SocketServerMessage()
                 {
                     Type = Models.SocketModel.SocketServerMessageType.RemoveWebBlocking,
-                    Name = app.Link
+                    Name = app?.Link
                 };
-                SocketService.SendToAll(serverMsg);
+                // A row already gone had no link to unblock.
+                if (app != null)
+                    SocketService.SendToAll(serverMsg);
                 await MessageDialog.ShowAsync("Đã xoá thành công!");
             }
             else
@@ -195,6 +197,8 @@ namespace SelraNor.Views
                 if (countSuccess > 0)
                 {
                     db.SaveChanges();
+                    // The new rows are pushed to the client PCs, as after add, edit and delete.
+                    UpdateDataHelper.UpdateBlocking();
                     UpdateData();
                     MessageBoxCustom.Show("Cập nhật dữ liệu thành công!");
                 }
@@ -262,9 +266,11 @@ namespace SelraNor.Views
                 var serverMsg = new Models.SocketModel.SocketServerMessage()
                 {
                     Type = Models.SocketModel.SocketServerMessageType.RemoveWebBlocking,
-                    Name = app.Link
+                    Name = app?.Link
                 };
-                SocketService.SendToAll(serverMsg);
+                // A row already gone had no link to unblock.
+                if (app != null)
+                    SocketService.SendToAll(serverMsg);
                 await MessageDialog.ShowAsync("Đã xoá thành công!");
             }
             else

@@ -131,6 +131,8 @@ namespace SelraNor.Views.Options
                 // This SaveChanges has no try/catch, so a failure surfaces as an unhandled
                 // exception rather than a message.
                 dbSet.SaveChanges();
+                // Client PCs get the category list without the deleted one, as after add and edit.
+                Helpers.UpdateDataHelper.UpdateProducts();
             }
 
             GetData();

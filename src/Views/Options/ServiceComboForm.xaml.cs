@@ -121,6 +121,8 @@ namespace SelraNor.Views.Options
                     // it.
                     combo.DeletedAt = Helpers.DateTime2.Now;
                     db.SaveChanges();
+                    // Client PCs drop the deleted combo, as they get the new list after add and edit.
+                    Helpers.UpdateDataHelper.UpdateCombos();
                     MessageBoxCustom.Show("Xoá thành công!");
                 }
                 catch

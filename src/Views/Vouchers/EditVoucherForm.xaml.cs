@@ -95,6 +95,8 @@ namespace SelraNor.Views.Vouchers
                 voucher.Amount = amount;
                 voucher.Description = description;
                 voucher.UpdatedAt = DateTime2.Now;
+                // Marks the edit for SyncVoucherToServer, as add and delete do.
+                voucher.NeedSync = true;
 
                 await db.SaveChangesAsync();
                 LogHelper.WriteLine($"Voucher #{voucher.Id} has been updated at {DateTime2.Now}");
