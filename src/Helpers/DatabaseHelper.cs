@@ -71,18 +71,28 @@ namespace SelraNor.Helpers
         }
 
         /// <summary>
-        /// When NextBackupTime is set and has come, backs up to FolderAddress under the name
-        /// PriodicBackupForm gives its files, then saves the next run time. The next time is saved
+        /// When NextBackupTime is set and has come, backs up to FolderAddress, then saves the next run time. The next time is saved
         /// even when the backup fails, so a failing backup is not retried every minute.
         /// </summary>
         public static void RunDueBackup(DateTime now)
         {
             var config = ConfigHelper.Load();
             if (config.NextBackupTime == DateTime.MinValue || config.NextBackupTime > now) return;
-            var dbName = Config.GetString("Database", "Database");
-            Backup(dbName, Path.Combine(config.FolderAddress, $"{dbName}_{now:HH'h'mm_ddMMyy}.bak"));
+            BackupToFolder(config.FolderAddress, now);
             config.NextBackupTime = CalculateNextRunTime(config, now);
             ConfigHelper.Save(config);
+        }
+
+        /// <summary>
+        /// Backs up config.ini's database into folder, named after it and the given time, e.g.
+        /// "Db_14h05_310124.bak" at 14:05 on 31/01/24. Returns the file, or null when the backup
+        /// failed.
+        /// </summary>
+        public static string BackupToFolder(string folder, DateTime now)
+        {
+            var dbName = Config.GetString("Database", "Database");
+            var file = Path.Combine(folder, $"{dbName}_{now:HH'h'mm_ddMMyy}.bak");
+            return Backup(dbName, file) ? file : null;
         }
 
         public static DateTime CalculateNextRunTime(AppConfig config)

@@ -147,13 +147,8 @@ namespace SelraNor.Views
                 MessageBoxCustom.Show("Vui lòng chọn thư mục lưu trữ!");
                 return;
             }
-            var dbName = Config.GetString("Database", "Database");
-
-            var timestamp = DateTime.Now.ToString("HH'h'mm_ddMMyy");
-            var fileName = $"{dbName}_{timestamp}.bak";
-
-            var destinationFile = System.IO.Path.Combine(FolderAdd, fileName);
-            if (DatabaseHelper.Backup(dbName, destinationFile))
+            var destinationFile = DatabaseHelper.BackupToFolder(FolderAdd, DateTime.Now);
+            if (destinationFile != null)
                 MessageBoxCustom.Show($"Sao lưu thành công!\n{destinationFile}");
             else
                 MessageBoxCustom.Show("Sao lưu thất bại! Xem chi tiết trong thư mục Log.", MessageType.Error);

@@ -56,14 +56,12 @@ namespace SelraNor.Views.Data
             Close();
         }
         /// <summary>
-        /// Backs up into the chosen folder under the name PriodicBackupForm gives its files, e.g.
-        /// "Db_14h05_310124.bak"; DatabaseHelper.Backup logs why a backup failed.
+        /// Backs up into the chosen folder; DatabaseHelper.Backup logs why a backup failed.
         /// </summary>
         public void BackupDatabase()
         {
-            string databaseName = Config.GetString("Database", "Database");
-            string file = System.IO.Path.Combine(folderPath, $"{databaseName}_{DateTime.Now:HH'h'mm_ddMMyy}.bak");
-            if (DatabaseHelper.Backup(databaseName, file))
+            string file = DatabaseHelper.BackupToFolder(folderPath, DateTime.Now);
+            if (file != null)
                 MessageBoxCustom.Show($"Sao lưu thành công!\n{file}");
             else
                 MessageBoxCustom.Show("Sao lưu thất bại! Xem chi tiết trong thư mục Log.", MessageType.Error);
