@@ -20,7 +20,6 @@ namespace SelraNor
             SocketService.InitServerSocket();
             PaymentService.Init();
             _ = new TaskSchedulerHelper().Execute();
-            DatabaseHelper.StartBackupTimer();
         }
     }
 }

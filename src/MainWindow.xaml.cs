@@ -33,6 +33,8 @@ namespace SelraNor
         {
             PermissionCheck();
             LogHelper.ClearLog();
+            // Logout's StopAll stops the backup timer, so each login starts it anew.
+            DatabaseHelper.StartBackupTimer();
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -199,9 +201,8 @@ namespace SelraNor
                 Verb = "runas"            // pop-up UAC sẽ xuất hiện
             };
 
-            // Started first: Shutdown closes this window, whose Closing handler ends the process.
-            Process.Start(psi);
             Application.Current.Shutdown();
+            Process.Start(psi);
         }
 
         private async void btnBackupData_Click(object sender, RoutedEventArgs e)
@@ -253,8 +254,13 @@ namespace SelraNor
             form.ShowDialog();
         }
 
-        private void btnPermissions(object sender, RoutedEventArgs e)
+        private async void btnPermissions(object sender, RoutedEventArgs e)
         {
+            if (StaticData.User == null || StaticData.User.UserRoleId > UserRoleType.Admin)
+            {
+                await MessageDialog.ShowAsync("Bạn không có quyền truy cập!");
+                return;
+            }
             var form = new PermissionsForm();
             form.Owner = StaticData.MainWindow;
             form.DataContext = new PermissionsViewModel();
