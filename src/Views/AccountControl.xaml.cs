@@ -269,7 +269,7 @@ namespace SelraNor.Views
                 return;
             }
 
-            bool? result = MessageBoxCustom.Show("Xác nhận xoá?");
+            bool? result = MessageBoxCustom.Show("Xác nhận xoá?", MessageType.Confirmation, MessageDialogButtonType.YesNo);
             if (result != null && (bool)result)
             {
                 TempModel selectedUser = this.dataGrid.SelectedItem as TempModel;
@@ -465,7 +465,7 @@ namespace SelraNor.Views
                 return;
             }
 
-            bool? result = MessageBoxCustom.Show("Xác nhận xoá?");
+            bool? result = MessageBoxCustom.Show("Xác nhận xoá?", MessageType.Confirmation, MessageDialogButtonType.YesNo);
             if (result != null && (bool)result)
             {
                 TempModel selectedUser = this.dataGrid.SelectedItem as TempModel;
