@@ -93,49 +93,47 @@ namespace SelraNor.Helpers
                 dbContext.SaveChanges();
 
                 var client = StaticData.ClientList.Where(x => x.Pc.MacAddress == message.MacAddress).FirstOrDefault();
-                if (client != null)
+                if (client == null)
                 {
-                    client.Pc.IpAddress = message.IpAddress;
-                    client.Pc.Name = message.Name;
+                    client = new ClientModel() { Pc = pc, Status = ClientStatus.AVAILABLE };
+                    StaticData.ClientList.Add(client);
+                }
+                client.Pc.IpAddress = message.IpAddress;
+                client.Pc.Name = message.Name;
 
-                    if (String.IsNullOrEmpty(message.Username))
+                if (String.IsNullOrEmpty(message.Username))
+                {
+                    client.Status = ClientStatus.AVAILABLE;
+                    if (client.ChatForm != null && client.ChatForm.isOpen)
+                        Application.Current.Dispatcher.Invoke(() => client.ChatForm.Close());
+                    client.ChatForm = null;
+                }
+                else
+                {
+                    var user = dbContext.Users.FirstOrDefault(x => x.UserName == message.Username);
+                    var login = user != null
+                        ? dbContext.Logins.FirstOrDefault(x => x.PcMacAddress == client.Pc.MacAddress)
+                        : null;
+                    if (user != null && login != null && login.UserId == user.Id)
+                    {
+                        client.User = user;
+                        client.Status = login.Status;
+                        client.StartTime = login.StartedAt;
+                        Application.Current.Dispatcher.Invoke(() => {client.ChatForm = new ChatForm(client);});
+                    }
+                    else
                     {
                         client.Status = ClientStatus.AVAILABLE;
                         if (client.ChatForm != null && client.ChatForm.isOpen)
                             Application.Current.Dispatcher.Invoke(() => client.ChatForm.Close());
                         client.ChatForm = null;
-                    }
-                    else
-                    {
-                        var user = dbContext.Users.FirstOrDefault(x => x.UserName == message.Username);
-                        var login = user != null
-                            ? dbContext.Logins.FirstOrDefault(x => x.PcMacAddress == client.Pc.MacAddress)
-                            : null;
-                        if (user != null && login != null && login.UserId == user.Id)
-                        {
-                            client.User = user;
-                            client.Status = login.Status;
-                            client.StartTime = login.StartedAt;
-                            Application.Current.Dispatcher.Invoke(() => {client.ChatForm = new ChatForm(client);});
-                        }
-                        else
-                        {
-                            client.Status = ClientStatus.AVAILABLE;
-                            if (client.ChatForm != null && client.ChatForm.isOpen)
-                                Application.Current.Dispatcher.Invoke(() => client.ChatForm.Close());
-                            client.ChatForm = null;
 
-                            var logoutMessage = new SocketServerMessage()
-                            {
-                                Type = SocketServerMessageType.Logout
-                            };
-                            SocketService.SendTo(message.IpAddress, logoutMessage);
-                        }
+                        var logoutMessage = new SocketServerMessage()
+                        {
+                            Type = SocketServerMessageType.Logout
+                        };
+                        SocketService.SendTo(message.IpAddress, logoutMessage);
                     }
-                }
-                else
-                {
-                    StaticData.ClientList.Add(new ClientModel() { Pc = pc, Status = ClientStatus.AVAILABLE });
                 }
 
                 var products = dbContext.Products.Where(x => x.DeletedAt == null).ToList(); // Lấy danh sách sản phẩm
