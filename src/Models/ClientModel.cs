@@ -51,9 +51,9 @@ namespace SelraNor.Models
                 {
                     decimal pricePerHour = Pc.PersonalComputerType.Price;
                     decimal btd = User.AccountBalance + User.PromotionBalance;
-                    // Example: balance 50,000 at 10,000 per hour gives 5 hours. A zero price
-                    // throws DivideByZeroException.
-                    decimal timeRemainingHours = (btd / pricePerHour);
+                    // Example: balance 50,000 at 10,000 per hour gives 5 hours. A price of 0 or
+                    // less is free, as the charging treats it, and takes the cap below.
+                    decimal timeRemainingHours = pricePerHour > 0 ? btd / pricePerHour : 1000;
 
                     // Caps very large balances at 59,999 minutes so the value stays displayable
                     // and within TimeSpan range.
