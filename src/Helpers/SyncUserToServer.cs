@@ -71,8 +71,6 @@ namespace SelraNor.Helpers
                         {
                             foreach (var user in users)
                             {
-                                db = new DBContext();
-                                
                                 // Remote users are matched to local ones by username.
                                 var userDb = db.Users.FirstOrDefault(x => x.UserName == user.Username);
                                 if (userDb != null)
