@@ -119,12 +119,23 @@ namespace SelraNor.Helpers
                                             transaction.NeedSync = false;
                                             // Clearing a transaction also clears its parent order,
                                             // so an order is marked synced once any one of its
-                                            // transactions is confirmed; orders are not cleared
-                                            // from any separate order result here.
+                                            // transactions is confirmed.
                                             var order = db.Orders.FirstOrDefault(x => x.Id == transaction.OrderId);
                                             if (order != null)
                                                 order.NeedSync = false;
                                             LogHelper.API_WriteLine($"PutTransactions: Transaction synced with server, id: '{transaction.Id}'.");
+                                        }
+                                    }
+
+                                    // Orders the server confirms are cleared too; a cancelled
+                                    // order has no transaction to clear it.
+                                    foreach (var item in response.data.orders?.success_items ?? new List<ApiSyncItemModel>())
+                                    {
+                                        var order = db.Orders.FirstOrDefault(x => x.Id == item.Id);
+                                        if (order != null)
+                                        {
+                                            order.NeedSync = false;
+                                            LogHelper.API_WriteLine($"PutTransactions: Order synced with server, id: '{order.Id}'.");
                                         }
                                     }
 
