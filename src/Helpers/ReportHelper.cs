@@ -218,9 +218,9 @@ namespace SelraNor.Helpers
 
         /// <summary>
         /// Service revenue of the finished product and combo orders in the range, grouped by
-        /// category. Product lines come from the product orders' details; a combo order has no
-        /// details and no category, so it adds one line at the order price under "Combo", which
-        /// only shows when every category is reported.
+        /// category. Product lines come from the orders' details, a combo's bundled product among
+        /// them at price 0; a combo order has no category, so it also adds one line at the order
+        /// price under "Combo", which only shows when every category is reported.
         /// </summary>
         public void PrintShiftRevenueReport(string title, DateTime fromDate, DateTime toDate, int employeeId, string employeeName, int categoryId, string categoryName)
         {
