@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using SelraNor.Data;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using SelraNor.Models.ApiCloudModels.Request;
@@ -16,7 +15,7 @@ namespace SelraNor.Tests
 {
     /// <summary>
     /// An HTTP listener on a free local port that answers every request with one status and body,
-    /// and keeps the last request. Its address goes into config.ini as [API] Url.
+    /// and keeps the last request. Its address goes into config.ini as [API] Url and [Cloud] Url.
     /// </summary>
     sealed class StubServer : IDisposable
     {
@@ -32,7 +31,7 @@ namespace SelraNor.Tests
             probe.Stop();
             listener.Prefixes.Add($"http://localhost:{port}/");
             listener.Start();
-            TestConfig.Write($"[Environment]\nDebug=false\n[API]\nUrl=http://localhost:{port}/api/\nToken=agency-token\n");
+            TestConfig.Write($"[Environment]\nDebug=false\n[API]\nUrl=http://localhost:{port}/api/\nToken=agency-token\n[Cloud]\nUrl=http://localhost:{port}/api/\n");
             Task.Run(async () =>
             {
                 while (listener.IsListening)
@@ -102,13 +101,8 @@ namespace SelraNor.Tests
 
     public class CloudApiServiceTests
     {
-        /// <summary>The cloud service with its client pointed at the stub named in config.ini.</summary>
-        static CloudApiService Cloud()
-        {
-            var cloud = new CloudApiService();
-            cloud.ApiClient.BaseAddress = new Uri(Config.GetString("API", "Url"));
-            return cloud;
-        }
+        /// <summary>The cloud service, pointed by config.ini [Cloud] Url at the stub.</summary>
+        static CloudApiService Cloud() => new CloudApiService();
 
         [Fact]
         public async Task RegisterThrowsTheMessageTheFormShowsOnARefusal()

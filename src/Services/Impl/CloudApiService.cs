@@ -1,3 +1,4 @@
+using SelraNor.Data;
 using SelraNor.Helpers;
 using SelraNor.Models.ApiCloudModels.Request;
 using SelraNor.Models.ApiCloudModels.Response;
@@ -12,8 +13,8 @@ using System.Threading.Tasks;
 namespace SelraNor.Services.Impl
 {
     /// <summary>
-    /// Wraps one shared HttpClient whose base address points at the billing cloud; relative paths
-    /// like "register" resolve against it.
+    /// Wraps one shared HttpClient whose base address points at the billing cloud (config.ini
+    /// [Cloud] Url); relative paths like "register" resolve against it.
     /// </summary>
     public class CloudApiService : ICloudApiservice
     {
@@ -24,9 +25,9 @@ namespace SelraNor.Services.Impl
         }
         private void InitializeClient()
         {
-            // The trailing slash matters: without it, relative paths would replace the last
-            // segment "api" instead of appending to it.
-            string apiEndpoint = "https://billing-cloud.example/billing_API/public/api/";
+            // The trailing slash of config.ini [Cloud] Url matters: without it, relative paths
+            // would replace the last segment "api" instead of appending to it.
+            string apiEndpoint = Config.GetString("Cloud", "Url");
             ApiClient = new HttpClient();
             ApiClient.BaseAddress = new Uri(apiEndpoint);
         }
