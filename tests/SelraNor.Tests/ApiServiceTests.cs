@@ -127,6 +127,21 @@ namespace SelraNor.Tests
             }
         }
 
+        // The province and ward lookups go through the same client, to a fixed outside address;
+        // the block list request shows what that client sends after a registration.
+        [Fact]
+        public async Task TheBearerTokenStaysOffTheInstancesLaterRequests()
+        {
+            using (var server = new StubServer(201, "{}"))
+            {
+                var cloud = Cloud();
+                await cloud.CreateCyberAsync(new ApiCyberRequestModel(), "tok");
+                await cloud.GetAppBlocksAsync();
+
+                Assert.Null(server.Headers["Authorization"]);
+            }
+        }
+
         [Fact]
         public async Task AppBlocksAreEmptyWhenTheCloudAnswersSuccessFalse()
         {

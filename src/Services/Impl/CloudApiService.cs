@@ -73,20 +73,19 @@ namespace SelraNor.Services.Impl
             }
         }
         /// <summary>
-        /// Sets the bearer token on the shared client's default headers, so later requests on this
-        /// instance also carry it.
+        /// Sends the bearer token on this request only, so later requests on this instance (the
+        /// block lists, the province service) do not carry it.
         /// </summary>
         public async Task<ApiCyberResponseModel> CreateCyberAsync(ApiCyberRequestModel cyberRequest, string bearer)
         {
             string jsonRequest = Newtonsoft.Json.JsonConvert.SerializeObject(cyberRequest);
             var httpContent = new StringContent(jsonRequest, Encoding.UTF8, "application/json");
-            // Only the Accept list is cleared; the Authorization header is overwritten on each
-            // call.
             ApiClient.DefaultRequestHeaders.Accept.Clear();
-            ApiClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", bearer);
+            var request = new HttpRequestMessage(HttpMethod.Post, "cybers") { Content = httpContent };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearer);
             try
             {
-                var response = await ApiClient.PostAsync("cybers", httpContent);
+                var response = await ApiClient.SendAsync(request);
                 string jsonResponse = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
