@@ -22,27 +22,41 @@ namespace SelraNor.Helpers
 
             Task.Run(() =>
             {
-                // A second call while a writer runs returns at once. The running writer keeps
-                // dequeuing until the queue is empty, so messages added meanwhile land in the same
-                // file.
-                if (logWriting) return;
-                logWriting = true;
-
-                string path = Path.Combine(Environment.CurrentDirectory, "Log");
-                // The date is taken when the writer starts, so a batch drained across midnight
-                // goes into the earlier day's file.
-                string filename = $"log_{DateTime2.Now:yyyy-MM-dd}.txt";
-                string filePath = Path.Combine(path, filename);
-                if (!Directory.Exists(path)) Directory.CreateDirectory(path);
-                // Append mode keeps earlier lines written on the same day.
-                var sw = new StreamWriter(filePath, true);
-                while (logQueue.Count > 0)
+                // Callers enqueue under the same lock, so one writer at a time drains the queue and
+                // a message added meanwhile waits and is written by its own call. A failed write
+                // keeps its messages queued for the next call.
+                lock (logQueue)
                 {
-                    sw.WriteLine(logQueue.Dequeue());
+                    if (logWriting) return;
+                    logWriting = true;
+                    try
+                    {
+                        string path = Path.Combine(Environment.CurrentDirectory, "Log");
+                        // The date is taken when the writer starts, so a batch drained across
+                        // midnight goes into the earlier day's file.
+                        string filename = $"log_{DateTime2.Now:yyyy-MM-dd}.txt";
+                        string filePath = Path.Combine(path, filename);
+                        if (!Directory.Exists(path)) Directory.CreateDirectory(path);
+                        // Append mode keeps earlier lines written on the same day.
+                        var sw = new StreamWriter(filePath, true);
+                        try
+                        {
+                            while (logQueue.Count > 0)
+                            {
+                                sw.WriteLine(logQueue.Dequeue());
+                            }
+                        }
+                        finally
+                        {
+                            sw.Close();
+                            sw.Dispose();
+                        }
+                    }
+                    finally
+                    {
+                        logWriting = false;
+                    }
                 }
-                sw.Close();
-                sw.Dispose();
-                logWriting = false;
             });
         }
         public static void WriteLine(string message)
@@ -51,19 +65,19 @@ namespace SelraNor.Helpers
             // The date is day/month/year and the time is 24-hour, followed by the level tag and
             // the message.
             var msg = $"[{DateTime2.Now:dd/MM/yyyy}] [{DateTime2.Now:HH:mm:ss}] [INFO] : {message}";
-            logQueue.Enqueue(msg);
+            lock (logQueue) logQueue.Enqueue(msg);
             WriteLog();
         }
         public static void Exception(string message)
         {
             var msg = $"[{DateTime2.Now:dd/MM/yyyy}] [{DateTime2.Now:HH:mm:ss}] [EXCEPTION] : {message}";
-            logQueue.Enqueue(msg);
+            lock (logQueue) logQueue.Enqueue(msg);
             WriteLog();
         }
         public static void Warning(string message)
         {
             var msg = $"[{DateTime2.Now:dd/MM/yyyy}] [{DateTime2.Now:HH:mm:ss}] [WARNING] : {message}";
-            logQueue.Enqueue(msg);
+            lock (logQueue) logQueue.Enqueue(msg);
             WriteLog();
         }
 
@@ -71,35 +85,50 @@ namespace SelraNor.Helpers
         {
             Task.Run(() =>
             {
-                if (apiWriting) return;
-                apiWriting = true;
-
-                string path = Path.Combine(Environment.CurrentDirectory, "Log", "API");
-                string filename = $"log_{DateTime2.Now:yyyy-MM-dd}.txt";
-                string filePath = Path.Combine(path, filename);
-                if (!Directory.Exists(path)) Directory.CreateDirectory(path);
-                var sw = new StreamWriter(filePath, true);
-                while (apiQueue.Count > 0)
+                // Same locking as WriteLog.
+                lock (apiQueue)
                 {
-                    sw.WriteLine(apiQueue.Dequeue());
+                    if (apiWriting) return;
+                    apiWriting = true;
+                    try
+                    {
+                        string path = Path.Combine(Environment.CurrentDirectory, "Log", "API");
+                        string filename = $"log_{DateTime2.Now:yyyy-MM-dd}.txt";
+                        string filePath = Path.Combine(path, filename);
+                        if (!Directory.Exists(path)) Directory.CreateDirectory(path);
+                        var sw = new StreamWriter(filePath, true);
+                        try
+                        {
+                            while (apiQueue.Count > 0)
+                            {
+                                sw.WriteLine(apiQueue.Dequeue());
+                            }
+                        }
+                        finally
+                        {
+                            sw.Close();
+                            sw.Dispose();
+                        }
+                    }
+                    finally
+                    {
+                        apiWriting = false;
+                    }
                 }
-                sw.Close();
-                sw.Dispose();
-                apiWriting = false;
             });
         }
 
         public static void API_WriteLine(string message)
         {
             var msg = $"[{DateTime2.Now:dd/MM/yyyy}] [{DateTime2.Now:HH:mm:ss}] [INFO] : {message}";
-            apiQueue.Enqueue(msg);
+            lock (apiQueue) apiQueue.Enqueue(msg);
             WriteApi();
         }
 
         public static void API_Exception(string message)
         {
             var msg = $"[{DateTime2.Now:dd/MM/yyyy}] [{DateTime2.Now:HH:mm:ss}] [EXCEPTION] : {message}";
-            apiQueue.Enqueue(msg);
+            lock (apiQueue) apiQueue.Enqueue(msg);
             WriteApi();
         }
 
