@@ -375,6 +375,13 @@ namespace SelraNor.Helpers
             {
                 var order = await db.Orders.FirstOrDefaultAsync(x => x.Id == orderId);
                 if (order == null) return false;
+                // As in Topup, an accepted order is refused so that the balance is not debited
+                // twice.
+                if (order.OrderStatus == (int)RequestState.FINISH)
+                {
+                    LogHelper.WriteLine($"Order '{orderId}' was already processed.");
+                    return false;
+                }
                 var user = await db.Users.FirstOrDefaultAsync(x => x.Id == order.CustomerId);
                 if (order == null || user == null) return false;
 
@@ -508,10 +515,12 @@ namespace SelraNor.Helpers
                             // context and call, so it is charged and its stock is reduced exactly
                             // once. If that step fails, acceptance is abandoned.
                             if (!await RequestHelper.BuyRequest(orderId, (int)RequestState.DOING)) return false;
-                            // The order is reloaded so that this context sees the Ready status
-                            // saved by the inner call. Without the reload the check below would
-                            // still see Pending.
+                            // The order and the customer are reloaded so that this context sees
+                            // the Ready status and the charged balance saved by the inner call.
+                            // Without the reload the check below would still see Pending, and the
+                            // station would be sent the balance from before the charge.
                             await db.Entry(order).ReloadAsync();
+                            await db.Entry(user).ReloadAsync();
                         }
                         // Orders that are already Accepted, or in any other state, pass through
                         // without a second transaction.
@@ -588,6 +597,13 @@ namespace SelraNor.Helpers
             {
                 var order = await db.Orders.FirstOrDefaultAsync(x => x.Id == orderId);
                 if (order == null) return false;
+                // As in Topup, an accepted order is refused so that the combo is not charged
+                // twice.
+                if (order.OrderStatus == (int)RequestState.FINISH)
+                {
+                    LogHelper.WriteLine($"Order '{orderId}' was already processed.");
+                    return false;
+                }
                 var user = await db.Users.FirstOrDefaultAsync(x => x.Id == order.CustomerId);
 
                 if (user == null) return false;
@@ -595,6 +611,8 @@ namespace SelraNor.Helpers
                 // A ComboProductId of -1 means the combo has no bundled product.
                 var product = order.ComboProductId != -1 ? await db.Products.FirstOrDefaultAsync(x => x.Id == order.ComboProductId) : null;
                 var combo = await db.Combos.FirstOrDefaultAsync(x => x.Id == order.ComboId);
+                // A combo that no longer exists is refused before the charge is saved.
+                if (combo == null) return false;
 
                 // The purchase is refused before any change if the balance would go below 0.
                 if (user.AccountBalance - order.Price < 0) return false;
@@ -736,13 +754,17 @@ namespace SelraNor.Helpers
                 // Accepted, can no longer be cancelled.
                 if (order.OrderStatus > (int)RequestState.DOING) return false;
 
-                // Only a Ready order has had its price and stock taken, so only a Ready order gets
-                // the price and stock back. A Pending order just changes status.
+                // Only a Ready order has had its stock taken, and its price only with payment
+                // method 0, so only a Ready order gets them back. A Pending order just changes
+                // status.
                 if (order.OrderStatus == (int)RequestState.DOING)
                 {
-                    user.AccountBalance += order.Price;
-                    user.UpdateAt = now;
-                    user.NeedSync = true;
+                    if (order.OrderPaymentMethodId == 0)
+                    {
+                        user.AccountBalance += order.Price;
+                        user.UpdateAt = now;
+                        user.NeedSync = true;
+                    }
 
                     var products = await db.OrderDetails.Where(x => x.OrderId == orderId).ToListAsync();
                     foreach (var prod in products)
