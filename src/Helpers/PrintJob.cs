@@ -72,6 +72,8 @@ namespace SelraNor.Helpers
                 PrintDocument = new PrintDocument();
                 if (DisplayPrintDialog() == DialogResult.OK)
                 {
+                    // Zero margins, as for a named printer, so the layout gets the paper's width.
+                    PrintDocument.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
                     PrintDocument.PrintPage += FormatPage80;
                     PrintDocument.Print();
                 }

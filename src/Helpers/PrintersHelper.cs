@@ -15,8 +15,9 @@ namespace SelraNor.Helpers
 
             string defaultPrinter = new System.Drawing.Printing.PrintDocument().PrinterSettings.PrinterName;
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
-            foreach (ManagementObject printer in searcher.Get())
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
+            using ManagementObjectCollection results = searcher.Get();
+            foreach (ManagementObject printer in results)
             {
                 string name = printer["Name"]?.ToString();
                 string port = printer["PortName"]?.ToString();
