@@ -119,9 +119,10 @@ namespace SelraNor.Helpers
                                             transaction.NeedSync = false;
                                             // Clearing a transaction also clears its parent order,
                                             // so an order is marked synced once any one of its
-                                            // transactions is confirmed.
+                                            // transactions is confirmed, unless the server rejected
+                                            // the order itself.
                                             var order = db.Orders.FirstOrDefault(x => x.Id == transaction.OrderId);
-                                            if (order != null)
+                                            if (order != null && !(response.data.orders?.fail_items ?? new List<ApiSyncItemModel>()).Any(x => x.Id == order.Id))
                                                 order.NeedSync = false;
                                             LogHelper.API_WriteLine($"PutTransactions: Transaction synced with server, id: '{transaction.Id}'.");
                                         }
