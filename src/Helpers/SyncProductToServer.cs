@@ -183,9 +183,13 @@ namespace SelraNor.Helpers
                             catch
                             {
                                 // The error is logged and not rethrown, so the later steps still
-                                // run against whatever was committed before.
+                                // run against whatever was committed before. The unsaved
+                                // categories are dropped from the context, so the later saves do
+                                // not try them again.
                                 LogHelper.API_Exception("GetProducts: Getting error while processing categories, rolling back.");
                                 transaction.Rollback();
+                                foreach (var entry in db.ChangeTracker.Entries<Category>().ToList())
+                                    entry.State = EntityState.Detached;
                             }
 
                         }
@@ -396,6 +400,10 @@ namespace SelraNor.Helpers
                             {
                                 LogHelper.API_Exception("GetProducts: Getting error while processing products, rolling back.");
                                 transaction.Rollback();
+                                // As for the categories: the rolled-back products leave the
+                                // context, so the change step neither saves nor reads them.
+                                foreach (var entry in db.ChangeTracker.Entries<Product>().ToList())
+                                    entry.State = EntityState.Detached;
                             }
                         }
                         // Remote product edits are applied in a third transaction, and the outcome

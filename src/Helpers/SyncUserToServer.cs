@@ -1,4 +1,5 @@
 using System;
+using System.Data.Entity;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -143,6 +144,10 @@ namespace SelraNor.Helpers
                                     }
                                     catch
                                     {
+                                        // A user whose save failed leaves the context, so the saves
+                                        // that follow do not fail on it too.
+                                        foreach (var entry in db.ChangeTracker.Entries<User>().Where(x => x.State == EntityState.Added).ToList())
+                                            entry.State = EntityState.Detached;
                                         LogHelper.API_Exception($"GetUser: Failed to add new user, username: '{user.Username}'.");
                                         user.error = "Xảy ra lỗi, không thể tạo user.";
                                         listItemFailed.Add(user);
