@@ -103,8 +103,9 @@ namespace SelraNor.Services
         public static void SendToAll(SocketServerMessage model)
         {
             string message = JsonConvert.SerializeObject(model);
-            // Sends to all connections run in parallel, with no order between clients.
-            Parallel.ForEach(StaticData.Server.Connections, con =>
+            // Sends to all connections run in parallel, with no order between clients, over a copy
+            // of the list, as in CheckConnection, since clients may come and go meanwhile.
+            Parallel.ForEach(StaticData.Server.Connections.ToList(), con =>
             {
                 con.Send(Encoding.UTF8.GetBytes(message));
             });
@@ -125,7 +126,8 @@ namespace SelraNor.Services
         public static async Task SendToAllAsync(SocketServerMessage model)
         {
             string message = JsonConvert.SerializeObject(model);
-            foreach (var con in StaticData.Server.Connections)
+            // A copy, as in CheckConnection: a client may leave between two sends.
+            foreach (var con in StaticData.Server.Connections.ToList())
             {
                 await con.SendAsync(Encoding.UTF8.GetBytes(message));
             }
