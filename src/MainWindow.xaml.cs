@@ -182,7 +182,8 @@ namespace SelraNor
 
         private async void btnRestoreData_Click(object sender, RoutedEventArgs e)
         {
-            if (StaticData.User == null || !StaticData.User.HavePermission(PermissionName.COMBO, PermissionAction.READ))
+            // A restore replaces the whole database, so it takes the global permission ("001").
+            if (StaticData.User == null || !StaticData.User.HavePermission(PermissionName.ALL, PermissionAction.ALL))
             {
                 await MessageDialog.ShowAsync("Bạn không có quyền truy cập!");
                 return;
