@@ -1,4 +1,5 @@
 using SelraNor.Classes;
+using SelraNor.Data;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
@@ -126,55 +127,68 @@ namespace SelraNor.Views.Data
         {
             loading.Visibility = Visibility.Visible;
 
-            foreach (UserPreview item in data)
+            try
             {
-                decimal accountBalance = item.Amount;
-                // Lowercased before both the existence check and the save, so lookup and stored
-                // name always use the same form.
-                string username = item.Username.ToLower();
-                decimal promoBalance = default;
-
-                // Regex cho email và ngày sinh
-                var regexMail = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
-                var regexBirthDate = new Regex(@"^\d{1,2}/\d{1,2}/\d{4}$", RegexOptions.IgnorePatternWhitespace);
-
-                DateTime? birthdate = null;
-
-                // Kiểm tra nếu username đã tồn tại
-                bool isAvalable = await db.Users.CountAsync(x => x.UserName == username) > 0;
-                // An existing username is skipped, not updated, and its amount from the file is
-                // ignored.
-                if (isAvalable)
-                    continue;
-
-                // Mã hoá mật khẩu và tạo user mới
-                string password = EncryptionHelper.Encrypt("mellalio");
-
-                var newUser = new User()
+                foreach (UserPreview item in data)
                 {
-                    UserName = username,
-                    Password = password,
-                    Email = null,
-                    Name = username,
-                    Phone = null,
-                    Address = null,
-                    UserRoleId = 4,
-                    Active = true,
-                    CreateAt = DateTime2.Now,
-                    UpdateAt = DateTime2.Now,
-                    IdentityCard = null,
-                    AccountBalance = accountBalance,
-                    PromotionBalance = promoBalance,
-                    Note = null,
-                    BirthDate = birthdate,
-                    NeedSync = true,
-                    NeedChangePassword = true,
-                };
+                    decimal accountBalance = item.Amount;
+                    // Lowercased before both the existence check and the save, so lookup and stored
+                    // name always use the same form.
+                    string username = item.Username.ToLower();
+                    decimal promoBalance = default;
 
-                db.Users.Add(newUser);
-                // Saving row by row means a username repeated later in the same file is found by
-                // the existence check and skipped. Rows saved before a failure stay saved.
-                await db.SaveChangesAsync();
+                    // Regex cho email và ngày sinh
+                    var regexMail = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+                    var regexBirthDate = new Regex(@"^\d{1,2}/\d{1,2}/\d{4}$", RegexOptions.IgnorePatternWhitespace);
+
+                    DateTime? birthdate = null;
+
+                    // Kiểm tra nếu username đã tồn tại
+                    bool isAvalable = await db.Users.CountAsync(x => x.UserName == username) > 0;
+                    // An existing username is skipped, not updated, and its amount from the file is
+                    // ignored.
+                    if (isAvalable)
+                        continue;
+
+                    // Mã hoá mật khẩu và tạo user mới
+                    // Each imported member starts with config.ini [Import] MemberPassword and has
+                    // to change it (NeedChangePassword).
+                    string password = EncryptionHelper.Encrypt(Config.GetString("Import", "MemberPassword"));
+
+                    var newUser = new User()
+                    {
+                        UserName = username,
+                        Password = password,
+                        Email = null,
+                        Name = username,
+                        Phone = null,
+                        Address = null,
+                        UserRoleId = 4,
+                        Active = true,
+                        CreateAt = DateTime2.Now,
+                        UpdateAt = DateTime2.Now,
+                        IdentityCard = null,
+                        AccountBalance = accountBalance,
+                        PromotionBalance = promoBalance,
+                        Note = null,
+                        BirthDate = birthdate,
+                        NeedSync = true,
+                        NeedChangePassword = true,
+                    };
+
+                    db.Users.Add(newUser);
+                    // Saving row by row means a username repeated later in the same file is found
+                    // by the existence check and skipped. Rows saved before a failure stay saved.
+                    await db.SaveChangesAsync();
+                }
+            }
+            catch (Exception ex)
+            {
+                // Rows saved before the failure stay saved; importing the file again skips them.
+                loading.Visibility = Visibility.Hidden;
+                MessageBoxCustom.Show("Đã xảy ra lỗi khi lưu dữ liệu: " + ex.Message);
+                Close();
+                return;
             }
             loading.Visibility = Visibility.Hidden;
             MessageBoxCustom.Show("Thêm dữ liệu thành công!");
