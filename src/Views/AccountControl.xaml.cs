@@ -683,10 +683,12 @@ namespace SelraNor.Views
         /// <summary>
         /// System.Timers.Timer fires on a pool thread, so each tick is marshalled to the Dispatcher
         /// before refreshing. The timer is stored in StaticTimer, so creating another instance of
-        /// this control replaces the reference kept there.
+        /// this control releases the previous instance's timer and replaces the reference kept
+        /// there.
         /// </summary>
         private void InitAutoReload()
         {
+            StaticTimer.AccountCountrolMainTmr?.Dispose();
             StaticTimer.AccountCountrolMainTmr
                 = new System.Timers.Timer();
             // The refresh runs every 5000 ms, that is every five seconds.

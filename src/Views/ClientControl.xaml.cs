@@ -235,6 +235,7 @@ namespace SelraNor.Views
         }
 
         ObservableCollection<ClientControllerModel> clientList = null;
+        readonly object updateLock = new object();
         bool isSearching = false;
 
         double totalClient = 0;
@@ -311,7 +312,8 @@ namespace SelraNor.Views
             clientList = new ObservableCollection<ClientControllerModel>();
             dgClientList.ItemsSource = clientList;
 
-            // Timer
+            // Timer; a previous instance's timer is released first.
+            StaticTimer.ClientControlMainTmr?.Dispose();
             StaticTimer.ClientControlMainTmr = new System.Timers.Timer();
             StaticTimer.ClientControlMainTmr.Interval = 3000;
             StaticTimer.ClientControlMainTmr.AutoReset = true;
@@ -595,134 +597,139 @@ namespace SelraNor.Views
 
             Task.Run(() =>
             {
-                var clients = StaticData.ClientList.ToList();
-
-                double _totalClient = clients.Count;
-                double _totalOnline = 0;
-                double _totalAvailable = 0;
-                double _totalOffline = 0;
-                double _totalRatio = 0;
-
-                foreach (var item in clients.OrderBy(x => x.Pc.Name))
+                // The timer and the buttons can start runs that overlap; one at a time reads and
+                // fills clientList, so a PC is never added twice.
+                lock (updateLock)
                 {
-                    #region Update the client list
+                    var clients = StaticData.ClientList.ToList();
 
-                    var pc = item.Clone();
+                    double _totalClient = clients.Count;
+                    double _totalOnline = 0;
+                    double _totalAvailable = 0;
+                    double _totalOffline = 0;
+                    double _totalRatio = 0;
 
-                    switch (pc.Status)
+                    foreach (var item in clients.OrderBy(x => x.Pc.Name))
                     {
-                        case ClientStatus.ONLINE:
-                            _totalOnline += 1;
-                            break;
+                        #region Update the client list
 
-                        case ClientStatus.AVAILABLE:
-                            _totalAvailable += 1;
-                            break;
+                        var pc = item.Clone();
 
-                        case ClientStatus.OFFLINE:
-                            _totalOffline += 1;
-                            break;
-
-                        default:
-                            _totalOnline += 1;
-                            break;
-                    }
-
-                    var client = clientList.FirstOrDefault(x => x.Id == pc.Pc.Id);
-
-                    if (isSearching)
-                    {
-                        if (selectedFilter == 1 && !pc.Pc.Name.ToLower().Contains(filterText))
+                        switch (pc.Status)
                         {
-                            if (client != null)
-                                this.Dispatcher.Invoke(() => clientList.Remove(client));
-                            continue;
+                            case ClientStatus.ONLINE:
+                                _totalOnline += 1;
+                                break;
+
+                            case ClientStatus.AVAILABLE:
+                                _totalAvailable += 1;
+                                break;
+
+                            case ClientStatus.OFFLINE:
+                                _totalOffline += 1;
+                                break;
+
+                            default:
+                                _totalOnline += 1;
+                                break;
                         }
 
-                        if (selectedFilter == 2 && (pc.User == null || !pc.User.UserName.ToLower().Contains(filterText)))
-                        {
-                            if (client != null)
-                                this.Dispatcher.Invoke(() => clientList.Remove(client));
-                            continue;
-                        }
-                    }
+                        var client = clientList.FirstOrDefault(x => x.Id == pc.Pc.Id);
 
-                    if (client == null)
-                    {
-                        var clientModel = new ClientControllerModel
+                        if (isSearching)
                         {
-                            Id = pc.Pc.Id,
-                            IpAddress = pc.Pc.IpAddress,
-                            MacAddress = pc.Pc.MacAddress,
-                            Name = pc.Pc.Name,
-                            Status = pc.Status.ToString(),
-                            PcType = pc.Pc.PersonalComputerType.Name,
-                            UserId = pc.User?.Id,
-                            Note = !string.IsNullOrEmpty(pc.Pc.Note) ? pc.Pc.Note : "",
-                            IsAvailable = pc.Status != ClientStatus.OFFLINE,
-                            IsOnline = pc.Status == ClientStatus.ONLINE,
-                        };
+                            if (selectedFilter == 1 && !pc.Pc.Name.ToLower().Contains(filterText))
+                            {
+                                if (client != null)
+                                    this.Dispatcher.Invoke(() => clientList.Remove(client));
+                                continue;
+                            }
 
-                        if (pc.Status == ClientStatus.ONLINE)
-                        {
-                            clientModel.Username = pc.User != null ? pc.User.UserName : "";
-                            clientModel.IsAdmin = pc.User.UserRoleId == 1 ? true : false;
-                            clientModel.StartTime = pc.StartTime != null ? $"{pc.StartTime.Value.ToString("dd/MM/yyyy HH:mm")}" : "";
-                            clientModel.UsedTime = pc.StartTime != null ? $"{Math.Truncate((DateTime2.Now - pc.StartTime.Value).TotalHours)}:{(DateTime2.Now - pc.StartTime.Value).ToString("mm")}" : "";
-                            clientModel.RemainingTime = pc.RemainingTime != null ? $"{Math.Truncate(pc.RemainingTime.Value.TotalHours)}:{pc.RemainingTime.Value.ToString("mm")}" : "";
+                            if (selectedFilter == 2 && (pc.User == null || !pc.User.UserName.ToLower().Contains(filterText)))
+                            {
+                                if (client != null)
+                                    this.Dispatcher.Invoke(() => clientList.Remove(client));
+                                continue;
+                            }
                         }
 
-                        this.Dispatcher.Invoke(() => clientList.Add(clientModel));
-                    }
-                    else
-                    {
-                        client.IpAddress = pc.Pc.IpAddress;
-                        client.MacAddress = pc.Pc.MacAddress;
-                        client.Name = pc.Pc.Name;
-                        client.Status = pc.Status.ToString();
-                        client.PcType = pc.Pc.PersonalComputerType.Name;
-                        client.UserId = pc.User?.Id;
-                        client.Note = !string.IsNullOrEmpty(pc.Pc.Note) ? pc.Pc.Note : "";
-                        client.IsAvailable = pc.Status != ClientStatus.OFFLINE;
-                        client.IsOnline = pc.Status == ClientStatus.ONLINE;
-
-                        if (pc.Status == ClientStatus.ONLINE)
+                        if (client == null)
                         {
-                            client.Username = pc.User != null ? pc.User.UserName : "";
-                            client.IsAdmin = pc.User.UserRoleId == 1 ? true : false;
-                            client.StartTime = pc.StartTime != null ? $"{pc.StartTime.Value.ToString("dd/MM/yyyy HH:mm")}" : "";
-                            client.UsedTime = pc.StartTime != null ? $"{Math.Truncate((DateTime2.Now - pc.StartTime.Value).TotalHours)}:{(DateTime2.Now - pc.StartTime.Value).ToString("mm")}" : "";
-                            client.RemainingTime = pc.RemainingTime != null ? $"{Math.Truncate(pc.RemainingTime.Value.TotalHours)}:{pc.RemainingTime.Value.ToString("mm")}" : "";
-                            client.UsedMoney = pc.UsedMoney != null ? $"{Math.Round(pc.UsedMoney.Value, 0, MidpointRounding.AwayFromZero).ToString("N0")}đ" : "";
-                            client.Balance = pc.User != null ? $"{Math.Round(pc.User.AccountBalance, 0, MidpointRounding.AwayFromZero).ToString("N0")}đ" : "";
-                            client.Promotion = pc.User != null ? $"{Math.Round(pc.User.PromotionBalance, 0, MidpointRounding.AwayFromZero).ToString("N0")}đ" : "";
+                            var clientModel = new ClientControllerModel
+                            {
+                                Id = pc.Pc.Id,
+                                IpAddress = pc.Pc.IpAddress,
+                                MacAddress = pc.Pc.MacAddress,
+                                Name = pc.Pc.Name,
+                                Status = pc.Status.ToString(),
+                                PcType = pc.Pc.PersonalComputerType.Name,
+                                UserId = pc.User?.Id,
+                                Note = !string.IsNullOrEmpty(pc.Pc.Note) ? pc.Pc.Note : "",
+                                IsAvailable = pc.Status != ClientStatus.OFFLINE,
+                                IsOnline = pc.Status == ClientStatus.ONLINE,
+                            };
+
+                            if (pc.Status == ClientStatus.ONLINE)
+                            {
+                                clientModel.Username = pc.User != null ? pc.User.UserName : "";
+                                clientModel.IsAdmin = pc.User.UserRoleId == 1 ? true : false;
+                                clientModel.StartTime = pc.StartTime != null ? $"{pc.StartTime.Value.ToString("dd/MM/yyyy HH:mm")}" : "";
+                                clientModel.UsedTime = pc.StartTime != null ? $"{Math.Truncate((DateTime2.Now - pc.StartTime.Value).TotalHours)}:{(DateTime2.Now - pc.StartTime.Value).ToString("mm")}" : "";
+                                clientModel.RemainingTime = pc.RemainingTime != null ? $"{Math.Truncate(pc.RemainingTime.Value.TotalHours)}:{pc.RemainingTime.Value.ToString("mm")}" : "";
+                            }
+
+                            this.Dispatcher.Invoke(() => clientList.Add(clientModel));
                         }
                         else
                         {
-                            client.Username = "";
-                            client.IsAdmin = false;
-                            client.StartTime = "";
-                            client.UsedTime = "";
-                            client.RemainingTime = "";
-                            client.UsedMoney = "";
-                            client.Balance = "";
-                            client.Promotion = "";
+                            client.IpAddress = pc.Pc.IpAddress;
+                            client.MacAddress = pc.Pc.MacAddress;
+                            client.Name = pc.Pc.Name;
+                            client.Status = pc.Status.ToString();
+                            client.PcType = pc.Pc.PersonalComputerType.Name;
+                            client.UserId = pc.User?.Id;
+                            client.Note = !string.IsNullOrEmpty(pc.Pc.Note) ? pc.Pc.Note : "";
+                            client.IsAvailable = pc.Status != ClientStatus.OFFLINE;
+                            client.IsOnline = pc.Status == ClientStatus.ONLINE;
+
+                            if (pc.Status == ClientStatus.ONLINE)
+                            {
+                                client.Username = pc.User != null ? pc.User.UserName : "";
+                                client.IsAdmin = pc.User.UserRoleId == 1 ? true : false;
+                                client.StartTime = pc.StartTime != null ? $"{pc.StartTime.Value.ToString("dd/MM/yyyy HH:mm")}" : "";
+                                client.UsedTime = pc.StartTime != null ? $"{Math.Truncate((DateTime2.Now - pc.StartTime.Value).TotalHours)}:{(DateTime2.Now - pc.StartTime.Value).ToString("mm")}" : "";
+                                client.RemainingTime = pc.RemainingTime != null ? $"{Math.Truncate(pc.RemainingTime.Value.TotalHours)}:{pc.RemainingTime.Value.ToString("mm")}" : "";
+                                client.UsedMoney = pc.UsedMoney != null ? $"{Math.Round(pc.UsedMoney.Value, 0, MidpointRounding.AwayFromZero).ToString("N0")}đ" : "";
+                                client.Balance = pc.User != null ? $"{Math.Round(pc.User.AccountBalance, 0, MidpointRounding.AwayFromZero).ToString("N0")}đ" : "";
+                                client.Promotion = pc.User != null ? $"{Math.Round(pc.User.PromotionBalance, 0, MidpointRounding.AwayFromZero).ToString("N0")}đ" : "";
+                            }
+                            else
+                            {
+                                client.Username = "";
+                                client.IsAdmin = false;
+                                client.StartTime = "";
+                                client.UsedTime = "";
+                                client.RemainingTime = "";
+                                client.UsedMoney = "";
+                                client.Balance = "";
+                                client.Promotion = "";
+                            }
                         }
+
+                        #endregion
                     }
 
-                    #endregion
+                    _totalRatio = _totalClient > 0 ? Math.Round(_totalOnline / _totalClient, 2) * 100 : 0;
+
+                    this.Dispatcher.Invoke(() =>
+                    {
+                        TotalClient = _totalClient;
+                        TotalOnline = _totalOnline;
+                        TotalAvailable = _totalAvailable;
+                        TotalOffline = _totalOffline;
+                        TotalRatio = _totalRatio;
+                    });
                 }
-
-                _totalRatio = _totalClient > 0 ? Math.Round(_totalOnline / _totalClient, 2) * 100 : 0;
-
-                this.Dispatcher.Invoke(() =>
-                {
-                    TotalClient = _totalClient;
-                    TotalOnline = _totalOnline;
-                    TotalAvailable = _totalAvailable;
-                    TotalOffline = _totalOffline;
-                    TotalRatio = _totalRatio;
-                });
             });
         }
         public event PropertyChangedEventHandler PropertyChanged;
