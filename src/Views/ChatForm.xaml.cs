@@ -6,6 +6,7 @@ using SelraNor.Models.SocketModel;
 using SelraNor.Services;
 using System;
 using System.Collections.ObjectModel;
+using System.Data.Entity;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -80,10 +81,31 @@ namespace SelraNor.Views
             lstMessage.Add(chatMsg);
 
             db.ChatMessages.Add(chatMsg);
-            await db.SaveChangesAsync();
+            try
+            {
+                await db.SaveChangesAsync();
+            }
+            catch (Exception ex)
+            {
+                // Not stored: the message leaves the list and the context, and its text stays in
+                // the box to send again.
+                lstMessage.Remove(chatMsg);
+                db.Entry(chatMsg).State = EntityState.Detached;
+                btnSend.IsEnabled = true;
+                MessageBoxCustom.Show("Gửi tin nhắn thất bại: " + ex.Message);
+                return;
+            }
 
             var serverMsg = new SocketServerMessage { Type = SocketServerMessageType.Communicate, ServerMessage = chatMsg };
-            await SocketService.SendToAsync(client.Pc.IpAddress, serverMsg);
+            try
+            {
+                await SocketService.SendToAsync(client.Pc.IpAddress, serverMsg);
+            }
+            catch (Exception ex)
+            {
+                // Stored, so the client receives it with its history at its next login.
+                MessageBoxCustom.Show("Gửi tin nhắn thất bại: " + ex.Message);
+            }
 
             txtMessage.Text = "";
             btnSend.IsEnabled = true;
@@ -94,9 +116,11 @@ namespace SelraNor.Views
             if (e.Key == Key.Return)
             {
                 // Marks Enter handled so the text box doesn't also process it. The send handler is
-                // called with null args, which it never reads.
+                // called with null args, which it never reads, and only while the button is
+                // enabled, so Enter cannot send again while a send is pending.
                 e.Handled = true;
-                btnSend_Click(sender, null);
+                if (btnSend.IsEnabled)
+                    btnSend_Click(sender, null);
             }
         }
 
