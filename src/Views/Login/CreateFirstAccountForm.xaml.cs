@@ -96,8 +96,9 @@ namespace SelraNor.Views.Login
                 Ward = cboWard.SelectedValue.ToString()
             };
 
-            // The cloud registration must succeed before a local account is written. An exception
-            // or an empty token returns here, leaving the database untouched.
+            // The cloud registration must succeed before a local account is written. An exception,
+            // an empty token or a shop reply other than Created returns here, leaving the database
+            // untouched.
             try
             {
                 CloudApiService cloudApiService = new CloudApiService();
@@ -122,6 +123,11 @@ namespace SelraNor.Views.Login
                         Settings.Default.CyberName = cyberRequest.CyberName;
                         Settings.Default.Save();
                         MessageBoxCustom.Show("Đăng ký thành công!", "Thông báo");
+                    }
+                    else
+                    {
+                        MessageBoxCustom.Show("Đã xảy ra lỗi không xác định từ máy chủ.!", "Cảnh báo");
+                        return;
                     }
 
                 }
