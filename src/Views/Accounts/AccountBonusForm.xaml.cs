@@ -103,8 +103,9 @@ namespace SelraNor.Views.Accounts
                     MessageBoxCustom.Show("Tặng tiền thất bại. Order đã được tạo nhưng không thể xử lý. Vui lòng liên hệ quản trị viên.");
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBoxCustom.Show("Tặng tiền thất bại: " + ex.Message);
             }
             finally
             {

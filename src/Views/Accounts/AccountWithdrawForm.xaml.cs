@@ -47,8 +47,8 @@ namespace SelraNor.Views.Accounts
             else
             {
                 // The text box holds group separators such as "1,500,000", so parsing depends on
-                // the current culture accepting them.
-                if (!decimal.TryParse(txtWithdrawValue.Text, out price))
+                // the current culture accepting them. Zero or less is no withdrawal.
+                if (!decimal.TryParse(txtWithdrawValue.Text, out price) || price <= 0)
                 {
                     MessageBoxCustom.Show("Số tiền không hợp lệ!");
                     return;
@@ -80,18 +80,32 @@ namespace SelraNor.Views.Accounts
                 NeedSync = true
             };
 
-            db.Orders.Add(order);
-            await db.SaveChangesAsync();
+            // The button stays disabled across the awaits so a double click cannot insert two
+            // orders. The finally block turns it back on.
+            btnOk.IsEnabled = false;
+            try
+            {
+                db.Orders.Add(order);
+                await db.SaveChangesAsync();
 
-            // The order id is only known after SaveChangesAsync, so logging and the request must
-            // come after the save.
-            LogHelper.WriteLine($"Order '{order.Id}' has been created.");
-            await RequestHelper.WithdrawRequest(order.Id);
+                // The order id is only known after SaveChangesAsync, so logging and the request
+                // must come after the save.
+                LogHelper.WriteLine($"Order '{order.Id}' has been created.");
+                await RequestHelper.WithdrawRequest(order.Id);
 
-            MessageBoxCustom.Show("Rút tiền thành công!");
+                MessageBoxCustom.Show("Rút tiền thành công!");
 
-            DialogResult = true;
-            Close();
+                DialogResult = true;
+                Close();
+            }
+            catch (Exception ex)
+            {
+                MessageBoxCustom.Show("Rút tiền thất bại: " + ex.Message);
+            }
+            finally
+            {
+                btnOk.IsEnabled = true;
+            }
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)

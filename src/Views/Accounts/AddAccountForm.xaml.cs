@@ -93,8 +93,8 @@ namespace SelraNor.Views.Accounts
                 return;
             }
 
-            // The date text must look like d/m/yyyy or m/d/yyyy; DateTime.Parse then reads it with
-            // the current culture.
+            // The date text must look like d/m/yyyy or m/d/yyyy. The date itself is the picker's
+            // SelectedDate, read from that text in the picker's own culture.
             var regexBirthDate = new Regex(@"^\d{1,2}/\d{1,2}/\d{4}$", RegexOptions.IgnorePatternWhitespace);
             if (!string.IsNullOrWhiteSpace(BirthDate.Text) && !regexBirthDate.IsMatch(BirthDate.Text))
             {
@@ -102,7 +102,7 @@ namespace SelraNor.Views.Accounts
                 return;
             }
 
-            var birthdate = string.IsNullOrWhiteSpace(BirthDate.Text) ? (DateTime?)null : DateTime.Parse(BirthDate.Text);
+            var birthdate = string.IsNullOrWhiteSpace(BirthDate.Text) ? (DateTime?)null : BirthDate.SelectedDate;
 
             // Checked before insert, so two staff saving the same name at once can both pass.
             bool isAvalable = await db.Users.Where(x => x.UserName == UserName.Text).CountAsync() > 0 ? false : true;

@@ -66,9 +66,9 @@ namespace SelraNor.Views.Accounts
                 return;
             }
 
-            // This parsed value is not what gets saved; the DatePicker's SelectedDate is used
-            // below.
-            var birthdate = string.IsNullOrWhiteSpace(BirthDate.Text) ? (DateTime?)null : DateTime.Parse(BirthDate.Text);
+            // The picker's SelectedDate, which the save below reads too; its text is in the
+            // picker's culture, which need not be the current one.
+            var birthdate = string.IsNullOrWhiteSpace(BirthDate.Text) ? (DateTime?)null : BirthDate.SelectedDate;
 
             // Refetching through the same context returns the already tracked instance that the
             // bindings edited.
