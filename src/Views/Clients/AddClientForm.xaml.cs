@@ -44,12 +44,14 @@ namespace SelraNor.Views.Clients
                     pc.PersonalComputerTypeId = (int)addClientTypeForm.PcType;
                     
 
-                    DBContext db = new DBContext();
-                    // Taking the type entity from this same context keeps it tracked as existing,
-                    // so Add inserts only the computer row.
-                    pc.PersonalComputerType = await db.PersonalComputerTypes.Where(x => x.Id == pc.PersonalComputerTypeId).FirstOrDefaultAsync();
-                    db.PersonalComputers.Add(pc);
-                    await db.SaveChangesAsync();
+                    using (DBContext db = new DBContext())
+                    {
+                        // Taking the type entity from this same context keeps it tracked as
+                        // existing, so Add inserts only the computer row.
+                        pc.PersonalComputerType = await db.PersonalComputerTypes.Where(x => x.Id == pc.PersonalComputerTypeId).FirstOrDefaultAsync();
+                        db.PersonalComputers.Add(pc);
+                        await db.SaveChangesAsync();
+                    }
 
 
                     // Removed from pending only after SaveChangesAsync succeeds. A failed save
