@@ -50,6 +50,8 @@ namespace SelraNor.Views
 
             dataGrid.ItemsSource = dgList;
 
+            // A control made again (at the next login) stops the timer of the one it replaces.
+            StaticTimer.ServiceControlMainTmr?.Stop();
             StaticTimer.ServiceControlMainTmr = new System.Timers.Timer();
             // The interval is in milliseconds: 2000 means a refresh every two seconds. AutoReset
             // makes it repeat.
@@ -124,7 +126,8 @@ namespace SelraNor.Views
             bool result = await MessageDialog.ShowAsync("Xác nhận xoá sản phẩm đang chọn?", MessageDialogButtonType.OkCancel);
             if (result)
             {
-                var context = db;
+                // Its own context, since the timer's refresh tasks run theirs on other threads.
+                var context = new DBContext();
                 var prod = dataGrid.SelectedItem as TempModel;
                 var product = await context.Products.FirstOrDefaultAsync(x => x.Id == prod.Id);
                 if (product == null)
@@ -313,8 +316,9 @@ namespace SelraNor.Views
             Task.Run(() =>
             {
                 // A new context is created on every refresh so queries read current database
-                // values instead of entities cached by an earlier context.
-                db = new DBContext();
+                // values instead of entities cached by an earlier context. It is local, so
+                // overlapping refreshes and the delete handler never share one context.
+                var db = new DBContext();
 
                 var lstCategory = db.Categories.ToList();
 
@@ -375,7 +379,7 @@ namespace SelraNor.Views
         {
             await Task.Run(async () =>
             {
-                db = new DBContext();
+                var db = new DBContext();
 
                 var lstCategory = await db.Categories.ToListAsync();
 
