@@ -49,8 +49,9 @@ namespace SelraNor.Views.Services
                 return;
             }
 
-            // AllowThousands lets formatted quantities such as "1,000" parse.
-            if (!int.TryParse(txtQuantity.Text, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out int quantity))
+            // AllowThousands lets formatted quantities such as "1,000" parse. A quantity of zero
+            // or below is refused like unreadable text.
+            if (!int.TryParse(txtQuantity.Text, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out int quantity) || quantity <= 0)
             {
                 MessageBoxCustom.Show("Số lượng xuất không hợp lệ!");
                 return;
