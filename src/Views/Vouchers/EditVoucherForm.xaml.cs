@@ -34,7 +34,18 @@ namespace SelraNor.Views.Vouchers
             {
                 Voucher voucher = db.Vouchers.FirstOrDefault(x => x.Id == id);
 
-                // An unknown id leaves voucher null and this line throws.
+                // A voucher deleted since the list loaded leaves voucher null; the form then says so
+                // and closes once it is shown, and the caller reloads its list.
+                if (voucher == null)
+                {
+                    Loaded += (s, e) =>
+                    {
+                        MessageBoxCustom.Show("Không tìm thấy phiếu cần sửa, hãy thử lại sau!");
+                        DialogResult = false;
+                        Close();
+                    };
+                    return;
+                }
                 type = voucher.VoucherType;
                 amount = voucher.Amount;
                 description = voucher.Description;
