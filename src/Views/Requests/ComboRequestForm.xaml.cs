@@ -62,6 +62,13 @@ namespace SelraNor.Views.Requests
             if (chkConfirm.IsChecked == true)
             {
                 var order = await db.Orders.FirstOrDefaultAsync(x => x.Id == orderId);
+                // The order may have been removed since the form opened.
+                if (order == null)
+                {
+                    MessageBoxCustom.Show("Không tìm thấy đơn hàng, hãy thử lại!");
+                    Close();
+                    return;
+                }
                 var user = await db.Users.FirstOrDefaultAsync(x => x.Id == order.CustomerId);
                 if (user == null)
                     MessageBoxCustom.Show("Không tìm thấy tài khoản cần mua combo!", MessageType.Error);
