@@ -39,9 +39,10 @@ namespace SelraNor.Views
             // If the config read throws, the page size stays 25.
             try { step = Config.GetDecimal("UI", "TransactionPageSize"); } catch { }
 
-            // The timer lives in a shared static slot, so each new instance replaces the
-            // reference. It refreshes every 60 seconds, and Elapsed fires on a pool thread, hence
-            // the Dispatcher.Invoke.
+            // The timer lives in a shared static slot, so each new instance stops and replaces the
+            // previous one. It refreshes every 60 seconds, and Elapsed fires on a pool thread,
+            // hence the Dispatcher.Invoke.
+            StaticTimer.TransactionControlMainTmr?.Stop();
             StaticTimer.TransactionControlMainTmr = new System.Timers.Timer();
             StaticTimer.TransactionControlMainTmr.Interval = 60 * 1000d;
             StaticTimer.TransactionControlMainTmr.AutoReset = true;
@@ -82,6 +83,8 @@ namespace SelraNor.Views
         private decimal page = 1;
         private decimal totalPage = 1;
         private decimal step = 25;
+        // Counts the loads started on the UI thread; only the latest one fills the grid.
+        private int loadId = 0;
         private void txtCurrentPage_KeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
@@ -132,11 +135,12 @@ namespace SelraNor.Views
             // picked date covers the whole day.
             if (dpStartDate.SelectedDate != null) startTime = DateTime2.StartOfDay(dpStartDate.SelectedDate.Value);
             if (dpEndDate.SelectedDate != null) endTime = DateTime2.EndOfDay(dpEndDate.SelectedDate.Value);
+            var id = ++loadId;
 
             {
-                // The query runs off the UI thread, and every control or collection change is
-                // marshalled back through Dispatcher.Invoke. Overlapping calls from the timer and
-                // buttons can interleave their Clear and Add calls.
+                // The query runs off the UI thread, and every control, collection or page field
+                // change is marshalled back through Dispatcher.Invoke. The rows are swapped in one
+                // Invoke, so overlapping calls from the timer and buttons never mix their rows.
                 Task.Run(() =>
                 {
                     var db = new DBContext();
@@ -153,23 +157,29 @@ namespace SelraNor.Views
                     }
                     // totalPage counts every matching order before the per-user filter below. With
                     // 51 matches and step 25 it is Ceiling(2.04) = 3.
-                    totalPage = Math.Ceiling(raw.Count() / step);
-                    if (totalPage < 1) totalPage = 1;
+                    var pages = Math.Ceiling(raw.Count() / step);
+                    if (pages < 1) pages = 1;
+                    decimal curPage = 1;
                     Dispatcher.Invoke(() =>
                     {
+                        // A load overtaken by a later search or page click changes neither the
+                        // page fields nor the grid.
+                        if (id != loadId) return;
+                        totalPage = pages;
                         txtTotalPage.Text = totalPage.ToString("G0");
                         // Clamps page when a new search returns fewer pages, before skip is
-                        // computed from it. The clamp runs on the UI thread while this task reads
-                        // page next.
+                        // computed from it. The page is read here on the UI thread, where the
+                        // page buttons change it.
                         if (page > totalPage) { page = totalPage; txtCurrentPage.Text = page.ToString("G0"); }
+                        curPage = page;
                     });
                     // Page 3 with step 25 gives skip 50, take 25. A fractional step from config is
                     // rounded by Convert.ToInt32.
-                    var skip = Convert.ToInt32((page - 1) * step);
+                    var skip = Convert.ToInt32((curPage - 1) * step);
                     var take = Convert.ToInt32(step);
                     var list = raw.OrderByDescending(x => x.UpdateAt).Skip(skip).Take(take).ToList();
 
-                    Dispatcher.Invoke(() => dgList.Clear());
+                    var rows = new List<TempModel>();
                     foreach (var order in list)
                     {
                         // A failing lookup such as First on a missing user, type or payment method
@@ -203,10 +213,16 @@ namespace SelraNor.Views
                                 Status = order.OrderStatus == 2 ? "Hoàn tất" : "Đã huỷ",
                                 RejectReason = order.Reason,
                             };
-                            Dispatcher.Invoke(() => dgList.Add(model));
+                            rows.Add(model);
                         }
                         catch { }
                     }
+                    Dispatcher.Invoke(() =>
+                    {
+                        if (id != loadId) return;
+                        dgList.Clear();
+                        rows.ForEach(dgList.Add);
+                    });
                 });
             }
         }
