@@ -46,8 +46,9 @@ namespace SelraNor.Views
             cbFilterType.ItemsSource = filterTypes;
             cbFilterType.SelectedIndex = 0;
 
-            // The timer is stored in a static slot, so a second instance of this control replaces
-            // the reference, and the earlier timer keeps running without being stopped here.
+            // The timer is stored in a static slot, so a second instance of this control stops
+            // the earlier timer and replaces the reference.
+            StaticTimer.RequestControlMainTmr?.Stop();
             StaticTimer.RequestControlMainTmr = new System.Timers.Timer();
             StaticTimer.RequestControlMainTmr.Interval = 1000;
             StaticTimer.RequestControlMainTmr.AutoReset = true;
@@ -109,6 +110,8 @@ namespace SelraNor.Views
             // database afterwards.
             if (!await RequestHelper.CancelRequest(order.Id, "")) await MessageDialog.ShowAsync("Đã có lỗi xảy ra, hãy thử lại!");
 
+            // The full list is shown again, so the timer goes back to adding new orders.
+            isSearching = false;
             GetData(true);
         }
         private void btnReload_Click(object sender, RoutedEventArgs e)
@@ -198,6 +201,7 @@ namespace SelraNor.Views
                 if (order == null)
                 {
                     await MessageDialog.ShowAsync("Không tìm thấy đơn hàng, hãy thử lại!");
+                    isSearching = false;
                     GetData(true);
                     return;
                 }
@@ -475,7 +479,9 @@ namespace SelraNor.Views
                         break;
                 }
                 // A full reload is done because the form may have changed the status so that the
-                // order falls out of the list, and the incremental refresh never removes rows.
+                // order falls out of the list, and the incremental refresh never removes rows. It
+                // shows the full list, so the timer goes back to adding new orders.
+                isSearching = false;
                 GetData(true);
             }
             finally
