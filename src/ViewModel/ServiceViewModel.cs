@@ -280,7 +280,8 @@ namespace SelraNor.ViewModel
             LoadCategories();
             GetUserlst();
             // The timer has its own static slot, apart from ServiceControl's, so StopAll stops
-            // both. Each new instance replaces the reference without stopping the previous timer.
+            // both. Each new instance stops the previous timer and replaces the reference.
+            StaticTimer.ServiceControl1MainTmr?.Stop();
             StaticTimer.ServiceControl1MainTmr = new Timer();
             StaticTimer.ServiceControl1MainTmr.Interval = 2000;
             StaticTimer.ServiceControl1MainTmr.AutoReset = true;
@@ -388,24 +389,30 @@ namespace SelraNor.ViewModel
                 using (var db = new DBContext())
                 {
                     var userlst = db.Users.ToList();
-                    UserLst.Clear();
-                    foreach (var user in userlst)
+                    // UserLst is a bound collection, so it is filled through the dispatcher as
+                    // Categories is.
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        if (user.DeletedAt.HasValue)
+                        UserLst.Clear();
+                        foreach (var user in userlst)
                         {
-                            continue;
+                            if (user.DeletedAt.HasValue)
+                            {
+                                continue;
+                            }
+                            // Users with UserRoleId below 4 are excluded, as are soft-deleted
+                            // users.
+                            if (user.UserRoleId < 4)
+                            {
+                                continue;
+                            }
+                            UserLst.Add(new UserTempModel()
+                            {
+                                Id = user.Id,
+                                Username = user.UserName
+                            });
                         }
-                        // Users with UserRoleId below 4 are excluded, as are soft-deleted users.
-                        if (user.UserRoleId < 4)
-                        {
-                            continue;
-                        }
-                        UserLst.Add(new UserTempModel()
-                        {
-                            Id = user.Id,
-                            Username = user.UserName
-                        });
-                    }
+                    });
                 }
             });
         }
