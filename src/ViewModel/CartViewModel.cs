@@ -169,6 +169,12 @@ namespace SelraNor.ViewModel
                     }
                     else
                     {
+                        // A product out of stock gets no line, as a full line gets no more.
+                        if (product.GetStock <= 0)
+                        {
+                            MessageBoxCustom.Show("Số lượng sản phẩm trong kho không đủ!", "Lỗi");
+                            return;
+                        }
                         // Stock is copied in when the line is created and is not refreshed later,
                         // so the Quantity setter clamps against this snapshot.
                         Cart.Add(new CartModel()
