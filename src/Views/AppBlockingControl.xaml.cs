@@ -259,8 +259,8 @@ namespace SelraNor.Views
         /// <summary>
         /// Reads the filter text and the filter type on the UI thread, then queries on a worker
         /// thread and refills dgList through the Dispatcher. The ObservableCollection is bound to
-        /// the grid and must only be changed on the UI thread. Each call replaces the db field with
-        /// a new context.
+        /// the grid and must only be changed on the UI thread. Each call reads through a context of
+        /// its own, so the db field that delete and download use is never swapped under them.
         /// </summary>
         public void UpdateData()
         {
@@ -271,7 +271,7 @@ namespace SelraNor.Views
 
             Task.Run(() =>
             {
-                db = new DBContext();
+                var db = new DBContext();
 
                 var query = db.AppManagements.AsQueryable();
 

@@ -297,7 +297,9 @@ namespace SelraNor.Views
             int filterType = cbFilterType.SelectedIndex;
             Task.Run(() =>
             {
-                db = new DBContext();
+                // A context of its own, so the db field that delete and download use is never
+                // swapped under them.
+                var db = new DBContext();
                 var wmQuery = db.WebManagements.AsQueryable();
                 if (!string.IsNullOrWhiteSpace(textSearch))
                 {
