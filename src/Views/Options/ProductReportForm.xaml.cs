@@ -20,7 +20,7 @@ namespace SelraNor.Views.Options
     /// <summary>
     /// Interaction logic for ProductReportForm.xaml
     /// </summary>
-    public partial class ProductReportForm : Window
+    public partial class ProductReportForm : Window, INotifyPropertyChanged
     {
         public SeriesCollection SeriesCollection { get; set; }
         public ObservableCollection<string> Labels { get; set; }

@@ -25,9 +25,6 @@ public partial class ProductReportForm1 : Window
     public ProductReportForm1()
     {
         InitializeComponent();
-        // The window binds to itself so the ComboBox ItemsSource bindings find Employees and
-        // Categories.
-        this.DataContext = this;
 
         // [MỚI] Cấu hình hiển thị cho ComboBox Danh mục
         cboCategory.DisplayMemberPath = "Name"; // Hiển thị tên
@@ -40,6 +37,9 @@ public partial class ProductReportForm1 : Window
         // Khởi tạo danh sách
         Employees = new ObservableCollection<User>();
         Categories = new ObservableCollection<Category>();
+        // The window binds to itself once both collections exist, so the ComboBox ItemsSource
+        // bindings find Employees and Categories (the window raises no change for them).
+        this.DataContext = this;
         // Id 0 is the "all" entry; Window_Loaded selects it by value, and the report receives 0 as
         // "no employee filter".
         Employees.Add(new User { Id = 0, UserName = "Tất cả" }); // Option "Tất cả"
