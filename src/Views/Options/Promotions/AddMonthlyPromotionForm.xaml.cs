@@ -4,6 +4,7 @@ using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -195,12 +196,13 @@ namespace SelraNor.Views.Options.Promotions
 
         /// <summary>
         /// The percent box uses the same grouping, so a percentage of 1000 or more shows separators
-        /// as well.
+        /// as well; one with a decimal part is left as typed.
         /// </summary>
         private void txtPromoPercent_TextChanged(object sender, TextChangedEventArgs e)
         {
             string text = txtPromoPercent.Text;
             int caret = txtPromoPercent.SelectionStart;
+            if (text.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) return;
 
             string numericString = text.Replace(",", "").Replace(".", "");
             if (decimal.TryParse(numericString, out decimal number))

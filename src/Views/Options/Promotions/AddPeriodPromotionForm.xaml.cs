@@ -2,6 +2,7 @@ using SelraNor.Classes;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -188,13 +189,14 @@ namespace SelraNor.Views.Options.Promotions
         }
 
         /// <summary>
-        /// Same formatting is applied to the percentage, so it can only be a whole number.
+        /// Same formatting for a whole percentage; one with a decimal part is left as typed.
         /// </summary>
         private void txtPromoPercent_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = (TextBox)sender;
             string text = textBox.Text;
             int caret = textBox.SelectionStart;
+            if (text.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) return;
 
             // Xoá ký tự phân cách nếu có
             string raw = text.Replace(",", "").Replace(".", "");

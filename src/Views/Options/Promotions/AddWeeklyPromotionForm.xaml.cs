@@ -4,6 +4,7 @@ using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -168,12 +169,14 @@ namespace SelraNor.Views.Options.Promotions
         }
 
         /// <summary>
-        /// Same grouping as the other boxes, so a percent is whole-number only.
+        /// Same grouping as the other boxes for a whole percent; one with a decimal part is left as
+        /// typed.
         /// </summary>
         private void txtPromoPercent_TextChanged(object sender, TextChangedEventArgs e)
         {
             var current = txtPromoPercent.Text;
             var caretPosition = txtPromoPercent.SelectionStart;
+            if (current.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) return;
             var raw = current.Replace(",", "").Replace(".", "");
             if (decimal.TryParse(raw, out decimal value))
             {

@@ -4,6 +4,7 @@ using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -221,6 +222,8 @@ namespace SelraNor.Views.Options.Promotions
 
             string originalText = txtPromoPercent.Text;
             int originalCaretIndex = txtPromoPercent.SelectionStart;
+            // A decimal part is left as typed; only a whole percentage is regrouped.
+            if (originalText.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) return;
             string numericText = originalText.Replace(",", "").Replace(".", "");
             //---kiểm tra nếu chuỗi đó có thể chuyển đổi thành số hợp lệ hay không
             if (decimal.TryParse(numericText, out decimal numericValue))

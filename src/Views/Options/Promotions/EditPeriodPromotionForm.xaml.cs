@@ -2,6 +2,7 @@ using SelraNor.Classes;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -239,14 +240,15 @@ namespace SelraNor.Views.Options.Promotions
         }
 
         /// <summary>
-        /// Same formatting as the amount boxes, so a percentage is also limited to whole numbers:
-        /// any '.' is stripped.
+        /// Same formatting as the amount boxes for a whole percentage; one with a decimal part
+        /// (typed, or stored) is left as it is.
         /// </summary>
         private void txtPromoPercent_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = (TextBox)sender;
             string text = textBox.Text;
             int caret = textBox.SelectionStart;
+            if (text.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) return;
 
             // Xoá ký tự phân cách nếu có
             string raw = text.Replace(",", "").Replace(".", "");

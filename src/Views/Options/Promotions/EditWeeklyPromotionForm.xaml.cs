@@ -3,6 +3,7 @@ using SelraNor.Enums;
 using SelraNor.Helpers;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -216,6 +217,8 @@ namespace SelraNor.Views.Options.Promotions
 
         private void txtPromoPercent_TextChanged(object sender, TextChangedEventArgs e)
         {
+            // A decimal part is left as typed; only a whole percentage is regrouped.
+            if (txtPromoPercent.Text.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) return;
             if (decimal.TryParse(txtPromoPercent.Text, out decimal number))
             {
                 int oldLength = txtPromoPercent.Text.Length;
