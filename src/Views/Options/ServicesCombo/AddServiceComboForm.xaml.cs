@@ -54,9 +54,15 @@ namespace SelraNor.Views.Options.ServicesCombo
             }
             string name = txtName.Text;
             string des = txtDescription.Text;
-            // "08:15" parses as 8 h 15 min. TimeSpan.Parse throws on text it cannot read.
-            TimeSpan beginTimespan = TimeSpan.Parse(txtBeginTime.Text);
-            TimeSpan endTimespan = TimeSpan.Parse(txtEndTime.Text);
+            // "08:15" parses as 8 h 15 min. Text that is not a time of day is refused:
+            // unreadable or past 23:59 (e.g. "25:00"), or read as days (e.g. "8"), which the time
+            // column cannot hold.
+            if (!TimeSpan.TryParse(txtBeginTime.Text, out TimeSpan beginTimespan) || !TimeSpan.TryParse(txtEndTime.Text, out TimeSpan endTimespan)
+                || beginTimespan < TimeSpan.Zero || beginTimespan.Days > 0 || endTimespan < TimeSpan.Zero || endTimespan.Days > 0)
+            {
+                MessageBoxCustom.Show("Thời gian không hợp lệ!");
+                return;
+            }
             int pcTypeValue = (int)cbPcType.SelectedValue;
             // No category selected is stored as -1.
             int cateValue = cbProductCategory.SelectedIndex < 0 ? -1 : (int)cbProductCategory.SelectedValue;

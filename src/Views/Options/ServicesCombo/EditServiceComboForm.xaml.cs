@@ -80,9 +80,15 @@ namespace SelraNor.Views.Options.ServicesCombo
             }
             string name = txtName.Text;
             string des = txtDescription.Text;
-            // "22:30" parses as 22 h 30 min. TimeSpan.Parse throws on text it cannot read.
-            TimeSpan beginTime = TimeSpan.Parse(txtBeginTime.Text);
-            TimeSpan endTime = TimeSpan.Parse(txtEndTime.Text);
+            // "22:30" parses as 22 h 30 min. Text that is not a time of day is refused:
+            // unreadable or past 23:59 (e.g. "25:00"), or read as days (e.g. "8"), which the time
+            // column cannot hold.
+            if (!TimeSpan.TryParse(txtBeginTime.Text, out TimeSpan beginTime) || !TimeSpan.TryParse(txtEndTime.Text, out TimeSpan endTime)
+                || beginTime < TimeSpan.Zero || beginTime.Days > 0 || endTime < TimeSpan.Zero || endTime.Days > 0)
+            {
+                MessageBoxCustom.Show("Thời gian không hợp lệ!");
+                return;
+            }
             int pcTypeValue = (int)cbPcType.SelectedValue;
             // No category selected is stored as -1.
             int cateValue = cbProductCategory.SelectedIndex < 0 ? -1 : (int)cbProductCategory.SelectedValue;                
