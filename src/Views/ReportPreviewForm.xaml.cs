@@ -59,7 +59,17 @@ namespace SelraNor.Views
                     table.Field(1).Name = "Tên Đăng Nhập";
 
                     ws.Columns().AdjustToContents();
-                    wb.SaveAs(sfd.FileName);
+                    // A file that is open in another program (or not writable) is reported, not
+                    // thrown.
+                    try
+                    {
+                        wb.SaveAs(sfd.FileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("Lỗi khi xuất Excel: " + ex.Message);
+                        return;
+                    }
                 }
                 MessageBox.Show("Xuất Excel thành công!");
             }
