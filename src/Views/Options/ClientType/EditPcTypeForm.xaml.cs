@@ -55,9 +55,16 @@ namespace SelraNor.Views.Options.ClientType
                 MessageBoxCustom.Show("Sai định dạng giá tiền!");
                 return;
             }
-            // Loaded again rather than kept from Window_Loaded; no null check, so a type deleted
-            // meanwhile throws here.
+            // Loaded again rather than kept from Window_Loaded, so a type deleted meanwhile is
+            // reported as in Window_Loaded instead of edited.
             var type = db.PersonalComputerTypes.FirstOrDefault(x => x.Id == typeId);
+            if (type == null)
+            {
+                MessageBoxCustom.Show("Không tìm thấy loại máy cần sửa, hãy thử lại sau!");
+                DialogResult = false;
+                Close();
+                return;
+            }
             type.Name = txtName.Text;
             type.Price = price;
             db.SaveChanges();
