@@ -17,13 +17,15 @@ namespace SelraNor.Views.Options.Promotions
     public partial class AddWeeklyPromotionForm : Window
     {
         /// <summary>
-        /// One context per form instance; the promotion is added and saved through it on OK.
+        /// One context per form instance; the promotion is added and saved through it on OK, and
+        /// it is disposed when the form closes.
         /// </summary>
         private DBContext db;
         public AddWeeklyPromotionForm()
         {
             InitializeComponent();
             db = new DBContext();
+            Closed += (s, e) => db.Dispose();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
