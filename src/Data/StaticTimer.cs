@@ -10,18 +10,18 @@ namespace SelraNor.Data
         private static Timer clientControlMainTmr;
         public static Timer ClientControlMainTmr { get => clientControlMainTmr; set => clientControlMainTmr = value; }
 
-        private static Timer accountCountrolMainTmr;
-        public static Timer AccountCountrolMainTmr { get => accountCountrolMainTmr; set => accountCountrolMainTmr = value; }
+        private static Timer accountControlMainTmr;
+        public static Timer AccountControlMainTmr { get => accountControlMainTmr; set => accountControlMainTmr = value; }
 
         private static Timer requestControlMainTmr;
         public static Timer RequestControlMainTmr { get => requestControlMainTmr; set => requestControlMainTmr = value; }
 
-        private static Timer serviceCountrolMainTmr;
-        public static Timer ServiceControlMainTmr { get => serviceCountrolMainTmr; set => serviceCountrolMainTmr = value; }
+        private static Timer serviceControlMainTmr;
+        public static Timer ServiceControlMainTmr { get => serviceControlMainTmr; set => serviceControlMainTmr = value; }
         private static Timer serviceControl1MainTmr;
         public static Timer ServiceControl1MainTmr { get => serviceControl1MainTmr; set => serviceControl1MainTmr = value; }
-        private static Timer transactionCountrolMainTmr;
-        public static Timer TransactionControlMainTmr { get => transactionCountrolMainTmr; set => transactionCountrolMainTmr = value; }
+        private static Timer transactionControlMainTmr;
+        public static Timer TransactionControlMainTmr { get => transactionControlMainTmr; set => transactionControlMainTmr = value; }
         private static Timer backupTmr;
         public static Timer BackupTmr { get => backupTmr; set => backupTmr = value; }
 
@@ -31,7 +31,7 @@ namespace SelraNor.Data
         public static void StopAll()
         {
             ClientControlMainTmr?.Stop();
-            AccountCountrolMainTmr?.Stop();
+            AccountControlMainTmr?.Stop();
             RequestControlMainTmr?.Stop();
             ServiceControlMainTmr?.Stop();
             ServiceControl1MainTmr?.Stop();

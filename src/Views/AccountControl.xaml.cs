@@ -688,15 +688,15 @@ namespace SelraNor.Views
         /// </summary>
         private void InitAutoReload()
         {
-            StaticTimer.AccountCountrolMainTmr?.Dispose();
-            StaticTimer.AccountCountrolMainTmr
+            StaticTimer.AccountControlMainTmr?.Dispose();
+            StaticTimer.AccountControlMainTmr
                 = new System.Timers.Timer();
             // The refresh runs every 5000 ms, that is every five seconds.
-            StaticTimer.AccountCountrolMainTmr.Interval = 5000d;
-            StaticTimer.AccountCountrolMainTmr.AutoReset = true;
-            StaticTimer.AccountCountrolMainTmr.Elapsed
+            StaticTimer.AccountControlMainTmr.Interval = 5000d;
+            StaticTimer.AccountControlMainTmr.AutoReset = true;
+            StaticTimer.AccountControlMainTmr.Elapsed
                 += (sender, e) => this.Dispatcher.Invoke(delegate { this.UpdateData(reloadAll: false); });
-            StaticTimer.AccountCountrolMainTmr.Start();
+            StaticTimer.AccountControlMainTmr.Start();
         }
     }
 }
