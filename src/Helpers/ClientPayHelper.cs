@@ -53,7 +53,7 @@ namespace SelraNor.Helpers
                         }
 
                         // Admin => skip
-                        if (user.UserRoleId == (int)UserRoleType.Admin)
+                        if (user.UserRoleId == UserRoleType.Admin)
                         {
                             trans.Rollback();
                             return;
@@ -274,7 +274,7 @@ namespace SelraNor.Helpers
                         }
 
                         // Admin => skip
-                        if (user.UserRoleId == (int)UserRoleType.Admin)
+                        if (user.UserRoleId == UserRoleType.Admin)
                         {
                             trans.Rollback();
                             return;

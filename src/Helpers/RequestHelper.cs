@@ -64,7 +64,7 @@ namespace SelraNor.Helpers
                         }
                         // An accepted order is refused so that approving it twice does not credit
                         // the balance twice.
-                        if (order.OrderStatus == (int)RequestState.FINISH)
+                        if (order.OrderStatus == RequestState.FINISH)
                         {
                             LogHelper.WriteLine($"Order '{orderId}' was already processed.");
                             dbTransaction.Rollback();
@@ -89,7 +89,7 @@ namespace SelraNor.Helpers
                         user.NeedSync = true;
 
                         order.PromotionValue = promotionValue;
-                        order.OrderStatus = (int)RequestState.FINISH;
+                        order.OrderStatus = RequestState.FINISH;
                         order.ApprovedUserId = StaticData.User.Id;
                         order.UpdateAt = now;
                         order.NeedSync = true;
@@ -97,7 +97,7 @@ namespace SelraNor.Helpers
                         // 4. Ghi lại giao dịch
                         var transaction = new Transaction
                         {
-                            TypeId = (int)TransactionType.Topup,
+                            TypeId = TransactionType.Topup,
                             UserId = StaticData.User.Id,
                             CustomerId = order.CustomerId,
                             Value = order.Price,
@@ -191,7 +191,7 @@ namespace SelraNor.Helpers
                             dbTransaction.Rollback();
                             return false;
                         }
-                        if (order.OrderStatus == (int)RequestState.FINISH)
+                        if (order.OrderStatus == RequestState.FINISH)
                         {
                             LogHelper.WriteLine($"Order '{orderId}' was already processed.");
                             dbTransaction.Rollback();
@@ -213,7 +213,7 @@ namespace SelraNor.Helpers
                         user.UpdateAt = now;
                         user.NeedSync = true;
 
-                        order.OrderStatus = (int)RequestState.FINISH;
+                        order.OrderStatus = RequestState.FINISH;
                         order.ApprovedUserId = StaticData.User.Id;
                         order.UpdateAt = now;
                         order.NeedSync = true;
@@ -221,7 +221,7 @@ namespace SelraNor.Helpers
                         // 4. Ghi lại giao dịch
                         var transaction = new Transaction
                         {
-                            TypeId = (int)TransactionType.Bonus,
+                            TypeId = TransactionType.Bonus,
                             UserId = StaticData.User.Id,
                             CustomerId = order.CustomerId,
                             Value = 0,
@@ -377,7 +377,7 @@ namespace SelraNor.Helpers
                 if (order == null) return false;
                 // As in Topup, an accepted order is refused so that the balance is not debited
                 // twice.
-                if (order.OrderStatus == (int)RequestState.FINISH)
+                if (order.OrderStatus == RequestState.FINISH)
                 {
                     LogHelper.WriteLine($"Order '{orderId}' was already processed.");
                     return false;
@@ -399,14 +399,14 @@ namespace SelraNor.Helpers
 
                 order.PromotionValue = promotionValue;
                 order.PromotionValueLost = newPromoValue >= 0 ? 0 : Math.Abs(newPromoValue);
-                order.OrderStatus = (int)RequestState.FINISH;
+                order.OrderStatus = RequestState.FINISH;
                 order.ApprovedUserId = StaticData.User.Id;
                 order.UpdateAt = now;
                 order.NeedSync = true;
 
                 var transaction = new Transaction
                 {
-                    TypeId = (int)TransactionType.Withdraw,
+                    TypeId = TransactionType.Withdraw,
                     UserId = StaticData.User.Id,
                     CustomerId = order.CustomerId,
                     Value = order.Price,
@@ -472,8 +472,8 @@ namespace SelraNor.Helpers
 
                 switch (state)
                 {
-                    case (int)RequestState.DOING:
-                        if (order.OrderStatus == (int)RequestState.PENDING)
+                    case RequestState.DOING:
+                        if (order.OrderStatus == RequestState.PENDING)
                         {
                             // The balance is charged only for payment method 0.
                             if (order.OrderPaymentMethodId == 0)
@@ -497,7 +497,7 @@ namespace SelraNor.Helpers
                                 product.NeedSync = true;
                             }
 
-                            order.OrderStatus = (int)RequestState.DOING;
+                            order.OrderStatus = RequestState.DOING;
                             order.ApprovedUserId = StaticData.User.Id;
                             order.UpdateAt = now;
                             order.NeedSync = true;
@@ -505,16 +505,16 @@ namespace SelraNor.Helpers
                             await db.SaveChangesAsync();
                             // The receipt is printed only after the Ready state is saved.
                             await PrintReceiptAsync(order);
-                            LogHelper.WriteLine($"Order '{order.Id}' has changed its state to '{(int)RequestState.DOING}'.");
+                            LogHelper.WriteLine($"Order '{order.Id}' has changed its state to '{RequestState.DOING}'.");
                         }
                         break;
-                    case (int)RequestState.FINISH:
-                        if (order.OrderStatus == (int)RequestState.PENDING)
+                    case RequestState.FINISH:
+                        if (order.OrderStatus == RequestState.PENDING)
                         {
                             // A Pending order is first taken through the Ready step in its own
                             // context and call, so it is charged and its stock is reduced exactly
                             // once. If that step fails, acceptance is abandoned.
-                            if (!await RequestHelper.BuyRequest(orderId, (int)RequestState.DOING)) return false;
+                            if (!await RequestHelper.BuyRequest(orderId, RequestState.DOING)) return false;
                             // The order and the customer are reloaded so that this context sees
                             // the Ready status and the charged balance saved by the inner call.
                             // Without the reload the check below would still see Pending, and the
@@ -524,16 +524,16 @@ namespace SelraNor.Helpers
                         }
                         // Orders that are already Accepted, or in any other state, pass through
                         // without a second transaction.
-                        if (order.OrderStatus == (int)RequestState.DOING)
+                        if (order.OrderStatus == RequestState.DOING)
                         {
-                            order.OrderStatus = (int)RequestState.FINISH;
+                            order.OrderStatus = RequestState.FINISH;
                             order.ApprovedUserId = StaticData.User.Id;
                             order.UpdateAt = now;
                             order.NeedSync = true;
 
                             var transaction = new Transaction
                             {
-                                TypeId = (int)TransactionType.BuyProduct,
+                                TypeId = TransactionType.BuyProduct,
                                 UserId = StaticData.User.Id,
                                 CustomerId = order.CustomerId,
                                 OrderId = order.Id,
@@ -599,7 +599,7 @@ namespace SelraNor.Helpers
                 if (order == null) return false;
                 // As in Topup, an accepted order is refused so that the combo is not charged
                 // twice.
-                if (order.OrderStatus == (int)RequestState.FINISH)
+                if (order.OrderStatus == RequestState.FINISH)
                 {
                     LogHelper.WriteLine($"Order '{orderId}' was already processed.");
                     return false;
@@ -671,7 +671,7 @@ namespace SelraNor.Helpers
 
                 var transaction = new Transaction
                 {
-                    TypeId = (int)TransactionType.BuyCombo,
+                    TypeId = TransactionType.BuyCombo,
                     UserId = StaticData.User.Id,
                     CustomerId = order.CustomerId,
                     Value = order.Price,
@@ -682,7 +682,7 @@ namespace SelraNor.Helpers
                 };
                 db.Transactions.Add(transaction);
 
-                order.OrderStatus = (int)RequestState.FINISH;
+                order.OrderStatus = RequestState.FINISH;
                 order.ApprovedUserId = StaticData.User.Id;
                 order.UpdateAt = now;
                 order.NeedSync = true;
@@ -752,12 +752,12 @@ namespace SelraNor.Helpers
 
                 // This relies on the RequestState ordering. Any status after Ready, such as
                 // Accepted, can no longer be cancelled.
-                if (order.OrderStatus > (int)RequestState.DOING) return false;
+                if (order.OrderStatus > RequestState.DOING) return false;
 
                 // Only a Ready order has had its stock taken, and its price only with payment
                 // method 0, so only a Ready order gets them back. A Pending order just changes
                 // status.
-                if (order.OrderStatus == (int)RequestState.DOING)
+                if (order.OrderStatus == RequestState.DOING)
                 {
                     if (order.OrderPaymentMethodId == 0)
                     {
@@ -779,7 +779,7 @@ namespace SelraNor.Helpers
                     }
                 }
 
-                order.OrderStatus = (int)RequestState.CANCELED;
+                order.OrderStatus = RequestState.CANCELED;
                 order.Reason = reason;
                 order.ApprovedUserId = StaticData.User.Id;
                 order.UpdateAt = now;
@@ -828,7 +828,7 @@ namespace SelraNor.Helpers
             var config = ConfigHelper.Load();
             var defautPrinter = config.Printers.Where(p => p.IsDefaultService == true).ToList();
 
-            if (order.OrderTypeId == (int)OrderType.BuyCombo)
+            if (order.OrderTypeId == OrderType.BuyCombo)
             {
                 using var db = new DBContext();
                 var orderDetails = new List<OrderDetail>();
@@ -863,7 +863,7 @@ namespace SelraNor.Helpers
                     printer.PrintInvoice(item);
                 }
             }
-            else if (order.OrderTypeId == (int)OrderType.BuyProduct)
+            else if (order.OrderTypeId == OrderType.BuyProduct)
             {
                 using var db = new DBContext();
                 var orderDetails = db.OrderDetails.Where(x => x.OrderId == order.Id).ToList();
@@ -885,7 +885,7 @@ namespace SelraNor.Helpers
             var config = ConfigHelper.Load();
             var defautPrinter = config.Printers.Where(p => p.IsDefaultService == true).ToList();
 
-            if (order.OrderTypeId == (int)OrderType.BuyCombo)
+            if (order.OrderTypeId == OrderType.BuyCombo)
             {
                 using var db = new DBContext();
 
@@ -918,7 +918,7 @@ namespace SelraNor.Helpers
                     printer.PrintInvoice(item);
                 }
             }
-            else if (order.OrderTypeId == (int)OrderType.BuyProduct)
+            else if (order.OrderTypeId == OrderType.BuyProduct)
             {
                 using var db = new DBContext();
                 var orderDetails = await db.OrderDetails.Where(x => x.OrderId == order.Id).ToListAsync();
@@ -953,10 +953,10 @@ namespace SelraNor.Helpers
             using (var db = new DBContext())
             {
                 // Sorting oldest first means the stack below pops the most recent top-up first.
-                var allTrans = await db.Transactions.Where(x => x.CustomerId == customerId && (x.TypeId == (int)TransactionType.Topup || x.TypeId == (int)TransactionType.Withdraw)).OrderBy(x => x.CreateAt).ToListAsync();
+                var allTrans = await db.Transactions.Where(x => x.CustomerId == customerId && (x.TypeId == TransactionType.Topup || x.TypeId == TransactionType.Withdraw)).OrderBy(x => x.CreateAt).ToListAsync();
 
-                var topUpTrans = allTrans.Where(x => now.Subtract(x.CreateAt).TotalHours < 1 && x.TypeId == (int)TransactionType.Topup && x.PromotionValue > 0).ToList();
-                var withdrawTrans = allTrans.Where(x => now.Subtract(x.CreateAt).TotalHours < 1 && x.TypeId == (int)TransactionType.Withdraw && x.PromotionValue > 0).ToList();
+                var topUpTrans = allTrans.Where(x => now.Subtract(x.CreateAt).TotalHours < 1 && x.TypeId == TransactionType.Topup && x.PromotionValue > 0).ToList();
+                var withdrawTrans = allTrans.Where(x => now.Subtract(x.CreateAt).TotalHours < 1 && x.TypeId == TransactionType.Withdraw && x.PromotionValue > 0).ToList();
 
                 Stack<TopupPerPromo> topup_per_promo = new();
                 foreach (var tran in topUpTrans)
