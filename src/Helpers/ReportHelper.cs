@@ -34,8 +34,8 @@ namespace SelraNor.Helpers
                 // Lấy tất cả giao dịch trong khoảng thời gian
                 var query = db.Orders.Where(x =>
                     x.CreateAt >= fromDate && x.CreateAt <= toDate
-                    && x.OrderTypeId != 5
-                    && x.OrderStatus == 2);
+                    && x.OrderTypeId != OrderType.Bonus
+                    && x.OrderStatus == RequestState.FINISH);
 
                 // Zero or a negative id means every staff member; orders with no approver are only
                 // kept in that case.
@@ -72,12 +72,12 @@ namespace SelraNor.Helpers
                     // type name or fee, and add nothing to any total.
                     switch (item.OrderTypeId)
                     {
-                        case 1: // Nạp
+                        case OrderType.Topup:
                             generalItem.OrderTypeName = "Nạp tiền";
                             generalItem.TimeFee = item.Price;
                             totalCashIn += item.Price;
                             break;
-                        case 2: // Rút
+                        case OrderType.Withdraw:
                             generalItem.OrderTypeName = "Rút tiền";
                             // Withdrawals are stored as a positive Price, so the sign is flipped
                             // here for display, while totalCashOut still accumulates the positive
@@ -85,8 +85,8 @@ namespace SelraNor.Helpers
                             generalItem.TimeFee = -item.Price;
                             totalCashOut += item.Price;
                             break;
-                        case 3: // Đồ ăn
-                        case 4: // Thức uống
+                        case OrderType.BuyProduct:
+                        case OrderType.BuyCombo:
                             generalItem.OrderTypeName = "Dịch vụ";
                             generalItem.ServiceFee = item.Price;
                             totalService += item.Price;

@@ -476,7 +476,7 @@ namespace SelraNor.Helpers
                         if (order.OrderStatus == RequestState.PENDING)
                         {
                             // The balance is charged only for payment method 0.
-                            if (order.OrderPaymentMethodId == 0)
+                            if (order.OrderPaymentMethodId == PaymentMethod.Balance)
                             {
                                 user.AccountBalance -= order.Price;
                                 user.UpdateAt = now;
@@ -759,7 +759,7 @@ namespace SelraNor.Helpers
                 // status.
                 if (order.OrderStatus == RequestState.DOING)
                 {
-                    if (order.OrderPaymentMethodId == 0)
+                    if (order.OrderPaymentMethodId == PaymentMethod.Balance)
                     {
                         user.AccountBalance += order.Price;
                         user.UpdateAt = now;

@@ -4,6 +4,7 @@ using System.Net.NetworkInformation;
 using System.Collections.Generic;
 using SelraNor.Classes;
 using SelraNor.Data;
+using SelraNor.Enums;
 using SelraNor.Models;
 using SelraNor.Models.ApiModels;
 using SelraNor.ViewModel;
@@ -52,8 +53,8 @@ namespace SelraNor.Helpers
                     Username = orderProduct.Username,
                     CustomerName = orderProduct.Name,
                     PcName = orderProduct.PcName,
-                    OrderTypeId = 3,
-                    OrderStatus = 0,
+                    OrderTypeId = OrderType.BuyProduct,
+                    OrderStatus = RequestState.PENDING,
                     OrderPaymentMethodId = orderProduct.PaymentMethodId,
                     Price = orderTotal,
                     Note = !string.IsNullOrEmpty(orderProduct.Note) ? orderProduct.Note : "",

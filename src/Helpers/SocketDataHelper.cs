@@ -283,7 +283,7 @@ namespace SelraNor.Helpers
                     return;
                 }
 
-                if (user.UserRoleId == 2 || user.UserRoleId == 3)
+                if (user.UserRoleId == UserRoleType.Manager || user.UserRoleId == UserRoleType.Staff)
                 {
                     var messageErrorLogin = new SocketServerMessage()
                     {
@@ -296,7 +296,7 @@ namespace SelraNor.Helpers
                     return;
                 }
                 
-                if (user.UserRoleId != 1)
+                if (user.UserRoleId != UserRoleType.Admin)
                 {
                     if (user.AccountBalance + user.PromotionBalance <= 0)
                     {
@@ -373,9 +373,9 @@ namespace SelraNor.Helpers
                 var orders = dbContext.Orders.Where(x => x.CustomerId == user.Id).ToList();
 
                 orders = orders.Where(x => {
-                    if (x.OrderStatus == 2 || x.OrderStatus == 3)
+                    if (x.OrderStatus == RequestState.FINISH || x.OrderStatus == RequestState.CANCELED)
                         return (now.Subtract(x.UpdateAt).TotalHours < 8);
-                    else if (x.OrderStatus == 0 || x.OrderStatus == 1)
+                    else if (x.OrderStatus == RequestState.PENDING || x.OrderStatus == RequestState.DOING)
                         return true;
                     else return false;
                 }).ToList();
@@ -523,7 +523,7 @@ namespace SelraNor.Helpers
                     PcName = client.Pc.Name,
                     OrderTypeId = OrderType.BuyProduct,
                     OrderStatus = RequestState.PENDING,
-                    OrderPaymentMethodId = 0,
+                    OrderPaymentMethodId = PaymentMethod.Balance,
                     Price = totalPrice,
                     Note = !string.IsNullOrEmpty(message.Description) ? message.Description : "",
                     CreateAt = now,
@@ -574,7 +574,7 @@ namespace SelraNor.Helpers
                     PcName = client.Pc.Name,
                     OrderTypeId = OrderType.BuyCombo,
                     OrderStatus = RequestState.PENDING,
-                    OrderPaymentMethodId = 0,
+                    OrderPaymentMethodId = PaymentMethod.Balance,
                     Price = combo.Price,
                     Note = !string.IsNullOrEmpty(message.Description) ? message.Description : "",
                     CreateAt = now,

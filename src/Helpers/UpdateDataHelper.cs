@@ -1,5 +1,6 @@
 using SelraNor.Classes;
 using SelraNor.Data;
+using SelraNor.Enums;
 using SelraNor.Models;
 using SelraNor.Models.SocketModel;
 using SelraNor.Services;
@@ -137,9 +138,9 @@ namespace SelraNor.Helpers
                         var orderList = db.Orders.Where(x => x.CustomerId == user.Id).ToList();
                         orderList = orderList.Where(x =>
                         {
-                            if (x.OrderStatus == 2 || x.OrderStatus == 3)
+                            if (x.OrderStatus == RequestState.FINISH || x.OrderStatus == RequestState.CANCELED)
                                 return now.Subtract(x.UpdateAt).TotalHours < 8;
-                            else if (x.OrderStatus == 0 || x.OrderStatus == 1)
+                            else if (x.OrderStatus == RequestState.PENDING || x.OrderStatus == RequestState.DOING)
                                 return true;
                             else
                                 return false;
