@@ -453,8 +453,8 @@ namespace SelraNor.Helpers
         }
 
         /// <summary>
-        /// Moves a shop order to the given state. Ready takes the money and the stock and prints
-        /// the receipt. Accepted records the Buy transaction. Any other state only resends the
+        /// Moves a shop order to the given state. DOING takes the money and the stock and prints
+        /// the receipt. FINISH records the BuyProduct transaction. Any other state only resends the
         /// notice.
         /// </summary>
         public static async Task<bool> BuyRequest(int orderId, int state)
@@ -475,7 +475,7 @@ namespace SelraNor.Helpers
                     case RequestState.DOING:
                         if (order.OrderStatus == RequestState.PENDING)
                         {
-                            // The balance is charged only for payment method 0.
+                            // The balance is charged only for the Balance payment method.
                             if (order.OrderPaymentMethodId == PaymentMethod.Balance)
                             {
                                 user.AccountBalance -= order.Price;
@@ -491,7 +491,7 @@ namespace SelraNor.Helpers
                                 var product = await db.Products.FirstOrDefaultAsync(x => x.Id == od.ProductId);
                                 if (product == null) continue;
                                 // Order lines whose product no longer exists are skipped, and the
-                                // order still becomes Ready.
+                                // order still becomes DOING.
                                 product.DecreaseStock(od.Quantity);
                                 product.UpdatedAt = now;
                                 product.NeedSync = true;
@@ -503,7 +503,7 @@ namespace SelraNor.Helpers
                             order.NeedSync = true;
 
                             await db.SaveChangesAsync();
-                            // The receipt is printed only after the Ready state is saved.
+                            // The receipt is printed only after the DOING state is saved.
                             await PrintReceiptAsync(order);
                             LogHelper.WriteLine($"Order '{order.Id}' has changed its state to '{RequestState.DOING}'.");
                         }
@@ -511,18 +511,18 @@ namespace SelraNor.Helpers
                     case RequestState.FINISH:
                         if (order.OrderStatus == RequestState.PENDING)
                         {
-                            // A Pending order is first taken through the Ready step in its own
+                            // A PENDING order is first taken through the DOING step in its own
                             // context and call, so it is charged and its stock is reduced exactly
                             // once. If that step fails, acceptance is abandoned.
                             if (!await RequestHelper.BuyRequest(orderId, RequestState.DOING)) return false;
                             // The order and the customer are reloaded so that this context sees
-                            // the Ready status and the charged balance saved by the inner call.
-                            // Without the reload the check below would still see Pending, and the
+                            // the DOING status and the charged balance saved by the inner call.
+                            // Without the reload the check below would still see PENDING, and the
                             // station would be sent the balance from before the charge.
                             await db.Entry(order).ReloadAsync();
                             await db.Entry(user).ReloadAsync();
                         }
-                        // Orders that are already Accepted, or in any other state, pass through
+                        // Orders that are already FINISH, or in any other state, pass through
                         // without a second transaction.
                         if (order.OrderStatus == RequestState.DOING)
                         {
@@ -750,12 +750,12 @@ namespace SelraNor.Helpers
                 var user = await db.Users.FirstOrDefaultAsync(x => x.Id == order.CustomerId);
                 if (order == null || user == null) return false;
 
-                // This relies on the RequestState ordering. Any status after Ready, such as
-                // Accepted, can no longer be cancelled.
+                // This relies on the RequestState ordering. Any status after DOING, such as
+                // FINISH, can no longer be cancelled.
                 if (order.OrderStatus > RequestState.DOING) return false;
 
-                // Only a Ready order has had its stock taken, and its price only with payment
-                // method 0, so only a Ready order gets them back. A Pending order just changes
+                // Only a DOING order has had its stock taken, and its price only with the Balance
+                // payment method, so only a DOING order gets them back. A PENDING order just changes
                 // status.
                 if (order.OrderStatus == RequestState.DOING)
                 {
@@ -821,7 +821,7 @@ namespace SelraNor.Helpers
 
         /// <summary>
         /// Prints the receipt on every printer marked as the default service. Orders that are
-        /// neither Combo nor Shop print nothing.
+        /// neither BuyCombo nor BuyProduct print nothing.
         /// </summary>
         public static void PrintReceipt(Order order)
         {
