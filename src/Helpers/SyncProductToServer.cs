@@ -577,7 +577,7 @@ namespace SelraNor.Helpers
                     // to 100.
                     int numberPerSync = Config.GetInt("API", "ProductPerSync");
                     if (numberPerSync <= 0) numberPerSync = 100;
-                    // All products are loaded because GetStock2 takes the full list to work out
+                    // All products are loaded because GetStockFrom takes the full list to work out
                     // stock. The products sent are tracked entities, so the Stock assigned here is
                     // also written to the database when the save below runs.
                     List<Product> allProducts = db.Products.ToList();
@@ -586,7 +586,7 @@ namespace SelraNor.Helpers
                     // out on later runs.
                     var lstCategories = db.Categories.Where(x => x.NeedSync == true).Take(numberPerSync).ToList();
                     var lstProducts = allProducts.Where(x => x.NeedSync == true).Take(numberPerSync).ToList();
-                    lstProducts.ForEach(prod => prod.Stock = prod.GetStock2(allProducts));
+                    lstProducts.ForEach(prod => prod.Stock = prod.GetStockFrom(allProducts));
                     // When nothing is flagged the server is not called at all.
                     if (lstCategories.Count <= 0 && lstProducts.Count <= 0)
                     {

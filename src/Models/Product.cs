@@ -198,7 +198,7 @@ namespace SelraNor.Models
         /// Same rule as GetStock, but ingredients are looked up in the given list instead of the
         /// database. The list must hold every ingredient reachable from this item.
         /// </summary>
-        public int GetStock2(List<Product> prodList)
+        public int GetStockFrom(List<Product> prodList)
         {
             if (HasIngredient())
             {
@@ -208,7 +208,7 @@ namespace SelraNor.Models
                 {
                     var p = prodList.FirstOrDefault(x => x.Id == ingr.Key);
 
-                    var computeStock = p.GetStock2(prodList) / ingr.Value;
+                    var computeStock = p.GetStockFrom(prodList) / ingr.Value;
                     if (stock.HasValue)
                         stock = stock.Value > computeStock ? computeStock : stock.Value;
                     else

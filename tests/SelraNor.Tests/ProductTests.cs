@@ -19,8 +19,8 @@ namespace SelraNor.Tests
             return product;
         }
 
-        // GetStock2 takes the ingredient rows as a list, so no database is needed (SyncProductToServer
-        // passes it every product).
+        // GetStockFrom takes the ingredient rows as a list, so no database is needed
+        // (SyncProductToServer passes it every product).
         [Fact]
         public void CombinedStockIsTheLeastIngredientStockOverItsQuantity()
         {
@@ -29,13 +29,13 @@ namespace SelraNor.Tests
             var all = new List<Product> { coffee, milk };
 
             // A plain product keeps its own stock.
-            Assert.Equal(7, coffee.GetStock2(all));
+            Assert.Equal(7, coffee.GetStockFrom(all));
             // min(7 / 2, 9 / 1) = min(3, 9); the combined product's own Stock is ignored.
-            Assert.Equal(3, Item(10, 50, (5, 2), (7, 1)).GetStock2(all));
+            Assert.Equal(3, Item(10, 50, (5, 2), (7, 1)).GetStockFrom(all));
 
             // A combined ingredient counts by its own combined stock: 3 / 2 = 1.
             all.Add(Item(10, 0, (5, 2), (7, 1)));
-            Assert.Equal(1, Item(11, 0, (10, 2)).GetStock2(all));
+            Assert.Equal(1, Item(11, 0, (10, 2)).GetStockFrom(all));
         }
 
         [Fact]
@@ -52,7 +52,7 @@ namespace SelraNor.Tests
                 var plain = new Product { Stock = 4, Ingredients = text };
                 Assert.False(plain.HasIngredient());
                 Assert.Empty(plain.GetIngredients());
-                Assert.Equal(4, plain.GetStock2(new List<Product>()));
+                Assert.Equal(4, plain.GetStockFrom(new List<Product>()));
             }
         }
     }
