@@ -27,7 +27,8 @@ namespace SelraNor.Helpers
 
         /// <summary>
         /// Running vertical cursor in pixels below startY; FormatPage58 and FormatPage80 reset it
-        /// to 5, while FormatPage and FormatPage2 keep adding to whatever value it already holds.
+        /// to 5, while FormatPage and FormatQuantityPage keep adding to whatever value it already
+        /// holds.
         /// </summary>
         private int Offset = 5;
         /// <summary>
@@ -692,7 +693,7 @@ namespace SelraNor.Helpers
         /// Layout listing quantities instead of prices and no totals; also not attached here and
         /// does not reset Offset.
         /// </summary>
-        private void FormatPage2(object sender, PrintPageEventArgs e)
+        private void FormatQuantityPage(object sender, PrintPageEventArgs e)
         {
             string line = "";
             graphics = e.Graphics;
