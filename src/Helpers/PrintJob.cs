@@ -96,7 +96,8 @@ namespace SelraNor.Helpers
                     {
                         MessageBoxCustom.Show($"Lỗi: Không tìm thấy máy in '{model.Printer.Name}'! Vui lòng kiểm tra kết nối.");
                         return;
-                    }           PaperSize selectedSize;
+                    }
+                    PaperSize selectedSize;
 
                     // Any PaperSize value other than exactly "58mm", including null, falls through
                     // to the 80 mm layout.
