@@ -478,7 +478,7 @@ namespace SelraNor.Helpers
             Offset += largeinc;
             // Quantity is cast to decimal so the sum stays exact; the item prices printed above
             // use the same product.
-            decimal total = products.Sum(x => (decimal)x.Quantity * x.ProductPrice);
+            decimal total = products.Sum(x => x.Quantity * x.ProductPrice);
             InsertItem("Tổng giá:", $"{total:n0}đ", Offset);
             if (discount > 0)
             {
@@ -593,7 +593,7 @@ namespace SelraNor.Helpers
 
             // Totals
             Offset += largeinc;
-            decimal total = products.Sum(x => (decimal)x.Quantity * x.ProductPrice);
+            decimal total = products.Sum(x => x.Quantity * x.ProductPrice);
             InsertItem("Tổng giá:", $"{total:n0}đ", Offset);
             if (discount > 0)
             {
@@ -675,7 +675,7 @@ namespace SelraNor.Helpers
                 }
             }
             Offset += largeinc;
-            decimal total = products.Sum(x => (decimal)x.Quantity * x.ProductPrice);
+            decimal total = products.Sum(x => x.Quantity * x.ProductPrice);
             InsertItem("Tổng giá: ", $"{total:n0}đ", Offset);
             if (discount > 0)
             {

@@ -93,7 +93,7 @@ namespace SelraNor.Helpers
                                         userDb.IdentityCard = user.IdentityCard;
                                         // A missing or unparseable birth date clears the stored
                                         // value instead of keeping it.
-                                        userDb.BirthDate = !string.IsNullOrEmpty(user.BirthDate) && DateTime.TryParse(user.BirthDate, out var _birthDate) ? _birthDate : (DateTime?)null;
+                                        userDb.BirthDate = !string.IsNullOrEmpty(user.BirthDate) && DateTime.TryParse(user.BirthDate, out var _birthDate) ? _birthDate : null;
                                         userDb.Note = user.Note;
                                         userDb.UpdateAt = DateTime2.Now;
                                         await db.SaveChangesAsync();

@@ -95,7 +95,7 @@ namespace SelraNor.Services
             var conList = StaticData.Server.Connections.Where(x => ((dynamic)x).Ip == ip).ToList();
             if (conList.Count > 0)
             {
-                var con = (IChannel)conList[0];
+                var con = conList[0];
                 con.Send(Encoding.UTF8.GetBytes(serializedData));
             }
         }
@@ -118,7 +118,7 @@ namespace SelraNor.Services
 
             if (conList.Count > 0)
             {
-                var con = (IChannel)conList[0];
+                var con = conList[0];
                 await con.SendAsync(Encoding.UTF8.GetBytes(message));
             }
         }
