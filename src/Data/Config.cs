@@ -31,8 +31,7 @@ namespace SelraNor.Data
         public static string GetString(string category, string key)
         {
             var config = new Config();
-            string value = config.Data[category][key];
-            return value;
+            return config.Data[category][key];
         }
 
         public static int GetInt(string category, string key)

@@ -103,8 +103,7 @@ namespace SelraNor.Models
                 }
                 else
                 {
-                    decimal u = 0;
-                    return u;
+                    return 0;
                 }
             }
         }
@@ -129,9 +128,7 @@ namespace SelraNor.Models
                     var combo = query.FirstOrDefault();
                     if (combo != null)
                     {
-                        var ti = combo.EndTime;
-                        TimeSpan endtime = ti.Subtract(currentTime);
-                        return endtime;
+                        return combo.EndTime.Subtract(currentTime);
                     }
                     return TimeSpan.Zero;
                 }

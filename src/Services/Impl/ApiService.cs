@@ -61,8 +61,7 @@ namespace SelraNor.Services.Impl
                 {
                     // The body is read with the Web API formatter straight into User, not through
                     // JsonConvert as the other calls do.
-                    var responseUser = await responseMessage.Content.ReadAsAsync<User>();
-                    return responseUser;                    
+                    return await responseMessage.Content.ReadAsAsync<User>();
                 } else
                 {
                     throw new System.Exception(responseMessage.ReasonPhrase);

@@ -57,8 +57,7 @@ namespace SelraNor.Services.Impl
                 string jsonResponse = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    var authResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<ApiUserResponseModel>(jsonResponse);
-                    return authResponse;
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<ApiUserResponseModel>(jsonResponse);
                 }
                 else
                 {
