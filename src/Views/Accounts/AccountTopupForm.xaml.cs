@@ -149,7 +149,7 @@ namespace SelraNor.Views.Accounts
         }
 
 
-        private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
+        private void Add10000_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             addAmount(10000);
         }
@@ -158,32 +158,32 @@ namespace SelraNor.Views.Accounts
         {
 
         }
-        private void Button_Click_1(object sender, System.Windows.RoutedEventArgs e)
+        private void Add20000_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             addAmount(20000);
         }
 
-        private void Button_Click_2(object sender, System.Windows.RoutedEventArgs e)
+        private void Add50000_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             addAmount(50000);
         }
 
-        private void Button_Click_3(object sender, System.Windows.RoutedEventArgs e)
+        private void Add100000_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             addAmount(100000);
         }
 
-        private void Button_Click_4(object sender, System.Windows.RoutedEventArgs e)
+        private void Add200000_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             addAmount(200000);
         }
 
-        private void Button_Click_5(object sender, System.Windows.RoutedEventArgs e)
+        private void Add500000_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             addAmount(500000);
         }
 
-        private void Button_Click_6(object sender, System.Windows.RoutedEventArgs e)
+        private void ClearAmount_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             txtTopupValue.Clear();
         }
