@@ -18,7 +18,7 @@ namespace SelraNor.ViewModel
     /// </summary>
     public class ChangeClientTypeViewModel : BaseViewModel
     {
-        #region === Cache nội bộ ===
+        #region === Internal cache ===
         /// <summary>
         /// Every machine is loaded once; moves only change PcTypeId here until SaveToDatabase runs.
         /// </summary>
@@ -26,16 +26,16 @@ namespace SelraNor.ViewModel
         private List<PersonalComputerType> _allPcTypesCache;
         #endregion
 
-        #region === Danh sách hiển thị trên GridView ===
+        #region === Lists shown in the grids ===
         public ObservableCollection<ClientTempModel> PcFromLst { get; set; }
         public ObservableCollection<ClientTempModel> PcToLst { get; set; }
 
-        // Đảm bảo có setter để ComboBox có thể cập nhật dữ liệu
+        // Setters are kept so the ComboBoxes can update the data
         public ObservableCollection<PersonalComputerType> PcTypeFromLst { get; set; }
         public ObservableCollection<PersonalComputerType> PcTypeToLst { get; set; }
         #endregion
 
-        #region === Logic lọc (Code-Behind style) ===
+        #region === Filter logic (code-behind style) ===
         private PersonalComputerType _selectedPcTypeFrom;
         public PersonalComputerType SelectedPcTypeFrom
         {
@@ -81,19 +81,19 @@ namespace SelraNor.ViewModel
 
         public ChangeClientTypeViewModel(int defaultPcTypeId)
         {
-            // Khởi tạo các ObservableCollection
+            // Create the ObservableCollections
             PcFromLst = new ObservableCollection<ClientTempModel>();
             PcToLst = new ObservableCollection<ClientTempModel>();
             PcTypeFromLst = new ObservableCollection<PersonalComputerType>();
             PcTypeToLst = new ObservableCollection<PersonalComputerType>();
 
-            // Khởi tạo Commands
+            // Create the commands
             MoveRightCommand = new RelayCommand(p => MoveItems(p, true), p => SelectedPcTypeFrom != null && SelectedPcTypeTo != null);
             MoveLeftCommand = new RelayCommand(p => MoveItems(p, false), p => SelectedPcTypeFrom != null && SelectedPcTypeTo != null);
             SaveCommand = new RelayCommand(p => SaveToDatabase(), p => true);
             CancelCommand = new RelayCommand(p => { if (p is Window w) w.Close(); }, null);
 
-            // Nạp dữ liệu ban đầu
+            // Load the initial data
             LoadInitialData();
 
             // Falls back to the first type when the given id is missing; an empty type table
@@ -103,20 +103,20 @@ namespace SelraNor.ViewModel
             {
                 SelectedPcTypeFrom = defaultType;
             }
-            // Logic an toàn: Nếu không tìm thấy ID cũ, mới chọn dòng đầu tiên
+            // Safe fallback: only when the old ID is not found, pick the first row
             else if (PcTypeFromLst.Count > 0)
             {
                 SelectedPcTypeFrom = PcTypeFromLst[0];
             }
         }
 
-        #region === CÁC HÀM XỬ LÝ (METHODS) ===
+        #region === Methods ===
 
         private void LoadInitialData()
         {
             using (var db = new DBContext())
             {
-                // Nạp vào cache để đối chiếu sau này
+                // Load into the cache for later comparison
                 _allPcTypesCache = db.PersonalComputerTypes.ToList();
                 _allPcsCache = db.PersonalComputers.Select(x => new ClientTempModel
                 {
@@ -129,7 +129,7 @@ namespace SelraNor.ViewModel
                 }).ToList();
             }
 
-            // Nạp danh sách loại máy vào ComboBox
+            // Fill the ComboBoxes with the machine types
             PcTypeFromLst.Clear();
             PcTypeToLst.Clear();
             foreach (var item in _allPcTypesCache)
@@ -144,7 +144,7 @@ namespace SelraNor.ViewModel
             if (SelectedPcTypeFrom != null)
             {
                 PcFromLst.Clear();
-                // Lọc PC thuộc loại máy nguồn và nạp vào GridView
+                // Filter the PCs of the source type into its grid
                 var filtered = _allPcsCache.Where(x => x.PcTypeId == SelectedPcTypeFrom.Id).ToList();
                 filtered.ForEach(x => PcFromLst.Add(x));
             }
@@ -152,7 +152,7 @@ namespace SelraNor.ViewModel
             if (SelectedPcTypeTo != null)
             {
                 PcToLst.Clear();
-                // Lọc PC thuộc loại máy kia và nạp vào GridView
+                // Filter the PCs of the other type into its grid
                 var filtered = _allPcsCache.Where(x => x.PcTypeId == SelectedPcTypeTo.Id).ToList();
                 filtered.ForEach(x => PcToLst.Add(x));
             }
@@ -160,7 +160,7 @@ namespace SelraNor.ViewModel
 
         private void MoveItems(object parameter, bool toRight)
         {
-            // Kiểm tra và chuyển đổi parameter
+            // Check and convert the parameter
             if (parameter == null) return;
             // The parameter is expected to be the grid's selected items; Cast throws if any
             // element is not a ClientTempModel.
@@ -180,7 +180,7 @@ namespace SelraNor.ViewModel
             {
                 item.PcTypeId = newTypeId;
 
-                // Cập nhật giao diện làm mới
+                // Refresh the view
                 if (toRight)
                 {
                     PcFromLst.Remove(item);
@@ -198,7 +198,7 @@ namespace SelraNor.ViewModel
         {
             using (var db = new DBContext())
             {
-                //Chỉ lấy những máy mà PcTypeId đã thay đổi so với Original
+                //Take only the machines whose PcTypeId differs from the original
                 var updatedPcs = _allPcsCache
                     .Where(x => x.PcTypeId != x.OriginalPcTypeId)
                     .ToList();
@@ -207,14 +207,14 @@ namespace SelraNor.ViewModel
                 {
                     try
                     {
-                        // 1. Cập nhật Database
+                        // 1. Update the database
                         var pcInDb = db.PersonalComputers.FirstOrDefault(x => x.Id == item.Id);
                         if (pcInDb != null)
                         {
                             pcInDb.PersonalComputerTypeId = item.PcTypeId;
                         }
 
-                        // 2. Cập nhật StaticData.ClientList (Bộ nhớ RAM của App)
+                        // 2. Update StaticData.ClientList (the app's in-memory list)
                         var clientInStatic = StaticData.ClientList.FirstOrDefault(x => x.Pc?.MacAddress == pcInDb.MacAddress);
                         if (clientInStatic != null) clientInStatic.Pc = pcInDb;
 
@@ -226,13 +226,13 @@ namespace SelraNor.ViewModel
                     }
                 }
 
-                // Ghi xuống đĩa 1 lần duy nhất sau khi xử lý xong hàng loạt
+                // Write to disk once, after the whole batch is processed
                 db.SaveChanges();
 
-                // Cập nhật StaticData (Nếu cần cho các phần khác của app)
+                // Update StaticData (if other parts of the app need it)
                 UpdateDataHelper.UpdatePcType();
 
-                // Đồng bộ lại OriginalPcTypeId trong cache
+                // Resync OriginalPcTypeId in the cache
                 foreach (var item in updatedPcs) item.OriginalPcTypeId = item.PcTypeId;
 
                 MessageBoxCustom.Show("Đổi loại máy thành công!", "Thông báo", MessageDialogButtonType.Ok);
@@ -241,7 +241,7 @@ namespace SelraNor.ViewModel
 
         private void UpdatePcTypeToSource(int excludeId)
         {
-            // Lưu lại item đang chọn trước khi clear danh sách
+            // Remember the selected item before clearing the list
             var currentSelectedTo = SelectedPcTypeTo;
 
             PcTypeToLst.Clear();
@@ -253,7 +253,7 @@ namespace SelraNor.ViewModel
                 }
             }
 
-            // Đảm bảo SelectedPcTypeTo luôn có giá trị hợp lệ trong danh sách mới
+            // Make sure SelectedPcTypeTo always holds a valid item of the new list
             if (currentSelectedTo != null && currentSelectedTo.Id != excludeId)
             {
                 SelectedPcTypeTo = PcTypeToLst.FirstOrDefault(x => x.Id == currentSelectedTo.Id);
@@ -277,10 +277,10 @@ namespace SelraNor.ViewModel
         public string IpAddress { get; set; }
         public string MacAddress { get; set; }
 
-        // Loại máy hiện tại (Tương ứng với cột PersonalComputerTypeId trong DB)
+        // Current machine type (matches the PersonalComputerTypeId column in the DB)
         public int PcTypeId { get; set; }
 
-        // Lưu loại máy gốc để kiểm tra thay đổi lúc Save
+        // Keeps the original machine type to detect changes on Save
         public int OriginalPcTypeId { get; set; }
     }
     #endregion
