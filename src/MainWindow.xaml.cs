@@ -198,8 +198,8 @@ namespace SelraNor
             var psi = new ProcessStartInfo
             {
                 FileName = restorePath,
-                UseShellExecute = true,   // bắt buộc để dùng Verb
-                Verb = "runas"            // pop-up UAC sẽ xuất hiện
+                UseShellExecute = true,   // required for Verb
+                Verb = "runas"            // the UAC prompt appears
             };
 
             Application.Current.Shutdown();

@@ -14,16 +14,16 @@ namespace SelraNor.ViewModel
         public List<NavigationItem> SettingsOptions { get; }
         public ICommand SettingSelectedCommand { get; }
 
-        private bool _isChecked; // 1. Khai báo biến nền (Private field)
+        private bool _isChecked; // 1. Declare the backing field (private field)
 
-        // 2. Định nghĩa thuộc tính Public theo đúng cú pháp
+        // 2. Define the public property with the proper syntax
         public bool IsChecked
         {
             get { return _isChecked; }
             set
             {
-                _isChecked = value;         // Gán giá trị mới cho biến nền
-                OnPropertyChanged("IsChecked"); // Thông báo cho View biết để đổi giao diện
+                _isChecked = value;         // Assign the new value to the backing field
+                OnPropertyChanged("IsChecked"); // Tell the view so it updates the display
             }
         }
 
@@ -36,7 +36,7 @@ namespace SelraNor.ViewModel
                 new NavigationItem() { Text = "Tài khoản", Icon = MaterialDesignThemes.Wpf.PackIconKind.Account},
             };
 
-            // Logic khi bấm vào 1 option
+            // Logic when an option is clicked
             SettingSelectedCommand = new RelayCommand(ExecuteSettingSelection);
         }
 
@@ -46,7 +46,7 @@ namespace SelraNor.ViewModel
         /// </summary>
         private void ExecuteSettingSelection(object selectedItem)
         {
-            // Ép kiểu object về NavigationItem
+            // Cast the object to NavigationItem
             var item = selectedItem as NavigationItem;
             if (item != null)
             {

@@ -41,7 +41,7 @@ namespace SelraNor.ViewModel
         #region ============ Methods =============
 
         /// <summary>
-        /// Lấy về Employee lst
+        /// Fetches the employee list
         /// </summary>
         public void UpdateEmpData()
         {

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace SelraNor.Views
 {
     /// <summary>
-    /// SupportControl.xaml 的交互逻辑
+    /// Interaction logic for SupportControl.xaml
     /// </summary>
     public partial class SupportControl : UserControl
     {

@@ -45,7 +45,7 @@ namespace SelraNor.Views.Data
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            // Xử lý sự kiện khi btnOk được nhấp
+            // Handles the btnOk click
             if (string.IsNullOrEmpty(filePath))
             {
                 MessageBoxCustom.Show("Đường dẫn tới file trống!");

@@ -111,7 +111,7 @@ namespace SelraNor.Views.Data
                     }
                     else
                     {
-                        // Log hoặc xử lý dòng lỗi
+                        // Log or handle the invalid line
                         Console.WriteLine("Dòng không hợp lệ, bỏ qua: " + line);
                     }
                 }
@@ -137,20 +137,20 @@ namespace SelraNor.Views.Data
                     string username = item.Username.ToLower();
                     decimal promoBalance = default;
 
-                    // Regex cho email và ngày sinh
+                    // Regexes for email and birth date
                     var regexMail = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
                     var regexBirthDate = new Regex(@"^\d{1,2}/\d{1,2}/\d{4}$", RegexOptions.IgnorePatternWhitespace);
 
                     DateTime? birthdate = null;
 
-                    // Kiểm tra nếu username đã tồn tại
+                    // Check whether the username already exists
                     bool isAvalable = await db.Users.CountAsync(x => x.UserName == username) > 0;
                     // An existing username is skipped, not updated, and its amount from the file is
                     // ignored.
                     if (isAvalable)
                         continue;
 
-                    // Mã hoá mật khẩu và tạo user mới
+                    // Encrypt the password and create the new user
                     // Each imported member starts with config.ini [Import] MemberPassword and has
                     // to change it (NeedChangePassword).
                     string password = EncryptionHelper.Encrypt(Config.GetString("Import", "MemberPassword"));
