@@ -1,5 +1,6 @@
 using SelraNor.Classes;
 using SelraNor.Data;
+using SelraNor.Enums;
 using SelraNor.Models;
 using SelraNor.Views;
 using System.Collections.ObjectModel;
@@ -50,7 +51,7 @@ namespace SelraNor.ViewModel
             {
                 // Staff are users with role id 2 or 3; id 1 and the customer ids 4 and above are
                 // left out.
-                var lstuser = _db.Users.Include(u => u.UserRole).Where(u => u.UserRole.Id <= 3 && u.UserRole.Id > 1).ToList();
+                var lstuser = _db.Users.Include(u => u.UserRole).Where(u => u.UserRole.Id <= UserRoleType.Staff && u.UserRole.Id > UserRoleType.Admin).ToList();
                 foreach (var item in lstuser)
                 {
                     var userTemp = new UserTempModel()

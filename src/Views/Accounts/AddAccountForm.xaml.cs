@@ -33,9 +33,9 @@ namespace SelraNor.Views.Accounts
             // Only roles strictly below the staff member's own can be assigned, so a new account
             // never matches or outranks its creator.
             AccountType.ItemsSource = await db.UserRoles.Where(x => x.Id > StaticData.User.UserRoleId).ToListAsync();
-            // Defaults to role id 4; if that id is not in the filtered list, nothing is selected
+            // Defaults to the customer role; if it is not in the filtered list, nothing is selected
             // and Save asks for a role.
-            AccountType.SelectedValue = 4;
+            AccountType.SelectedValue = UserRoleType.Customer;
         }
 
         private async void btnOK_Click(object sender, RoutedEventArgs e)

@@ -1,5 +1,6 @@
 using SelraNor.Classes;
 using SelraNor.Data;
+using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
@@ -163,7 +164,7 @@ namespace SelraNor.Views.Data
                         Name = username,
                         Phone = null,
                         Address = null,
-                        UserRoleId = 4,
+                        UserRoleId = UserRoleType.Customer,
                         Active = true,
                         CreateAt = DateTime2.Now,
                         UpdateAt = DateTime2.Now,

@@ -1,5 +1,6 @@
 using SelraNor.Classes;
 using SelraNor.Data;
+using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
@@ -32,11 +33,11 @@ namespace SelraNor.Views.Login
             // output for the same input.
             var psw = EncryptionHelper.Encrypt(Password.Password);
 
-            // Checks the current password against the signed-in user name. Role 4 is excluded, as
+            // Checks the current password against the signed-in user name. Customers are excluded, as
             // at login.
             User staff = await db.Users.Include(x => x.UserRole).Where(x => x.Active && x.DeletedAt == null
                     && x.UserName == StaticData.User.UserName
-                    && x.Password == psw && x.UserRoleId != 4).FirstOrDefaultAsync();
+                    && x.Password == psw && x.UserRoleId != UserRoleType.Customer).FirstOrDefaultAsync();
 
             if (staff == null)
             {

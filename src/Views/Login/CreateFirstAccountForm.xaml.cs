@@ -1,4 +1,5 @@
 using SelraNor.Classes;
+using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using SelraNor.Models.ApiCloudModels.Request;
@@ -150,14 +151,14 @@ namespace SelraNor.Views.Login
 
             DBContext db = new DBContext();
 
-            // Role 1 is the role Login counts when it decides whether this is a first launch.
+            // The admin role is the one Login counts when it decides whether this is a first launch.
             User user = new User()
             {
                 UserName = Username,
                 Password = Password,
                 Name = "ADMIN",
-                UserRoleId = 1,
-                UserRole = await db.UserRoles.FirstOrDefaultAsync(x => x.Id == 1),
+                UserRoleId = UserRoleType.Admin,
+                UserRole = await db.UserRoles.FirstOrDefaultAsync(x => x.Id == UserRoleType.Admin),
                 Phone = Phone,
                 Email = Email,
                 CreateAt = DateTime2.Now,

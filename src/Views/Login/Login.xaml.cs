@@ -1,5 +1,6 @@
 using SelraNor.Classes;
 using SelraNor.Data;
+using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using SelraNor.Services.Impl;
@@ -64,10 +65,10 @@ namespace SelraNor.Views.Login
                 DBContext db = new DBContext();
                 var psw = EncryptionHelper.Encrypt(vm.Password);
 
-                // Only active, non-deleted users whose role is not 4 may sign in.
+                // Only active, non-deleted users who are not customers may sign in.
                 User user = await db.Users.Where(x => x.Active && x.DeletedAt == null
                     && x.UserName == vm.UserName
-                    && x.Password == psw && x.UserRoleId != 4).FirstOrDefaultAsync();
+                    && x.Password == psw && x.UserRoleId != UserRoleType.Customer).FirstOrDefaultAsync();
 
                 if (user == null)
                 {
@@ -119,8 +120,8 @@ namespace SelraNor.Views.Login
         private async Task CheckFirstLaunch()
         {
             DBContext db = new DBContext();
-            // It is a first launch when no active, non-deleted role-1 user exists.
-            int adminCount = await db.Users.Where(x => x.Active && x.DeletedAt == null && x.UserRoleId == 1).CountAsync();
+            // It is a first launch when no active, non-deleted admin user exists.
+            int adminCount = await db.Users.Where(x => x.Active && x.DeletedAt == null && x.UserRoleId == UserRoleType.Admin).CountAsync();
             if (adminCount <= 0)
             {
                 CreateFirstAccountForm CreateFirstAccountForm = new CreateFirstAccountForm();
