@@ -293,7 +293,7 @@ namespace SelraNor.Views
                     }
                     // Orders with a status below 2 count as open requests, and any open request
                     // blocks the deletion.
-                    List<Order> orders = await db.Orders.Where(x => x.CustomerId == user.Id && x.OrderStatus < 2).ToListAsync();
+                    List<Order> orders = await db.Orders.Where(x => x.CustomerId == user.Id && x.OrderStatus < RequestState.FINISH).ToListAsync();
                     if (orders.Count() > 0)
                     {
                         await MessageDialog.ShowAsync("Hiện đang có yêu cầu từ tài khoản này, không thể xoá!");
@@ -489,7 +489,7 @@ namespace SelraNor.Views
                     }
                     // Orders with a status below 2 count as open requests, and any open request
                     // blocks the deletion.
-                    List<Order> orders = await db.Orders.Where(x => x.CustomerId == user.Id && x.OrderStatus < 2).ToListAsync();
+                    List<Order> orders = await db.Orders.Where(x => x.CustomerId == user.Id && x.OrderStatus < RequestState.FINISH).ToListAsync();
                     if (orders.Count() > 0)
                     {
                         await MessageDialog.ShowAsync("Hiện đang có yêu cầu từ tài khoản này, không thể xoá!");

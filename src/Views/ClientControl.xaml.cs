@@ -491,11 +491,11 @@ namespace SelraNor.Views
                         var order = db.Orders.Where(x => x.CustomerId == user.Id).ToList();
                         order = order.Where(x =>
                         {
-                            if (x.OrderStatus == 2 || x.OrderStatus == 3)
+                            if (x.OrderStatus == RequestState.FINISH || x.OrderStatus == RequestState.CANCELED)
                             {
                                 return now.Subtract(x.UpdateAt).TotalHours < 8;
                             }
-                            else if (x.OrderStatus == 0 || x.OrderStatus == 1)
+                            else if (x.OrderStatus == RequestState.PENDING || x.OrderStatus == RequestState.DOING)
                             {
                                 return true;
                             }

@@ -1,4 +1,5 @@
 using SelraNor.Classes;
+using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
@@ -68,9 +69,9 @@ namespace SelraNor.Views.Accounts
                 Username = user.UserName,
                 CustomerName = user.Name,
                 PcName = "",
-                OrderTypeId = 2,
-                OrderStatus = 0,
-                OrderPaymentMethodId = 0,
+                OrderTypeId = OrderType.Withdraw,
+                OrderStatus = RequestState.PENDING,
+                OrderPaymentMethodId = PaymentMethod.Balance,
                 Price = price,
                 Note = "",
                 CreateAt = DateTime2.Now,
