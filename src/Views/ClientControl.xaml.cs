@@ -672,7 +672,7 @@ namespace SelraNor.Views
                             if (pc.Status == ClientStatus.ONLINE)
                             {
                                 clientModel.Username = pc.User != null ? pc.User.UserName : "";
-                                clientModel.IsAdmin = pc.User.UserRoleId == UserRoleType.Admin ? true : false;
+                                clientModel.IsAdmin = pc.User.UserRoleId == UserRoleType.Admin;
                                 clientModel.StartTime = pc.StartTime != null ? $"{pc.StartTime.Value.ToString("dd/MM/yyyy HH:mm")}" : "";
                                 clientModel.UsedTime = pc.StartTime != null ? $"{Math.Truncate((DateTime2.Now - pc.StartTime.Value).TotalHours)}:{(DateTime2.Now - pc.StartTime.Value).ToString("mm")}" : "";
                                 clientModel.RemainingTime = pc.RemainingTime != null ? $"{Math.Truncate(pc.RemainingTime.Value.TotalHours)}:{pc.RemainingTime.Value.ToString("mm")}" : "";
@@ -695,7 +695,7 @@ namespace SelraNor.Views
                             if (pc.Status == ClientStatus.ONLINE)
                             {
                                 client.Username = pc.User != null ? pc.User.UserName : "";
-                                client.IsAdmin = pc.User.UserRoleId == UserRoleType.Admin ? true : false;
+                                client.IsAdmin = pc.User.UserRoleId == UserRoleType.Admin;
                                 client.StartTime = pc.StartTime != null ? $"{pc.StartTime.Value.ToString("dd/MM/yyyy HH:mm")}" : "";
                                 client.UsedTime = pc.StartTime != null ? $"{Math.Truncate((DateTime2.Now - pc.StartTime.Value).TotalHours)}:{(DateTime2.Now - pc.StartTime.Value).ToString("mm")}" : "";
                                 client.RemainingTime = pc.RemainingTime != null ? $"{Math.Truncate(pc.RemainingTime.Value.TotalHours)}:{pc.RemainingTime.Value.ToString("mm")}" : "";

@@ -77,7 +77,7 @@ namespace SelraNor.Views.Accounts
                     OrderTypeId = OrderType.Bonus,
                     OrderStatus = RequestState.PENDING,
                     OrderPaymentMethodId = PaymentMethod.Balance,
-                    Price = (decimal)bonusValue,
+                    Price = bonusValue,
                     Note = $"{StaticData.User.UserName} tặng tiền: {txtBonusValue.Text} đồng",
                     CreateAt = DateTime2.Now,
                     UpdateAt = DateTime2.Now,

@@ -77,7 +77,7 @@ namespace SelraNor.Views.Accounts
                     OrderTypeId = OrderType.Topup,
                     OrderStatus = RequestState.PENDING,
                     OrderPaymentMethodId = PaymentMethod.Cash,
-                    Price = (decimal)topupValue,
+                    Price = topupValue,
                     Note = "",
                     CreateAt = DateTime2.Now,
                     UpdateAt = DateTime2.Now,

@@ -149,8 +149,7 @@ namespace SelraNor.Views.Accounts
         {
             if (user != null)
             {
-                decimal amount = user.AccountBalance;
-                return amount;
+                return user.AccountBalance;
             }
             return 0;
         }

@@ -25,8 +25,7 @@ namespace SelraNor.Views.Login
         {
             // Set before InitializeComponent so the XAML bindings find the view model as they are
             // built.
-            var viewModel = new LoginViewModel();
-            this.DataContext = viewModel;
+            this.DataContext = new LoginViewModel();
 
             InitializeComponent();
         }
