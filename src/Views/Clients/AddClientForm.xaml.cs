@@ -37,11 +37,11 @@ namespace SelraNor.Views.Clients
             var addClientTypeForm = new AddClient.AddClientTypeForm();
             if (addClientTypeForm.ShowDialog() == true)
             {
-                // PcType is cast to int below, so a null type saves nothing.
-                if (addClientTypeForm.PcType != null)
+                // PcTypeId is cast to int below, so a null type saves nothing.
+                if (addClientTypeForm.PcTypeId != null)
                 {
                     var pc = dgClientList.SelectedItem as PersonalComputer;
-                    pc.PersonalComputerTypeId = (int)addClientTypeForm.PcType;
+                    pc.PersonalComputerTypeId = (int)addClientTypeForm.PcTypeId;
                     
 
                     using (DBContext db = new DBContext())

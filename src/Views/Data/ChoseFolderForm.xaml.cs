@@ -23,7 +23,7 @@ namespace SelraNor.Views.Data
             InitializeComponent();
         }
 
-        private void btnChoseFile_Click(object sender, RoutedEventArgs e)
+        private void btnChooseFolder_Click(object sender, RoutedEventArgs e)
         {
             var folderBrowserDialog = new FolderBrowserDialog();
             folderBrowserDialog.Description = "Chọn thư mục lưu trữ";

@@ -61,7 +61,7 @@ namespace SelraNor.Views.Data
             // The window is its own DataContext so XAML bindings reach SelectedItem.
             this.DataContext = this;
             // One DBContext lives as long as the window and is shared by every save in
-            // btnAdd_Click.
+            // btnAddUser_Click.
             this.db = new DBContext();
         }
 
@@ -145,10 +145,10 @@ namespace SelraNor.Views.Data
                     DateTime? birthdate = null;
 
                     // Check whether the username already exists
-                    bool isAvalable = await db.Users.CountAsync(x => x.UserName == username) > 0;
+                    bool userExists = await db.Users.CountAsync(x => x.UserName == username) > 0;
                     // An existing username is skipped, not updated, and its amount from the file is
                     // ignored.
-                    if (isAvalable)
+                    if (userExists)
                         continue;
 
                     // Encrypt the password and create the new user

@@ -235,8 +235,8 @@ namespace SelraNor.Views.Login
                 var province = provinceCbo as ApiProvinceResponseModel;
                 CloudApiService ApiCloudService = new CloudApiService();
                 Province = province.Name;
-                var provinceData = await ApiCloudService.FetchWardAsync(province.Code);
-                cboWard.ItemsSource = provinceData;
+                var wardData = await ApiCloudService.FetchWardAsync(province.Code);
+                cboWard.ItemsSource = wardData;
             }
         }
 

@@ -23,7 +23,7 @@ namespace SelraNor.Views.Clients.AddClient
         /// Stays null unless OK closes the dialog with a selection; it then holds the chosen type's
         /// Id.
         /// </summary>
-        public int? PcType = null;
+        public int? PcTypeId = null;
         public ObservableCollection<PersonalComputerType> types = new ObservableCollection<PersonalComputerType>();
 
         public AddClientTypeForm()
@@ -43,8 +43,8 @@ namespace SelraNor.Views.Clients.AddClient
         {
             using (var db = new DBContext())
             {
-                List<PersonalComputerType> pcList = await db.PersonalComputerTypes.ToListAsync();
-                pcList.ForEach(types.Add);
+                List<PersonalComputerType> typeList = await db.PersonalComputerTypes.ToListAsync();
+                typeList.ForEach(types.Add);
             }
             if (types.Count == 0)
             {
@@ -60,8 +60,8 @@ namespace SelraNor.Views.Clients.AddClient
                         // Refills from a fresh context after the child form closes, so the list
                         // shows what that form saved.
                         types.Clear();
-                        List<PersonalComputerType> pcList = await db.PersonalComputerTypes.ToListAsync();
-                        pcList.ForEach(types.Add);
+                        List<PersonalComputerType> typeList = await db.PersonalComputerTypes.ToListAsync();
+                        typeList.ForEach(types.Add);
                     }
                 }
                 
@@ -77,7 +77,7 @@ namespace SelraNor.Views.Clients.AddClient
             }
             else
             {
-                PcType = (int)cbTypeList.SelectedValue;
+                PcTypeId = (int)cbTypeList.SelectedValue;
                 DialogResult = true;
                 Close();
             }
