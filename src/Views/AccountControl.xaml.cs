@@ -186,12 +186,12 @@ namespace SelraNor.Views
             // the entries must match the keys.
             this.cbFilterType.SelectedValuePath = "Key";
             this.cbFilterType.DisplayMemberPath = "Value";
-            Dictionary<int, string> loaiTimKiem = new Dictionary<int, string>()
+            Dictionary<int, string> filterTypes = new Dictionary<int, string>()
             {
                 {0, "Tên người dùng"},
                 {1, "Số điện thoại"}
             };
-            this.cbFilterType.ItemsSource = loaiTimKiem;
+            this.cbFilterType.ItemsSource = filterTypes;
             this.cbFilterType.SelectedIndex = 0;
 
             this.dgList = new ObservableCollection<TempModel>();
@@ -231,15 +231,15 @@ namespace SelraNor.Views
                 return;
             }
 
-            AddAccountForm themTaiKhoan = new AddAccountForm();
-            themTaiKhoan.ShowDialog();
+            AddAccountForm addAccountForm = new AddAccountForm();
+            addAccountForm.ShowDialog();
             UpdateData(true);
 
             // A true dialog result means an account was created. The edit form then opens straight
             // away on its new id.
-            if (themTaiKhoan.DialogResult != null && themTaiKhoan.DialogResult == true)
+            if (addAccountForm.DialogResult != null && addAccountForm.DialogResult == true)
             {
-                this.OpenEdit(themTaiKhoan.userId);
+                this.OpenEdit(addAccountForm.userId);
                 UpdateData(true);
             }
         }
@@ -399,8 +399,8 @@ namespace SelraNor.Views
             if (this.dataGrid.SelectedIndex < 0) return;
 
             TempModel selectedUser = this.dataGrid.SelectedItem as TempModel;
-            AccountTopupForm nap = new AccountTopupForm(selectedUser.Id);
-            nap.ShowDialog();
+            AccountTopupForm topupForm = new AccountTopupForm(selectedUser.Id);
+            topupForm.ShowDialog();
 
             this.UpdateData(true);
         }
@@ -416,8 +416,8 @@ namespace SelraNor.Views
             if (this.dataGrid.SelectedIndex < 0) return;
 
             TempModel selectedUser = this.dataGrid.SelectedItem as TempModel;
-            AccountWithdrawForm rut = new AccountWithdrawForm(selectedUser.Id);
-            rut.ShowDialog();
+            AccountWithdrawForm withdrawForm = new AccountWithdrawForm(selectedUser.Id);
+            withdrawForm.ShowDialog();
 
             this.UpdateData(true);
         }
@@ -442,15 +442,15 @@ namespace SelraNor.Views
                 return;
             }
 
-            AddAccountForm themTaiKhoan = new AddAccountForm();
-            themTaiKhoan.ShowDialog();
+            AddAccountForm addAccountForm = new AddAccountForm();
+            addAccountForm.ShowDialog();
             UpdateData(true);
 
             // A true dialog result means an account was created. The edit form then opens straight
             // away on its new id.
-            if (themTaiKhoan.DialogResult != null && themTaiKhoan.DialogResult == true)
+            if (addAccountForm.DialogResult != null && addAccountForm.DialogResult == true)
             {
-                this.OpenEdit(themTaiKhoan.userId);
+                this.OpenEdit(addAccountForm.userId);
                 UpdateData(true);
             }
         }
@@ -518,8 +518,8 @@ namespace SelraNor.Views
             if (this.dataGrid.SelectedIndex < 0) return;
 
             TempModel selectedUser = this.dataGrid.SelectedItem as TempModel;
-            AccountTopupForm nap = new AccountTopupForm(selectedUser.Id);
-            nap.ShowDialog();
+            AccountTopupForm topupForm = new AccountTopupForm(selectedUser.Id);
+            topupForm.ShowDialog();
 
             this.UpdateData(true);
         }
@@ -537,10 +537,10 @@ namespace SelraNor.Views
             if (this.dataGrid.SelectedIndex < 0) return;
 
             TempModel selectedUser = this.dataGrid.SelectedItem as TempModel;
-            AccountBonusForm nap = new AccountBonusForm(selectedUser.Id);
-            nap.Owner = StaticData.MainWindow;
-            nap.ShowInTaskbar = false;
-            nap.ShowDialog();
+            AccountBonusForm bonusForm = new AccountBonusForm(selectedUser.Id);
+            bonusForm.Owner = StaticData.MainWindow;
+            bonusForm.ShowInTaskbar = false;
+            bonusForm.ShowDialog();
         }
 
         private async void mniWithdraw_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -554,18 +554,18 @@ namespace SelraNor.Views
             if (this.dataGrid.SelectedIndex < 0) return;
 
             TempModel selectedUser = this.dataGrid.SelectedItem as TempModel;
-            AccountWithdrawForm nap = new AccountWithdrawForm(selectedUser.Id);
-            nap.Owner = StaticData.MainWindow;
-            nap.ShowInTaskbar = false;
-            nap.ShowDialog();
+            AccountWithdrawForm withdrawForm = new AccountWithdrawForm(selectedUser.Id);
+            withdrawForm.Owner = StaticData.MainWindow;
+            withdrawForm.ShowInTaskbar = false;
+            withdrawForm.ShowDialog();
         }
 
         private void OpenEdit(int id)
         {
             //Show edit now
-            EditAccountForm suaTaiKhoan = new EditAccountForm(id);
-            suaTaiKhoan.Owner = StaticData.MainWindow;
-            suaTaiKhoan.ShowDialog();
+            EditAccountForm editAccountForm = new EditAccountForm(id);
+            editAccountForm.Owner = StaticData.MainWindow;
+            editAccountForm.ShowDialog();
             this.UpdateData(true);
         }
 

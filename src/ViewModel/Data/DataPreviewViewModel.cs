@@ -13,7 +13,7 @@ namespace SelraNor.ViewModel.Data
         /// non-integer amounts are skipped. A missing file or a read error returns what was
         /// gathered so far, possibly empty.
         /// </summary>
-        public List <UserPreview> DocDuLieuTaiKhoan(string filePath)
+        public List <UserPreview> ReadAccountData(string filePath)
         {
 
                 List<UserPreview> users = new List<UserPreview>();

@@ -75,7 +75,7 @@ namespace SelraNor.Views.Data
             List<UserPreview> list = ReadDataFromTxt(filePath);
             data.Clear();
             list.ForEach(data.Add);
-            txtSoLuong.Text = data.Count.ToString() + " hội viên";
+            txtMemberCount.Text = data.Count.ToString() + " hội viên";
         }
 
         /// <summary>
