@@ -174,9 +174,9 @@ namespace SelraNor
 
             if (fileForm.DialogResult == true)
             {
-                var priviewForm = new Views.Data.DataPreviewForm(fileForm.filePath);
-                priviewForm.ShowInTaskbar = false;
-                priviewForm.ShowDialog();
+                var previewForm = new Views.Data.DataPreviewForm(fileForm.filePath);
+                previewForm.ShowInTaskbar = false;
+                previewForm.ShowDialog();
             }
         }
 
@@ -255,7 +255,7 @@ namespace SelraNor
             form.ShowDialog();
         }
 
-        private async void btnPermissions(object sender, RoutedEventArgs e)
+        private async void btnPermissions_Click(object sender, RoutedEventArgs e)
         {
             if (StaticData.User == null || StaticData.User.UserRoleId > UserRoleType.Admin)
             {

@@ -688,7 +688,7 @@ namespace SelraNor.Helpers
                 if (!client.ChatForm.isOpen)
                     client.ChatForm.Show();
                 else
-                    client.ChatForm.BrintToFront();
+                    client.ChatForm.BringToFront();
             }); 
 
             using (var dbContext = new DBContext())

@@ -140,7 +140,7 @@ namespace SelraNor.Views
             if (lstMessage.Count > 0) lsvMain.ScrollIntoView(lstMessage.Last());
         }
 
-        public void BrintToFront()
+        public void BringToFront()
         {
             if (this.WindowState == WindowState.Minimized)
                 this.WindowState = WindowState.Normal;

@@ -105,8 +105,8 @@ namespace SelraNor.Views.Accounts
             var birthdate = string.IsNullOrWhiteSpace(BirthDate.Text) ? (DateTime?)null : BirthDate.SelectedDate;
 
             // Checked before insert, so two staff saving the same name at once can both pass.
-            bool isAvalable = await db.Users.Where(x => x.UserName == UserName.Text).CountAsync() > 0 ? false : true;
-            if(!isAvalable)
+            bool isAvailable = await db.Users.Where(x => x.UserName == UserName.Text).CountAsync() > 0 ? false : true;
+            if(!isAvailable)
             {
                 MessageBoxCustom.Show("Tên tài khoản đã được sử dụng!");
                 return;

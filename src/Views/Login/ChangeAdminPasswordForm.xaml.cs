@@ -48,10 +48,10 @@ namespace SelraNor.Views.Login
             }
 
             var newPassword = EncryptionHelper.Encrypt(NewPassword.Password);
-            var cofirmPassword = EncryptionHelper.Encrypt(ConfirmPassword.Password);
+            var confirmPassword = EncryptionHelper.Encrypt(ConfirmPassword.Password);
 
             // Both values are encrypted, so equal ciphertexts stand for equal typed passwords.
-            if (!newPassword.Equals(cofirmPassword)) 
+            if (!newPassword.Equals(confirmPassword)) 
             {
                 MessageBoxCustom.Show("Mật khẩu nhập lại không trùng khớp!");
                 return;
