@@ -173,7 +173,7 @@ namespace SelraNor.Views
 
 					// Zero matches would give 0 pages, so the count is clamped to 1. For example,
 					// 60 matches with a step of 25 gives Math.Ceiling(2.4) = 3 pages.
-					totalPage = Math.Ceiling((decimal)q.Count() / step);
+					totalPage = Math.Ceiling(q.Count() / step);
 					if (totalPage < 1) totalPage = 1;
 
 					// Dispatcher.Invoke blocks until this runs, so page is already clamped to the
