@@ -198,8 +198,8 @@ namespace SelraNor
             var psi = new ProcessStartInfo
             {
                 FileName = restorePath,
-                UseShellExecute = true,   // required for Verb
-                Verb = "runas"            // the UAC prompt appears
+                UseShellExecute = true,   // bắt buộc để dùng Verb
+                Verb = "runas"            // pop-up UAC sẽ xuất hiện
             };
 
             Application.Current.Shutdown();

@@ -14,16 +14,16 @@ namespace SelraNor.ViewModel
         public List<NavigationItem> SettingsOptions { get; }
         public ICommand SettingSelectedCommand { get; }
 
-        private bool _isChecked; // 1. Declare the backing field (private field)
+        private bool _isChecked; // 1. Khai báo biến nền (Private field)
 
-        // 2. Define the public property with the proper syntax
+        // 2. Định nghĩa thuộc tính Public theo đúng cú pháp
         public bool IsChecked
         {
             get { return _isChecked; }
             set
             {
-                _isChecked = value;         // Assign the new value to the backing field
-                OnPropertyChanged("IsChecked"); // Tell the view so it updates the display
+                _isChecked = value;         // Gán giá trị mới cho biến nền
+                OnPropertyChanged("IsChecked"); // Thông báo cho View biết để đổi giao diện
             }
         }
 
@@ -36,7 +36,7 @@ namespace SelraNor.ViewModel
                 new NavigationItem() { Text = "Tài khoản", Icon = MaterialDesignThemes.Wpf.PackIconKind.Account},
             };
 
-            // Logic when an option is clicked
+            // Logic khi bấm vào 1 option
             SettingSelectedCommand = new RelayCommand(ExecuteSettingSelection);
         }
 
@@ -46,7 +46,7 @@ namespace SelraNor.ViewModel
         /// </summary>
         private void ExecuteSettingSelection(object selectedItem)
         {
-            // Cast the object to NavigationItem
+            // Ép kiểu object về NavigationItem
             var item = selectedItem as NavigationItem;
             if (item != null)
             {

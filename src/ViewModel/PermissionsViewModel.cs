@@ -42,7 +42,7 @@ namespace SelraNor.ViewModel
         #region ============ Methods =============
 
         /// <summary>
-        /// Fetches the employee list
+        /// Lấy về Employee lst
         /// </summary>
         public void UpdateEmpData()
         {

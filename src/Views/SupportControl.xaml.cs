@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace SelraNor.Views
 {
     /// <summary>
-    /// Interaction logic for SupportControl.xaml
+    /// SupportControl.xaml 的交互逻辑
     /// </summary>
     public partial class SupportControl : UserControl
     {

@@ -18,7 +18,7 @@ namespace SelraNor.ViewModel.Data
 
                 List<UserPreview> users = new List<UserPreview>();
 
-                // Check that the file exists
+                // Kiểm tra nếu file tồn tại
                 if (!File.Exists(filePath))
                 {
                     Console.WriteLine("Lỗi: Không tìm thấy tệp!");
@@ -32,7 +32,7 @@ namespace SelraNor.ViewModel.Data
                         if (string.IsNullOrWhiteSpace(line))
                             continue;
 
-                        // Split the data on "|"
+                        // Tách dữ liệu theo "|"
                         string[] parts = line.Split('|');
 
                         // Only whole numbers parse, e.g. "an|50000" is kept but "an|50.5" is

@@ -45,7 +45,7 @@ namespace SelraNor.Views.Data
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            // Handles the btnOk click
+            // Xử lý sự kiện khi btnOk được nhấp
             if (string.IsNullOrEmpty(filePath))
             {
                 MessageBoxCustom.Show("Đường dẫn tới file trống!");

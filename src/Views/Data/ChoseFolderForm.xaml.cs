@@ -27,7 +27,7 @@ namespace SelraNor.Views.Data
         {
             var folderBrowserDialog = new FolderBrowserDialog();
             folderBrowserDialog.Description = "Chọn thư mục lưu trữ";
-            folderBrowserDialog.ShowNewFolderButton = true; // Allow creating a new folder
+            folderBrowserDialog.ShowNewFolderButton = true; // Cho phép tạo thư mục mới
             // This is the Windows Forms dialog, so its result is compared with the WinForms
             // DialogResult enum, not WPF's nullable bool.
             DialogResult result = folderBrowserDialog.ShowDialog();

@@ -112,7 +112,7 @@ namespace SelraNor.Views.Data
                     }
                     else
                     {
-                        // Log or handle the invalid line
+                        // Log hoặc xử lý dòng lỗi
                         Console.WriteLine("Dòng không hợp lệ, bỏ qua: " + line);
                     }
                 }
@@ -138,20 +138,20 @@ namespace SelraNor.Views.Data
                     string username = item.Username.ToLower();
                     decimal promoBalance = default;
 
-                    // Regexes for email and birth date
+                    // Regex cho email và ngày sinh
                     var regexMail = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
                     var regexBirthDate = new Regex(@"^\d{1,2}/\d{1,2}/\d{4}$", RegexOptions.IgnorePatternWhitespace);
 
                     DateTime? birthdate = null;
 
-                    // Check whether the username already exists
+                    // Kiểm tra nếu username đã tồn tại
                     bool userExists = await db.Users.CountAsync(x => x.UserName == username) > 0;
                     // An existing username is skipped, not updated, and its amount from the file is
                     // ignored.
                     if (userExists)
                         continue;
 
-                    // Encrypt the password and create the new user
+                    // Mã hoá mật khẩu và tạo user mới
                     // Each imported member starts with config.ini [Import] MemberPassword and has
                     // to change it (NeedChangePassword).
                     string password = EncryptionHelper.Encrypt(Config.GetString("Import", "MemberPassword"));
