@@ -18,7 +18,7 @@ namespace SelraNor.ViewModel
     /// </summary>
     public class ChangeClientTypeViewModel : BaseViewModel
     {
-        #region === Internal cache ===
+        #region === Cache nội bộ ===
         /// <summary>
         /// Every machine is loaded once; moves only change PcTypeId here until SaveToDatabase runs.
         /// </summary>
@@ -26,16 +26,16 @@ namespace SelraNor.ViewModel
         private List<PersonalComputerType> _allPcTypesCache;
         #endregion
 
-        #region === Lists shown in the grids ===
+        #region === Danh sách hiển thị trên GridView ===
         public ObservableCollection<ClientTempModel> PcFromLst { get; set; }
         public ObservableCollection<ClientTempModel> PcToLst { get; set; }
 
-        // Setters are kept so the ComboBoxes can update the data
+        // Đảm bảo có setter để ComboBox có thể cập nhật dữ liệu
         public ObservableCollection<PersonalComputerType> PcTypeFromLst { get; set; }
         public ObservableCollection<PersonalComputerType> PcTypeToLst { get; set; }
         #endregion
 
-        #region === Filter logic (code-behind style) ===
+        #region === Logic lọc (Code-Behind style) ===
         private PersonalComputerType _selectedPcTypeFrom;
         public PersonalComputerType SelectedPcTypeFrom
         {
@@ -81,19 +81,19 @@ namespace SelraNor.ViewModel
 
         public ChangeClientTypeViewModel(int defaultPcTypeId)
         {
-            // Create the ObservableCollections
+            // Khởi tạo các ObservableCollection
             PcFromLst = new ObservableCollection<ClientTempModel>();
             PcToLst = new ObservableCollection<ClientTempModel>();
             PcTypeFromLst = new ObservableCollection<PersonalComputerType>();
             PcTypeToLst = new ObservableCollection<PersonalComputerType>();
 
-            // Create the commands
+            // Khởi tạo Commands
             MoveRightCommand = new RelayCommand(p => MoveItems(p, true), p => SelectedPcTypeFrom != null && SelectedPcTypeTo != null);
             MoveLeftCommand = new RelayCommand(p => MoveItems(p, false), p => SelectedPcTypeFrom != null && SelectedPcTypeTo != null);
             SaveCommand = new RelayCommand(p => SaveToDatabase(), p => true);
             CancelCommand = new RelayCommand(p => { if (p is Window w) w.Close(); }, null);
 
-            // Load the initial data
+            // Nạp dữ liệu ban đầu
             LoadInitialData();
 
             // Falls back to the first type when the given id is missing; an empty type table
@@ -103,20 +103,20 @@ namespace SelraNor.ViewModel
             {
                 SelectedPcTypeFrom = defaultType;
             }
-            // Safe fallback: only when the old ID is not found, pick the first row
+            // Logic an toàn: Nếu không tìm thấy ID cũ, mới chọn dòng đầu tiên
             else if (PcTypeFromLst.Count > 0)
             {
                 SelectedPcTypeFrom = PcTypeFromLst[0];
             }
         }
 
-        #region === Methods ===
+        #region === CÁC HÀM XỬ LÝ (METHODS) ===
 
         private void LoadInitialData()
         {
             using (var db = new DBContext())
             {
-                // Load into the cache for later comparison
+                // Nạp vào cache để đối chiếu sau này
                 _allPcTypesCache = db.PersonalComputerTypes.ToList();
                 _allPcsCache = db.PersonalComputers.Select(x => new ClientTempModel
                 {
@@ -129,7 +129,7 @@ namespace SelraNor.ViewModel
                 }).ToList();
             }
 
-            // Fill the ComboBoxes with the machine types
+            // Nạp danh sách loại máy vào ComboBox
             PcTypeFromLst.Clear();
             PcTypeToLst.Clear();
             foreach (var item in _allPcTypesCache)
@@ -144,7 +144,7 @@ namespace SelraNor.ViewModel
             if (SelectedPcTypeFrom != null)
             {
                 PcFromLst.Clear();
-                // Filter the PCs of the source type into its grid
+                // Lọc PC thuộc loại máy nguồn và nạp vào GridView
                 var filtered = _allPcsCache.Where(x => x.PcTypeId == SelectedPcTypeFrom.Id).ToList();
                 filtered.ForEach(x => PcFromLst.Add(x));
             }
@@ -152,7 +152,7 @@ namespace SelraNor.ViewModel
             if (SelectedPcTypeTo != null)
             {
                 PcToLst.Clear();
-                // Filter the PCs of the other type into its grid
+                // Lọc PC thuộc loại máy kia và nạp vào GridView
                 var filtered = _allPcsCache.Where(x => x.PcTypeId == SelectedPcTypeTo.Id).ToList();
                 filtered.ForEach(x => PcToLst.Add(x));
             }
@@ -160,7 +160,7 @@ namespace SelraNor.ViewModel
 
         private void MoveItems(object parameter, bool toRight)
         {
-            // Check and convert the parameter
+            // Kiểm tra và chuyển đổi parameter
             if (parameter == null) return;
             // The parameter is expected to be the grid's selected items; Cast throws if any
             // element is not a ClientTempModel.
@@ -180,7 +180,7 @@ namespace SelraNor.ViewModel
             {
                 item.PcTypeId = newTypeId;
 
-                // Refresh the view
+                // Cập nhật giao diện làm mới
                 if (toRight)
                 {
                     PcFromLst.Remove(item);
@@ -198,7 +198,7 @@ namespace SelraNor.ViewModel
         {
             using (var db = new DBContext())
             {
-                //Take only the machines whose PcTypeId differs from the original
+                //Chỉ lấy những máy mà PcTypeId đã thay đổi so với Original
                 var updatedPcs = _allPcsCache
                     .Where(x => x.PcTypeId != x.OriginalPcTypeId)
                     .ToList();
@@ -207,14 +207,14 @@ namespace SelraNor.ViewModel
                 {
                     try
                     {
-                        // 1. Update the database
+                        // 1. Cập nhật Database
                         var pcInDb = db.PersonalComputers.FirstOrDefault(x => x.Id == item.Id);
                         if (pcInDb != null)
                         {
                             pcInDb.PersonalComputerTypeId = item.PcTypeId;
                         }
 
-                        // 2. Update StaticData.ClientList (the app's in-memory list)
+                        // 2. Cập nhật StaticData.ClientList (Bộ nhớ RAM của App)
                         var clientInStatic = StaticData.ClientList.FirstOrDefault(x => x.Pc?.MacAddress == pcInDb.MacAddress);
                         if (clientInStatic != null) clientInStatic.Pc = pcInDb;
 
@@ -226,13 +226,13 @@ namespace SelraNor.ViewModel
                     }
                 }
 
-                // Write to disk once, after the whole batch is processed
+                // Ghi xuống đĩa 1 lần duy nhất sau khi xử lý xong hàng loạt
                 db.SaveChanges();
 
-                // Update StaticData (if other parts of the app need it)
+                // Cập nhật StaticData (Nếu cần cho các phần khác của app)
                 UpdateDataHelper.UpdatePcType();
 
-                // Resync OriginalPcTypeId in the cache
+                // Đồng bộ lại OriginalPcTypeId trong cache
                 foreach (var item in updatedPcs) item.OriginalPcTypeId = item.PcTypeId;
 
                 MessageBoxCustom.Show("Đổi loại máy thành công!", "Thông báo", MessageDialogButtonType.Ok);
@@ -241,7 +241,7 @@ namespace SelraNor.ViewModel
 
         private void UpdatePcTypeToSource(int excludeId)
         {
-            // Remember the selected item before clearing the list
+            // Lưu lại item đang chọn trước khi clear danh sách
             var currentSelectedTo = SelectedPcTypeTo;
 
             PcTypeToLst.Clear();
@@ -253,7 +253,7 @@ namespace SelraNor.ViewModel
                 }
             }
 
-            // Make sure SelectedPcTypeTo always holds a valid item of the new list
+            // Đảm bảo SelectedPcTypeTo luôn có giá trị hợp lệ trong danh sách mới
             if (currentSelectedTo != null && currentSelectedTo.Id != excludeId)
             {
                 SelectedPcTypeTo = PcTypeToLst.FirstOrDefault(x => x.Id == currentSelectedTo.Id);
@@ -277,10 +277,10 @@ namespace SelraNor.ViewModel
         public string IpAddress { get; set; }
         public string MacAddress { get; set; }
 
-        // Current machine type (matches the PersonalComputerTypeId column in the DB)
+        // Loại máy hiện tại (Tương ứng với cột PersonalComputerTypeId trong DB)
         public int PcTypeId { get; set; }
 
-        // Keeps the original machine type to detect changes on Save
+        // Lưu loại máy gốc để kiểm tra thay đổi lúc Save
         public int OriginalPcTypeId { get; set; }
     }
     #endregion
