@@ -33,9 +33,9 @@ namespace SelraNor.Views.Accounts
             // Only roles strictly below the staff member's own can be assigned, so a new account
             // never matches or outranks its creator.
             AccountType.ItemsSource = await db.UserRoles.Where(x => x.Id > StaticData.User.UserRoleId).ToListAsync();
-            // Defaults to role id 4; if that id is not in the filtered list, nothing is selected
+            // Defaults to the customer role; if it is not in the filtered list, nothing is selected
             // and Save asks for a role.
-            AccountType.SelectedValue = 4;
+            AccountType.SelectedValue = UserRoleType.Customer;
         }
 
         private async void btnOK_Click(object sender, RoutedEventArgs e)
@@ -105,8 +105,8 @@ namespace SelraNor.Views.Accounts
             var birthdate = string.IsNullOrWhiteSpace(BirthDate.Text) ? (DateTime?)null : BirthDate.SelectedDate;
 
             // Checked before insert, so two staff saving the same name at once can both pass.
-            bool isAvalable = await db.Users.Where(x => x.UserName == UserName.Text).CountAsync() > 0 ? false : true;
-            if(!isAvalable)
+            bool isAvailable = await db.Users.Where(x => x.UserName == UserName.Text).CountAsync() > 0 ? false : true;
+            if(!isAvailable)
             {
                 MessageBoxCustom.Show("Tên tài khoản đã được sử dụng!");
                 return;

@@ -1,5 +1,6 @@
 using SelraNor.Classes;
 using SelraNor.Data;
+using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using System;
@@ -60,7 +61,7 @@ namespace SelraNor.Views.Data
             // The window is its own DataContext so XAML bindings reach SelectedItem.
             this.DataContext = this;
             // One DBContext lives as long as the window and is shared by every save in
-            // btnAdd_Click.
+            // btnAddUser_Click.
             this.db = new DBContext();
         }
 
@@ -74,7 +75,7 @@ namespace SelraNor.Views.Data
             List<UserPreview> list = ReadDataFromTxt(filePath);
             data.Clear();
             list.ForEach(data.Add);
-            txtSoLuong.Text = data.Count.ToString() + " hội viên";
+            txtMemberCount.Text = data.Count.ToString() + " hội viên";
         }
 
         /// <summary>
@@ -144,10 +145,10 @@ namespace SelraNor.Views.Data
                     DateTime? birthdate = null;
 
                     // Kiểm tra nếu username đã tồn tại
-                    bool isAvalable = await db.Users.CountAsync(x => x.UserName == username) > 0;
+                    bool userExists = await db.Users.CountAsync(x => x.UserName == username) > 0;
                     // An existing username is skipped, not updated, and its amount from the file is
                     // ignored.
-                    if (isAvalable)
+                    if (userExists)
                         continue;
 
                     // Mã hoá mật khẩu và tạo user mới
@@ -163,7 +164,7 @@ namespace SelraNor.Views.Data
                         Name = username,
                         Phone = null,
                         Address = null,
-                        UserRoleId = 4,
+                        UserRoleId = UserRoleType.Customer,
                         Active = true,
                         CreateAt = DateTime2.Now,
                         UpdateAt = DateTime2.Now,
