@@ -18,8 +18,8 @@ namespace SelraNor.Data
 
         private static Timer serviceCountrolMainTmr;
         public static Timer ServiceControlMainTmr { get => serviceCountrolMainTmr; set => serviceCountrolMainTmr = value; }
-        private static Timer serviceControl1MainTmr;
-        public static Timer ServiceControl1MainTmr { get => serviceControl1MainTmr; set => serviceControl1MainTmr = value; }
+        private static Timer saleControlMainTmr;
+        public static Timer SaleControlMainTmr { get => saleControlMainTmr; set => saleControlMainTmr = value; }
         private static Timer transactionCountrolMainTmr;
         public static Timer TransactionControlMainTmr { get => transactionCountrolMainTmr; set => transactionCountrolMainTmr = value; }
         private static Timer backupTmr;
@@ -34,7 +34,7 @@ namespace SelraNor.Data
             AccountCountrolMainTmr?.Stop();
             RequestControlMainTmr?.Stop();
             ServiceControlMainTmr?.Stop();
-            ServiceControl1MainTmr?.Stop();
+            SaleControlMainTmr?.Stop();
             TransactionControlMainTmr?.Stop();
             BackupTmr?.Stop();
         }

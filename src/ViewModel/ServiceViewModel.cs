@@ -281,17 +281,17 @@ namespace SelraNor.ViewModel
             GetUserlst();
             // The timer has its own static slot, apart from ServiceControl's, so StopAll stops
             // both. Each new instance stops the previous timer and replaces the reference.
-            StaticTimer.ServiceControl1MainTmr?.Stop();
-            StaticTimer.ServiceControl1MainTmr = new Timer();
-            StaticTimer.ServiceControl1MainTmr.Interval = 2000;
-            StaticTimer.ServiceControl1MainTmr.AutoReset = true;
+            StaticTimer.SaleControlMainTmr?.Stop();
+            StaticTimer.SaleControlMainTmr = new Timer();
+            StaticTimer.SaleControlMainTmr.Interval = 2000;
+            StaticTimer.SaleControlMainTmr.AutoReset = true;
             // Elapsed fires on a thread-pool thread. The handler marshals to the UI dispatcher
             // before calling GetData, which itself starts a background task.
-            StaticTimer.ServiceControl1MainTmr.Elapsed += (s, ev) => System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            StaticTimer.SaleControlMainTmr.Elapsed += (s, ev) => System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 GetData();
             });
-            StaticTimer.ServiceControl1MainTmr.Start();
+            StaticTimer.SaleControlMainTmr.Start();
         }
         public void GetData(bool reloadAll = false)
         {

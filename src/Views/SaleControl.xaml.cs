@@ -5,11 +5,11 @@ using System.Windows.Controls;
 namespace SelraNor.Views
 {
     /// <summary>
-    /// ServiceControl1.xaml 的交互逻辑
+    /// SaleControl.xaml 的交互逻辑
     /// </summary>
-    public partial class ServiceControl1 : UserControl
+    public partial class SaleControl : UserControl
     {
-        public ServiceControl1()
+        public SaleControl()
         {
             InitializeComponent();
             DataContext = new ServiceViewModel();
@@ -18,7 +18,7 @@ namespace SelraNor.Views
         /// <summary>
         /// 控件大小事件
         /// </summary>
-        private void ServiceControl_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void SaleControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             double width = e.NewSize.Width;
             // Leaves the column count unchanged if the DataContext has been replaced with
