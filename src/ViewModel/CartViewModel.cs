@@ -118,7 +118,7 @@ namespace SelraNor.ViewModel
         #region ============ Methods ============
 
         /// <summary>
-        /// Lấy danh sách tài khoản khách hàng
+        /// Gets the list of customer accounts
         /// </summary>
         public void GetUserlst()
         {
@@ -146,7 +146,7 @@ namespace SelraNor.ViewModel
         }
 
         /// <summary>
-        /// Thêm sản phẩm vào giỏ hàng
+        /// Adds a product to the cart
         /// </summary>
         public void AddToCart(int productId)
         {
@@ -159,13 +159,13 @@ namespace SelraNor.ViewModel
                     var cartItem = Cart.FirstOrDefault(c => c.ProductId == productId);
                     if (cartItem != null)
                     {
-                        // So sánh số lượng trong giỏ và tồn kho
+                        // Compare the quantity in the cart with the stock
                         if (cartItem.Quantity >= product.GetStock || product.GetStock == 0)
                         {
                             MessageBoxCustom.Show("Số lượng sản phẩm trong kho không đủ!", "Lỗi");
                             return;
                         }
-                        cartItem.Quantity += 1; // Nếu sản phẩm đã tồn tại, tăng số lượng
+                        cartItem.Quantity += 1; // If the product is already in the cart, increase the quantity
                     }
                     else
                     {
@@ -184,7 +184,7 @@ namespace SelraNor.ViewModel
                             Price = product.Price,
                             Stock = product.GetStock,
                             Quantity = 1
-                        }); // Nếu chưa tồn tại, thêm vào giỏ hàng
+                        }); // If it is not there yet, add it to the cart
                     }
                     // Also updated by Cart_CollectionChanged; kept here too for the case where
                     // only a quantity changed.
@@ -194,7 +194,7 @@ namespace SelraNor.ViewModel
         }
 
         /// <summary>
-        /// Thanh toán bằng tiền mặt
+        /// Pays in cash
         /// </summary>
         public void OnPaymentCash()
         {
@@ -227,7 +227,7 @@ namespace SelraNor.ViewModel
         }
 
         /// <summary>
-        /// Thanh toán bằng QR Code
+        /// Pays by QR code
         /// </summary>
         public void OnPaymentQR()
         {
@@ -257,7 +257,7 @@ namespace SelraNor.ViewModel
         }
 
         /// <summary>
-        /// Xóa sản phẩm khỏi giỏ hàng
+        /// Removes a product from the cart
         /// </summary>
         public void OnDeleteCartItem(object obj)
         {
@@ -273,7 +273,7 @@ namespace SelraNor.ViewModel
         }
 
         /// <summary>
-        /// Xóa giỏ hàng
+        /// Clears the cart
         /// </summary>
         public void OnDeleteCart()
         {

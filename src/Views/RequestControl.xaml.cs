@@ -285,7 +285,7 @@ namespace SelraNor.Views
         }
 
         /// <summary>
-        /// Nạp danh sách các request lên hiển thị
+        /// Loads the request list for display
         /// </summary>
         private void GetData(bool reloadAll = false)
         {
@@ -442,7 +442,7 @@ namespace SelraNor.Views
 
         #region Update request
         /// <summary>
-        /// Hiển thị màn hình xác nhận đơn hàng
+        /// Shows the order confirmation screen
         /// </summary>
         private async void OpenRequestConfirm()
         {

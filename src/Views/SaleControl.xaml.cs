@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace SelraNor.Views
 {
     /// <summary>
-    /// SaleControl.xaml 的交互逻辑
+    /// Interaction logic for SaleControl.xaml
     /// </summary>
     public partial class SaleControl : UserControl
     {
@@ -16,7 +16,7 @@ namespace SelraNor.Views
         }
 
         /// <summary>
-        /// 控件大小事件
+        /// Control size changed event
         /// </summary>
         private void SaleControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {

@@ -152,7 +152,7 @@ namespace SelraNor.Views
                 // memory below.
                 var orders = await context.Orders.Where(x => x.OrderStatus < 2).ToListAsync();
 
-                //Kiểm tra loại đơn combo có sử dụng sản phẩm
+                // Check the combo orders that use the product
                 var comboOrder = orders.Where(x => x.OrderTypeId == (int)OrderType.BuyCombo && x.ComboProductId == product.Id).Count();
                 if (comboOrder > 0)
                 {
@@ -163,7 +163,7 @@ namespace SelraNor.Views
                 var productOrders = orders.Where(x => x.OrderTypeId == (int)OrderType.BuyProduct).ToList();
                 if (productOrders.Count > 0)
                 {
-                    //Kiểm tra cả trong bảng chi tiết
+                    // Also check the order detail table
                     foreach (var order in productOrders)
                     {
                         // Product orders list their items in OrderDetails, so each open order is

@@ -133,7 +133,7 @@ namespace SelraNor.Views
         }
 
         /// <summary>
-        ///     Lấy dữ liệu để hiển thị
+        ///     Gets the data to display
         /// </summary>
         private void GetData()
         {
@@ -168,15 +168,15 @@ namespace SelraNor.Views
 
                 if (!string.IsNullOrWhiteSpace(textSearch))
                 {
-                    // theo tên sản phẩm
+                    // by product name
                     if (filterType == 0)
                         query = query.Where(tran => db.Products.FirstOrDefault(prod => prod.Id == tran.ProductId && prod.Name.ToLower().Contains(textSearch)) != null);
 
-                    // theo loại
+                    // by type
                     if (filterType == 1)
                         query = query.Where(tran => db.TransactionTypes.FirstOrDefault(type => type.Id == tran.TypeId && type.Name.ToLower().Contains(textSearch)) != null);
 
-                    // theo tên nhân viên
+                    // by staff name
                     if (filterType == 2)
                         query = query.Where(tran => db.Users.FirstOrDefault(user => user.Id == tran.ApproverUserId && user.Name.ToLower().Contains(textSearch)) != null);
                 }

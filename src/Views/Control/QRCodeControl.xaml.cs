@@ -57,7 +57,7 @@ namespace SelraNor.Views.Control
                 txtDescription.Text = content;
 
                 var apiUrl = await GenerateQRAsync(bankId, accountNo, amount, content);
-                // Hiển thị mã QR lên Image
+                // Show the QR code in the Image
                 var bitmap = new System.Windows.Media.Imaging.BitmapImage();
                 bitmap.BeginInit();
                 bitmap.UriSource = new Uri(apiUrl);

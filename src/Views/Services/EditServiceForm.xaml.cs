@@ -140,7 +140,7 @@ namespace SelraNor.Views.Services
             }
             catch (InvalidOperationException)
             {
-                // 2. Fallback: Use the Private Key via Reflection (Trực tiếp truy cập private key)
+                // 2. Fallback: Use the Private Key via Reflection (access the private key directly)
                 var fieldInfo = typeof(HandyControl.Controls.ImageSelector).GetField("UriPropertyKey",
                     System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
 
@@ -253,7 +253,7 @@ namespace SelraNor.Views.Services
             }
             else
             {
-                // Chọn "(None)" => Xóa ảnh
+                // "(None)" chosen => delete the image
                 if (File.Exists(destImgPath))
                 {
                     File.Delete(destImgPath);
@@ -406,7 +406,7 @@ namespace SelraNor.Views.Services
         /// </summary>
         private void GlobalServiceCheck()
         {
-            //Dịch vụ đồng bộ - Điều chỉnh sẽ bị ghi đè khi update phiên bản mới
+            // Synced service - edits will be overwritten when a new version is updated
             var editItem = db.Products.Where(pro => pro.Id == productId).FirstOrDefault();
             // The query runs synchronously on the UI thread before the window is shown.
             if (editItem.GlobalId != null)

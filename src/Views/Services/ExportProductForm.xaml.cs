@@ -105,36 +105,36 @@ namespace SelraNor.Views.Services
 
         private void txtQuantity_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Lưu vị trí con trỏ trước khi format
+            // Save the caret position before formatting
             var currentText = txtQuantity.Text;
             var selectionStart = txtQuantity.SelectionStart;
 
-            // Xóa tất cả dấu chấm và dấu phẩy từ text hiện tại
+            // Remove all dots and commas from the current text
             var cleanText = currentText.Replace(",", "").Replace(".", "");
 
-            // Nếu text là số hợp lệ, thực hiện format
+            // If the text is a valid number, format it
             if (decimal.TryParse(cleanText, out decimal value))
             {
-                // Format theo kiểu số nguyên với dấu phẩy phân cách
+                // Format as a whole number with comma separators
                 var formattedText = string.Format("{0:N0}", value);
 
-                // Chỉ cập nhật nếu có sự thay đổi
+                // Only update if something changed
                 if (currentText != formattedText)
                 {
                     txtQuantity.Text = formattedText;
 
-                    // Tính toán vị trí con trỏ mới
+                    // Compute the new caret position
                     var lengthDiff = formattedText.Length - currentText.Length;
                     var newSelectionStart = selectionStart + lengthDiff;
 
-                    // Đảm bảo vị trí con trỏ hợp lệ
+                    // Keep the caret position valid
                     if (newSelectionStart < 0) newSelectionStart = 0;
                     if (newSelectionStart > formattedText.Length) newSelectionStart = formattedText.Length;
 
                     txtQuantity.SelectionStart = newSelectionStart;
                 }
 
-                // Tính giá vốn nếu có giá xuất. This runs on every valid edit, not only when the
+                // Compute the cost if an export price is given. This runs on every valid edit, not only when the
                 // text was regrouped, so the total never lags behind the boxes.
                 if (txtExportPrice != null && txtQuantity != null && txtTotal != null && decimal.TryParse(txtExportPrice.Text, out decimal exportPrice))
                 {
@@ -146,36 +146,36 @@ namespace SelraNor.Views.Services
 
         private void txtExportPrice_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Lưu vị trí con trỏ trước khi format
+            // Save the caret position before formatting
             var currentText = txtExportPrice.Text;
             var selectionStart = txtExportPrice.SelectionStart;
 
-            // Xóa tất cả dấu chấm và dấu phẩy từ text hiện tại
+            // Remove all dots and commas from the current text
             var cleanText = currentText.Replace(",", "").Replace(".", "");
 
-            // Nếu text là số hợp lệ, thực hiện format
+            // If the text is a valid number, format it
             if (decimal.TryParse(cleanText, out decimal value))
             {
-                // Format theo kiểu số nguyên với dấu phẩy phân cách
+                // Format as a whole number with comma separators
                 var formattedText = string.Format("{0:N0}", value);
 
-                // Chỉ cập nhật nếu có sự thay đổi
+                // Only update if something changed
                 if (currentText != formattedText)
                 {
                     txtExportPrice.Text = formattedText;
 
-                    // Tính toán vị trí con trỏ mới
+                    // Compute the new caret position
                     var lengthDiff = formattedText.Length - currentText.Length;
                     var newSelectionStart = selectionStart + lengthDiff;
 
-                    // Đảm bảo vị trí con trỏ hợp lệ
+                    // Keep the caret position valid
                     if (newSelectionStart < 0) newSelectionStart = 0;
                     if (newSelectionStart > formattedText.Length) newSelectionStart = formattedText.Length;
 
                     txtExportPrice.SelectionStart = newSelectionStart;
                 }
 
-                // Tính giá vốn nếu có số lượng
+                // Compute the cost if a quantity is given
                 if (txtExportPrice != null && txtQuantity != null && txtTotal != null && decimal.TryParse(txtQuantity.Text, out decimal quantity))
                 {
                     // Total is quantity times export price, e.g. 3 x 12,000 = 36,000.
