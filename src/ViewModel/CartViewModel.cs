@@ -133,7 +133,7 @@ namespace SelraNor.ViewModel
                     if (user.DeletedAt != null) continue;
                     // Only accounts with role id 4 or above are listed as paying customers; lower
                     // ids are skipped along with soft-deleted users.
-                    if (user.UserRoleId < 4) continue;
+                    if (user.UserRoleId < UserRoleType.Customer) continue;
 
                     UserLst.Add(new UserTempModel()
                     {
@@ -208,7 +208,7 @@ namespace SelraNor.ViewModel
                 Products = Cart.ToList(),
                 Note = Note,
                 TotalAmount = TotalAmount,
-                PaymentMethodId = 1,
+                PaymentMethodId = PaymentMethod.Cash,
             };
 
             var order = ServiceHelper.BuyProduct(model);
@@ -240,7 +240,7 @@ namespace SelraNor.ViewModel
                 Products = Cart.ToList(),
                 Note = Note,
                 TotalAmount = TotalAmount,
-                PaymentMethodId = 2,
+                PaymentMethodId = PaymentMethod.BankTransfer,
             };
 
             var order = ServiceHelper.BuyProduct(model);

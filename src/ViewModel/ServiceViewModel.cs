@@ -402,7 +402,7 @@ namespace SelraNor.ViewModel
                             }
                             // Users with UserRoleId below 4 are excluded, as are soft-deleted
                             // users.
-                            if (user.UserRoleId < 4)
+                            if (user.UserRoleId < UserRoleType.Customer)
                             {
                                 continue;
                             }

@@ -150,7 +150,7 @@ namespace SelraNor.Views
 
                 // Orders with a status below 2 count as open. They are loaded once and checked in
                 // memory below.
-                var orders = await context.Orders.Where(x => x.OrderStatus < 2).ToListAsync();
+                var orders = await context.Orders.Where(x => x.OrderStatus < RequestState.FINISH).ToListAsync();
 
                 // Check the combo orders that use the product
                 var comboOrder = orders.Where(x => x.OrderTypeId == (int)OrderType.BuyCombo && x.ComboProductId == product.Id).Count();

@@ -3,6 +3,7 @@ using SelraNor.Data;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using SelraNor.Views.Transactions;
+using SelraNor.Enums;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -146,7 +147,7 @@ namespace SelraNor.Views
                     var db = new DBContext();
                     // Status 2 and 3 are the completed and cancelled orders shown here; the Status
                     // column maps 2 to completed and anything else to cancelled.
-                    var raw = db.Orders.Where(x => new int[] { 2, 3 }.Contains(x.OrderStatus));
+                    var raw = db.Orders.Where(x => new int[] { RequestState.FINISH, RequestState.CANCELED }.Contains(x.OrderStatus));
                     if (startTime != null) raw = raw.Where(order => order.UpdateAt >= startTime);
                     if (endTime != null) raw = raw.Where(order => order.UpdateAt <= endTime);
                     if (!string.IsNullOrWhiteSpace(textSearch))
@@ -193,7 +194,7 @@ namespace SelraNor.Views
                             // Id never matches and it is hidden from non-managers. Rows are
                             // dropped after paging, so a non-manager's page can hold fewer than
                             // step rows while totalPage still counts them.
-                            if (user.Id != StaticData.User.Id && !(StaticData.User.UserRoleId < 3))
+                            if (user.Id != StaticData.User.Id && !(StaticData.User.UserRoleId < UserRoleType.Staff))
                             {
                                 continue;
                             }
@@ -210,7 +211,7 @@ namespace SelraNor.Views
                                 TransactionType = db.OrderTypes.First(x => x.Id == order.OrderTypeId).Name,
                                 PaymentMethodId = order.OrderPaymentMethodId,
                                 PaymentMethodName = db.PaymentMethods.First(x => x.Id == order.OrderPaymentMethodId).Name,
-                                Status = order.OrderStatus == 2 ? "Hoàn tất" : "Đã huỷ",
+                                Status = order.OrderStatus == RequestState.FINISH ? "Hoàn tất" : "Đã huỷ",
                                 RejectReason = order.Reason,
                             };
                             rows.Add(model);
@@ -233,25 +234,25 @@ namespace SelraNor.Views
             // open nothing.
             switch (item.TransactionTypeId)
             {
-                case 1:
+                case OrderType.Topup:
                     {
                         var popup = new TopupTransactionForm(item.Id);
                         popup.ShowDialog();
                         break;
                     }
-                case 3:
+                case OrderType.BuyProduct:
                     {
                         var popup = new ServiceTransactionForm(item.Id);
                         popup.ShowDialog();
                         break;
                     }
-                case 4:
+                case OrderType.BuyCombo:
                     {
                         var popup = new ComboTransactionForm(item.Id);
                         popup.ShowDialog();
                         break;
                     }
-                case 2:
+                case OrderType.Withdraw:
                     {
                         var popup = new WithdrawTransactionForm(item.Id);
                         popup.ShowDialog();

@@ -248,9 +248,9 @@ namespace SelraNor.Views
                             // neither label leaves the array empty, so no rows are returned.
                             int[] type = new int[] { };
                             if ("phiếu thu".Contains(filterValue))
-                                type = type.Append(1).ToArray();
+                                type = type.Append(VoucherType.Receipt).ToArray();
                             if ("phiếu chi".Contains(filterValue))
-                                type = type.Append(2).ToArray();
+                                type = type.Append(VoucherType.Payment).ToArray();
                             query = query.Where(x => type.Contains(x.VoucherType));
                         }
                         else
@@ -293,7 +293,7 @@ namespace SelraNor.Views
                         .Select(item => new TempModel
                         {
                             Id = item.Id,
-                            VoucherType = item.VoucherType == 1 ? "Phiếu thu" : "Phiếu chi",
+                            VoucherType = item.VoucherType == VoucherType.Receipt ? "Phiếu thu" : "Phiếu chi",
                             Creator = item.Creator,
                             Amount = item.Amount,
                             Description = item.Description,

@@ -6,6 +6,7 @@ using SelraNor.Classes;
 using SelraNor.Models;
 using SelraNor.Helpers;
 using SelraNor.Data;
+using SelraNor.Enums;
 using System.Windows.Controls;
 
 namespace SelraNor.Views.Services
@@ -79,7 +80,7 @@ namespace SelraNor.Views.Services
                 ProductId = product.Id,
                 Price = exportPrice * quantity,
                 Quantity = quantity,
-                TypeId = 6,
+                TypeId = TransactionType.Export,
                 CreateAt = DateTime2.Now,
                 UpdateAt = DateTime2.Now,
                 ApproverUserId = StaticData.User.Id,

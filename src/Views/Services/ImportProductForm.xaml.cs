@@ -6,6 +6,7 @@ using SelraNor.Classes;
 using SelraNor.Models;
 using SelraNor.Helpers;
 using SelraNor.Data;
+using SelraNor.Enums;
 using System.Windows.Controls;
 
 namespace SelraNor.Views.Services
@@ -71,7 +72,7 @@ namespace SelraNor.Views.Services
                 PricePerUnit = importPrice,
                 Price = importPrice * quantity,
                 Quantity = quantity,
-                TypeId = 5,
+                TypeId = TransactionType.Import,
                 CreateAt = DateTime2.Now,
                 UpdateAt = DateTime2.Now,
                 ApproverUserId = StaticData.User.Id,

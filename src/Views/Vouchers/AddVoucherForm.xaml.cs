@@ -2,6 +2,7 @@ using SelraNor.Classes;
 using SelraNor.Data;
 using SelraNor.Helpers;
 using SelraNor.Models;
+using SelraNor.Enums;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,7 +18,7 @@ namespace SelraNor.Views.Vouchers
         /// 1 marks a receipt and 2 a payment; the radio handlers set it, and receipt is the
         /// default.
         /// </summary>
-        private int type = 1;
+        private int type = VoucherType.Receipt;
         private decimal amount;
         private string description;
 
@@ -78,12 +79,12 @@ namespace SelraNor.Views.Vouchers
 
         private void radioReceipt_Checked(object sender, RoutedEventArgs e)
         {
-            type = 1;
+            type = VoucherType.Receipt;
         }
 
         private void radioPayment_Checked(object sender, RoutedEventArgs e)
         {
-            type = 2;
+            type = VoucherType.Payment;
         }
 
         /// <summary>

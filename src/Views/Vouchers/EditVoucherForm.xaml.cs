@@ -2,6 +2,7 @@ using SelraNor.Classes;
 using SelraNor.Data;
 using SelraNor.Helpers;
 using SelraNor.Models;
+using SelraNor.Enums;
 using System;
 using System.Data.Entity;
 using System.Linq;
@@ -51,7 +52,7 @@ namespace SelraNor.Views.Vouchers
                 description = voucher.Description;
 
                 // Any type other than 2 is shown as a receipt.
-                if (type == 2)
+                if (type == VoucherType.Payment)
                 {
                     radioPayment.IsChecked = true;
                     radioReceipt.IsChecked = false;
@@ -126,12 +127,12 @@ namespace SelraNor.Views.Vouchers
 
         private void radioReceipt_Checked(object sender, RoutedEventArgs e)
         {
-            type = 1;
+            type = VoucherType.Receipt;
         }
 
         private void radioPayment_Checked(object sender, RoutedEventArgs e)
         {
-            type = 2;
+            type = VoucherType.Payment;
         }
 
         /// <summary>
