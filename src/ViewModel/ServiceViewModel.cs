@@ -433,14 +433,14 @@ namespace SelraNor.ViewModel
         private void OnOpenAddService()
         {
             AddServiceForm addServiceForm = new AddServiceForm();
-            addServiceForm.Owner = (System.Windows.Window)StaticData.MainWindow;
+            addServiceForm.Owner = StaticData.MainWindow;
             addServiceForm.ShowInTaskbar = false;
             addServiceForm.ShowDialog();
         }
         private void OnOpenCategory()
         {
             ServiceCategoriesForm serviceCategoriesForm = new ServiceCategoriesForm();
-            serviceCategoriesForm.Owner = (System.Windows.Window)StaticData.MainWindow;
+            serviceCategoriesForm.Owner = StaticData.MainWindow;
             serviceCategoriesForm.ShowInTaskbar = false;
             serviceCategoriesForm.ShowDialog();
         }
@@ -467,7 +467,7 @@ namespace SelraNor.ViewModel
                 return;
             var selectedItem = obj as TempModel;
             ImportProductForm importProductForm = new ImportProductForm(selectedItem.Id);
-            importProductForm.Owner = (System.Windows.Window)StaticData.MainWindow;
+            importProductForm.Owner = StaticData.MainWindow;
             importProductForm.ShowInTaskbar = false;
             importProductForm.ShowDialog();
             // Full reload after the modal dialog closes, because stock changes there.
@@ -484,7 +484,7 @@ namespace SelraNor.ViewModel
                 return;
             var selectedItem = obj as TempModel;
             ExportProductForm exportProductForm = new ExportProductForm(selectedItem.Id);
-            exportProductForm.Owner = (System.Windows.Window)StaticData.MainWindow;
+            exportProductForm.Owner = StaticData.MainWindow;
             exportProductForm.ShowInTaskbar = false;
             exportProductForm.ShowDialog();
             GetData(true);
@@ -523,15 +523,15 @@ namespace SelraNor.ViewModel
                         await MessageDialog.ShowAsync("Vẫn còn sản phẩm tồn, không thể xoá!");
                         return;
                     }
-                    List<Order> orders = await db.Orders.Where(x => x.OrderStatus < (byte)RequestState.FINISH).ToListAsync();
+                    List<Order> orders = await db.Orders.Where(x => x.OrderStatus < RequestState.FINISH).ToListAsync();
                     // Combo orders refer to the product through ComboProductId rather than through
                     // order details, so they are checked separately.
-                    if (orders.Where(x => x.OrderTypeId == (byte)OrderType.BuyCombo && x.ComboProductId == product.Id).Count() > 0)
+                    if (orders.Where(x => x.OrderTypeId == OrderType.BuyCombo && x.ComboProductId == product.Id).Count() > 0)
                     {
                         await MessageDialog.ShowAsync("Đang có đơn hàng liên quan đến sản phẩm này, không thể xoá!");
                         return;
                     }
-                    List<Order> productOrders = orders.Where(x => x.OrderTypeId == (byte)OrderType.BuyProduct).ToList();
+                    List<Order> productOrders = orders.Where(x => x.OrderTypeId == OrderType.BuyProduct).ToList();
                     if(productOrders.Count > 0)
                     {
                         foreach (var order in productOrders)
@@ -561,7 +561,7 @@ namespace SelraNor.ViewModel
         private void OpenEdit(int id)
         {
             EditServiceForm f = new EditServiceForm(id);
-            f.Owner = (System.Windows.Window)StaticData.MainWindow;
+            f.Owner = StaticData.MainWindow;
             f.ShowInTaskbar = false;
             f.ShowDialog();
             GetData(true);

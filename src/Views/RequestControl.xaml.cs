@@ -300,7 +300,7 @@ namespace SelraNor.Views
                 // join drops any order whose type id has no row in OrderTypes. The filter runs in
                 // memory after loading every order and type, so each refresh reads both tables in
                 // full.
-                var ordList = (from ord in orders.Where(x => x.OrderStatus < (int)RequestState.FINISH && x.OrderTypeId != (int)OrderType.Withdraw).OrderByDescending(x => x.CreateAt)
+                var ordList = (from ord in orders.Where(x => x.OrderStatus < RequestState.FINISH && x.OrderTypeId != OrderType.Withdraw).OrderByDescending(x => x.CreateAt)
                                join type in orderTypes on ord.OrderTypeId equals type.Id
                                select new TempModel()
                                {
@@ -310,7 +310,7 @@ namespace SelraNor.Views
                                    Type = type.Name,
                                    TotalPrice = ord.Price,
                                    StartTime = ord.CreateAt,
-                                   Status = ord.OrderStatus == (int)RequestState.PENDING ? "Chờ duyệt" : "Đang thực hiện",
+                                   Status = ord.OrderStatus == RequestState.PENDING ? "Chờ duyệt" : "Đang thực hiện",
                                    Note = ord.Note,
                                    CanEdit = canEdit,
                                    CanDelete = canDelete,
@@ -378,7 +378,7 @@ namespace SelraNor.Views
                 var orderTypes = db.OrderTypes.ToList();
                 var orders = db.Orders.ToList();
 
-                var ordList = (from ord in orders.Where(x => x.OrderStatus < (int)RequestState.FINISH && x.OrderTypeId != (int)OrderType.Withdraw).OrderByDescending(x => x.CreateAt)
+                var ordList = (from ord in orders.Where(x => x.OrderStatus < RequestState.FINISH && x.OrderTypeId != OrderType.Withdraw).OrderByDescending(x => x.CreateAt)
                                join type in orderTypes on ord.OrderTypeId equals type.Id
                                select new TempModel()
                                {
@@ -388,7 +388,7 @@ namespace SelraNor.Views
                                    Type = type.Name,
                                    TotalPrice = ord.Price,
                                    StartTime = ord.CreateAt,
-                                   Status = ord.OrderStatus == (int)RequestState.PENDING ? "Chờ duyệt" : "Đang thực hiện",
+                                   Status = ord.OrderStatus == RequestState.PENDING ? "Chờ duyệt" : "Đang thực hiện",
                                    Note = ord.Note,
                                    CanEdit = canEdit,
                                    CanDelete = canDelete,
@@ -460,7 +460,7 @@ namespace SelraNor.Views
                 // list does nothing here, though the grid is still reloaded.
                 switch (order.OrderTypeId)
                 {
-                    case (int)OrderType.Topup:
+                    case OrderType.Topup:
                         TopupRequestForm topupForm = new TopupRequestForm(order.Id);
                         // ShowDialog blocks until the form closes. The timer keeps ticking
                         // meanwhile, because its Invoke calls are dispatched inside the modal
@@ -468,12 +468,12 @@ namespace SelraNor.Views
                         topupForm.ShowDialog();
                         break;
 
-                    case (int)OrderType.BuyProduct:
+                    case OrderType.BuyProduct:
                         ServiceRequestForm serviceForm = new ServiceRequestForm(order.Id);
                         serviceForm.ShowDialog();
                         break;
 
-                    case (int)OrderType.BuyCombo:
+                    case OrderType.BuyCombo:
                         ComboRequestForm comboForm = new ComboRequestForm(order.Id);
                         comboForm.ShowDialog();
                         break;

@@ -153,14 +153,14 @@ namespace SelraNor.Views
                 var orders = await context.Orders.Where(x => x.OrderStatus < RequestState.FINISH).ToListAsync();
 
                 // Check the combo orders that use the product
-                var comboOrder = orders.Where(x => x.OrderTypeId == (int)OrderType.BuyCombo && x.ComboProductId == product.Id).Count();
+                var comboOrder = orders.Where(x => x.OrderTypeId == OrderType.BuyCombo && x.ComboProductId == product.Id).Count();
                 if (comboOrder > 0)
                 {
                     await MessageDialog.ShowAsync("Đang có đơn hàng liên quan đến sản phẩm này, không thể xoá!");
                     return;
                 }
 
-                var productOrders = orders.Where(x => x.OrderTypeId == (int)OrderType.BuyProduct).ToList();
+                var productOrders = orders.Where(x => x.OrderTypeId == OrderType.BuyProduct).ToList();
                 if (productOrders.Count > 0)
                 {
                     // Also check the order detail table

@@ -61,15 +61,15 @@ namespace SelraNor.Views.Requests
                 txtNote.Text = order.Note;
 
                 // The checkbox starts ticked only when the order is already Paid.
-                chkConfirm.IsChecked = order.OrderStatus == (int)Enums.RequestState.FINISH;
+                chkConfirm.IsChecked = order.OrderStatus == Enums.RequestState.FINISH;
 
-                if (order.OrderPaymentMethodId == (int)Enums.PaymentMethod.Balance)
+                if (order.OrderPaymentMethodId == Enums.PaymentMethod.Balance)
                 {
                     txtMethod.Text = "Tài khoản hội viên";
                     QrControl.Visibility = Visibility.Collapsed;
                     Width = 900;
                 }
-                else if (order.OrderPaymentMethodId == (int)Enums.PaymentMethod.Cash)
+                else if (order.OrderPaymentMethodId == Enums.PaymentMethod.Cash)
                 {
                     txtMethod.Text = "Tiền mặt";
                     QrControl.Visibility = Visibility.Collapsed;
@@ -119,7 +119,7 @@ namespace SelraNor.Views.Requests
             {
                 // Stock and balance are checked only while the order is Waiting; an order already
                 // in another status goes straight to BuyRequest.
-                if(order.OrderStatus == (int)Enums.RequestState.PENDING)
+                if(order.OrderStatus == Enums.RequestState.PENDING)
                 {
                     // A line fails when stock is zero or below or smaller than the quantity, e.g.
                     // stock 3 with quantity 5 gives 3 - 5 = -2.
@@ -135,7 +135,7 @@ namespace SelraNor.Views.Requests
                     }
 
                     // Check balance
-                    if (order.OrderPaymentMethodId == (int)Enums.PaymentMethod.Balance)
+                    if (order.OrderPaymentMethodId == Enums.PaymentMethod.Balance)
                     {
                         // Balance payment needs the main balance alone to cover the price;
                         // promotion balance is not counted here.
@@ -155,7 +155,7 @@ namespace SelraNor.Views.Requests
                     }
                 }
 
-                if (!await RequestHelper.BuyRequest(orderId, (int)Enums.RequestState.FINISH))
+                if (!await RequestHelper.BuyRequest(orderId, Enums.RequestState.FINISH))
                 {
                     MessageBoxCustom.Show("Đã có lỗi xảy ra, vui lòng thử lại sau!");
                 }
