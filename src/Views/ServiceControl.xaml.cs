@@ -266,8 +266,6 @@ namespace SelraNor.Views
 
             var prod = dataGrid.SelectedItem as TempModel;
 
-            var productId = prod.Id;
-
             // The row value is used here, so this check reflects the last refresh.
             if (prod.HasIngredient)
             {
@@ -275,7 +273,7 @@ namespace SelraNor.Views
                 return;
             }
 
-            var importForm = new ImportProductForm(productId);
+            var importForm = new ImportProductForm(prod.Id);
             // ShowDialog blocks until the form closes, so the reload below sees any stock change
             // it saved.
             importForm.ShowDialog();
@@ -295,7 +293,6 @@ namespace SelraNor.Views
                 return;
 
             var prod = dataGrid.SelectedItem as TempModel;
-            var productId = prod.Id;
 
             if (prod.HasIngredient)
             {
@@ -303,10 +300,10 @@ namespace SelraNor.Views
                 return;
             }
 
-            var exportForm = new ExportProductForm(productId);
+            var exportForm = new ExportProductForm(prod.Id);
             // The dialog result is not used, so the grid is reloaded whether or not an export was
             // saved.
-            var result = exportForm.ShowDialog();
+            exportForm.ShowDialog();
 
             GetData(true);
         }

@@ -335,7 +335,7 @@ namespace SelraNor.Views
         {
             // ShowDialog blocks until the editor closes, so the refresh that follows sees any
             // saved changes.
-            var rs = new WebBlocking.EditBlockedWebsite(id).ShowDialog();
+            new WebBlocking.EditBlockedWebsite(id).ShowDialog();
             UpdateData();
         }
     }

@@ -35,8 +35,7 @@ namespace SelraNor.Views.Control
         {
             return Task.Run(() =>
             {
-                string Url = $"https://img.vietqr.io/image/{BankId}-{AccountNo}-compact.png?amount={Amount}&addInfo={Uri.EscapeDataString(Content)}";
-                return Url;
+                return $"https://img.vietqr.io/image/{BankId}-{AccountNo}-compact.png?amount={Amount}&addInfo={Uri.EscapeDataString(Content)}";
             });
         }
         /// <summary>

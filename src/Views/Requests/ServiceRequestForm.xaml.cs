@@ -199,7 +199,7 @@ namespace SelraNor.Views.Requests
 
             // Inner join: an order line whose product row is gone is left out of the list, so it
             // is neither shown nor stock-checked.
-            var t = odList.Where(x => x.OrderId == order.Id)
+            return odList.Where(x => x.OrderId == order.Id)
                           .Join(pList, od => od.ProductId, p => p.Id, (od, p) => new OrderDetailTempModel
                           {
                               Id = od.Id,
@@ -209,8 +209,6 @@ namespace SelraNor.Views.Requests
                               Price = od.ProductPrice,
                               TotalPrice = od.ProductPrice * od.Quantity
                           }).ToList();
-
-            return t;
         }
     }
 }

@@ -152,13 +152,12 @@ namespace SelraNor.Views.Services
                 {
                     var cate = await db.Categories.FirstOrDefaultAsync(x => x.Id == frm.SelectedProduct.CategoryId);
                     if (cate == null) return;
-                    var cateName = cate.Name;
                     lstIngredients.Add(new TempModel
                     {
                         Id = frm.SelectedProduct.Id,
                         Name = frm.SelectedProduct.Name,
                         CategoryId = frm.SelectedProduct.CategoryId,
-                        CategoryName = cateName,
+                        CategoryName = cate.Name,
                         Quantity = frm.SelectedQuantity,
                         Unit = frm.SelectedProduct.Unit
                     });

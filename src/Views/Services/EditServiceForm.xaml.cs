@@ -87,13 +87,12 @@ namespace SelraNor.Views.Services
                 {
                     var cate = await db.Categories.FirstOrDefaultAsync(x => x.Id == prod.CategoryId);
                     if (cate == null) continue;
-                    var cateName = cate.Name;
                     lstIngredients.Add(new TempModel
                     {
                         Id = prod.Id,
                         Name = prod.Name,
                         CategoryId = prod.CategoryId,
-                        CategoryName = cateName,
+                        CategoryName = cate.Name,
                         Quantity = ingr.Value,
                         Unit = prod.Unit
                     });
@@ -327,13 +326,12 @@ namespace SelraNor.Views.Services
                     var cate = await db.Categories.FirstOrDefaultAsync(x => x.Id == addIngredientForm.SelectedProduct.CategoryId);
                     // If the product's category is missing, the ingredient is not added.
                     if (cate == null) return;
-                    var cateName = cate.Name;
                     lstIngredients.Add(new TempModel
                     {
                         Id = addIngredientForm.SelectedProduct.Id,
                         Name = addIngredientForm.SelectedProduct.Name,
                         CategoryId = addIngredientForm.SelectedProduct.CategoryId,
-                        CategoryName = cateName,
+                        CategoryName = cate.Name,
                         Quantity = addIngredientForm.SelectedQuantity,
                         Unit = addIngredientForm.SelectedProduct.Unit
                     });

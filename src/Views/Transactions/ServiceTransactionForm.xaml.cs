@@ -83,7 +83,7 @@ namespace SelraNor.Views.Transactions
             db = new DBContext();
             List<OrderDetail> odList = await db.OrderDetails.ToListAsync();
             List<Product> prodList = await db.Products.ToListAsync();
-            List<OrderDetailTempModel> orderDetails = odList.Where(x => x.OrderId == order.Id)
+            return odList.Where(x => x.OrderId == order.Id)
                                             .Join(prodList, od => od.ProductId, p => p.Id, (od, p) => new OrderDetailTempModel
                                             {
                                                 Id = od.Id,
@@ -94,8 +94,6 @@ namespace SelraNor.Views.Transactions
                                                 TotalPrice = od.ProductPrice * od.Quantity
                                             })
                                             .ToList();
-
-            return orderDetails;
         }
 
         /// <summary>
