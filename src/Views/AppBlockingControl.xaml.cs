@@ -35,7 +35,7 @@ namespace SelraNor.Views
             dataGrid.ItemsSource = dgList;
         }
 
-        private void WindownLoaded(object sender, RoutedEventArgs e)
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // This is read once at load. It drives only the enabled state of the per-row edit
             // button. Each action handler checks permissions again on its own.

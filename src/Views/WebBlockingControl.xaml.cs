@@ -48,7 +48,7 @@ namespace SelraNor.Views
             dataGrid.ItemsSource = dgList;
         }
 
-        private void WindownLoaded(object sender, RoutedEventArgs e)
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // A missing user counts as no permission, so every row's edit button is disabled.
             canEdit = StaticData.User != null && StaticData.User.HavePermission(PermissionName.WEB_BLOCK, PermissionAction.UPDATE);
