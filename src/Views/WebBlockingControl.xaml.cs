@@ -99,11 +99,11 @@ namespace SelraNor.Views
                 db = new DBContext();
                 // Looked up by Id again rather than trusting the row, because another staff member
                 // may have removed the entry after the list was loaded.
-                var app= await db.WebManagements.FirstOrDefaultAsync(x => x.Id == selectedItem.Id);
+                var website = await db.WebManagements.FirstOrDefaultAsync(x => x.Id == selectedItem.Id);
             
-                if (app != null)
+                if (website != null)
                 {
-                    db.WebManagements.Remove(app);
+                    db.WebManagements.Remove(website);
                     await db.SaveChangesAsync();
                 }
                 // Blocking data is refreshed before clients are told, so the local rules already
@@ -116,10 +116,10 @@ namespace SelraNor.Views
                 var serverMsg = new Models.SocketModel.SocketServerMessage()
                 {
                     Type = Models.SocketModel.SocketServerMessageType.RemoveWebBlocking,
-                    Name = app?.Link
+                    Name = website?.Link
                 };
                 // A row already gone had no link to unblock.
-                if (app != null)
+                if (website != null)
                     SocketService.SendToAll(serverMsg);
                 await MessageDialog.ShowAsync("Đã xoá thành công!");
             }
@@ -253,11 +253,11 @@ namespace SelraNor.Views
             if (rs != null && rs == true)
             {
                 db = new DBContext();
-                var app = await db.WebManagements.FirstOrDefaultAsync(x => x.Id == selectedItem.Id);
+                var website = await db.WebManagements.FirstOrDefaultAsync(x => x.Id == selectedItem.Id);
                 
-                if (app != null)
+                if (website != null)
                 {
-                    db.WebManagements.Remove(app);
+                    db.WebManagements.Remove(website);
                     await db.SaveChangesAsync();
                 }
                 UpdateDataHelper.UpdateBlocking();
@@ -266,10 +266,10 @@ namespace SelraNor.Views
                 var serverMsg = new Models.SocketModel.SocketServerMessage()
                 {
                     Type = Models.SocketModel.SocketServerMessageType.RemoveWebBlocking,
-                    Name = app?.Link
+                    Name = website?.Link
                 };
                 // A row already gone had no link to unblock.
-                if (app != null)
+                if (website != null)
                     SocketService.SendToAll(serverMsg);
                 await MessageDialog.ShowAsync("Đã xoá thành công!");
             }

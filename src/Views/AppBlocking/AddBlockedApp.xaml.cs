@@ -14,12 +14,12 @@ namespace SelraNor.Views.AppBlocking
         /// <summary>
         /// One context per dialog, used for the single insert made on OK.
         /// </summary>
-        private DBContext dbSet;
+        private DBContext db;
 
         public AddBlockedApp()
         {
             InitializeComponent();
-            dbSet = new DBContext();
+            db = new DBContext();
         }
 
         private async void btnOk_Click(object sender, RoutedEventArgs e)
@@ -32,14 +32,14 @@ namespace SelraNor.Views.AppBlocking
                 return;
             }
             // New entries are stored active.
-            dbSet.AppManagements.Add(new AppManagement
+            db.AppManagements.Add(new AppManagement
             {
                 Name = txtName.Text,
                 FileName = txtFileName.Text,
                 Description = txtDescription.Text,
                 isActive = true
             });
-            await dbSet.SaveChangesAsync();
+            await db.SaveChangesAsync();
             // Runs only after the insert has been saved.
             UpdateDataHelper.UpdateBlocking();
             DialogResult = true;

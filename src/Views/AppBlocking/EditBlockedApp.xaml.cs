@@ -18,7 +18,7 @@ namespace SelraNor.Views.AppBlocking
         /// One context lives as long as the dialog. The entity loaded in the constructor stays
         /// tracked, so the query in btnOk_Click returns that same instance.
         /// </summary>
-        private DBContext dbSet;
+        private DBContext db;
 
         /// <summary>
         /// Expects id to belong to an existing AppManagement row.
@@ -26,8 +26,8 @@ namespace SelraNor.Views.AppBlocking
         public EditBlockedApp(int id)
         {
             InitializeComponent();
-            dbSet = new DBContext();
-            appManagement = dbSet.AppManagements.FirstOrDefault(x => x.Id == id);
+            db = new DBContext();
+            appManagement = db.AppManagements.FirstOrDefault(x => x.Id == id);
             txtName.Text = appManagement.Name;
             txtFileName.Text = appManagement.FileName;
             txtDescription.Text = appManagement.Description;
@@ -42,12 +42,12 @@ namespace SelraNor.Views.AppBlocking
                 MessageBoxCustom.Show("Hãy nhập đầy đủ thông tin!");
                 return;
             }
-            var appMana = await dbSet.AppManagements.Where(app => app.Id == appManagement.Id)
+            var appMana = await db.AppManagements.Where(app => app.Id == appManagement.Id)
                 .FirstOrDefaultAsync();
             appMana.Name = txtName.Text;
             appMana.Description = txtDescription.Text;
             appMana.FileName = txtFileName.Text;
-            await dbSet.SaveChangesAsync();
+            await db.SaveChangesAsync();
             // Runs only after the save has completed.
             UpdateDataHelper.UpdateBlocking();
             DialogResult = true;

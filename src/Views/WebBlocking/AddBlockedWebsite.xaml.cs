@@ -10,13 +10,13 @@ namespace SelraNor.Views.WebBlocking
     /// </summary>
     public partial class AddBlockedWebsite : Window
     {
-        private DBContext dbSet;
+        private DBContext db;
         /// <summary>
         /// One context serves the whole dialog, so each Ok click adds through it.
         /// </summary>
         public AddBlockedWebsite()
         {
-            dbSet = new DBContext();
+            db = new DBContext();
             InitializeComponent();
         }
 
@@ -30,7 +30,7 @@ namespace SelraNor.Views.WebBlocking
             }
 
             // New entries always start active.
-            dbSet.WebManagements.Add(new WebManagement
+            db.WebManagements.Add(new WebManagement
             {
                 Name = txtName.Text,
                 Link = txtLink.Text,
@@ -38,7 +38,7 @@ namespace SelraNor.Views.WebBlocking
                 isActive = true
             });
 
-            await dbSet.SaveChangesAsync();
+            await db.SaveChangesAsync();
             // Called only after a successful save so the refresh includes the new site.
             UpdateDataHelper.UpdateBlocking();
 

@@ -13,7 +13,7 @@ namespace SelraNor.Views.WebBlocking
     public partial class EditBlockedWebsite : Window
     {
         private WebManagement webManagement;
-        private DBContext dbSet;
+        private DBContext db;
 
         /// <summary>
         /// Opens its own context and fills the fields from the record with the given id; a missing
@@ -22,9 +22,9 @@ namespace SelraNor.Views.WebBlocking
         public EditBlockedWebsite(int id)
         {
             InitializeComponent();
-            dbSet = new DBContext();
+            db = new DBContext();
 
-            webManagement = dbSet.WebManagements.FirstOrDefault(x => x.Id == id);
+            webManagement = db.WebManagements.FirstOrDefault(x => x.Id == id);
             txtName.Text = webManagement.Name;
             txtLink.Text = webManagement.Link;
             txtDescription.Text = webManagement.Description;
@@ -41,13 +41,13 @@ namespace SelraNor.Views.WebBlocking
 
             // A fresh context re-reads the row so the save writes what the database holds now, not
             // the copy loaded at open.
-            dbSet = new DBContext();
-            WebManagement appMana = await dbSet.WebManagements.Where(app => app.Id == webManagement.Id).FirstOrDefaultAsync();
-            appMana.Name = txtName.Text;
-            appMana.Description = txtDescription.Text;
-            appMana.Link = txtLink.Text;
+            db = new DBContext();
+            WebManagement website = await db.WebManagements.Where(web => web.Id == webManagement.Id).FirstOrDefaultAsync();
+            website.Name = txtName.Text;
+            website.Description = txtDescription.Text;
+            website.Link = txtLink.Text;
             
-            await dbSet.SaveChangesAsync();
+            await db.SaveChangesAsync();
             // Runs after the save so the blocking refresh sees the edited row.
             UpdateDataHelper.UpdateBlocking();
 
