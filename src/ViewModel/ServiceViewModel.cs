@@ -267,7 +267,7 @@ namespace SelraNor.ViewModel
 
             OpenAddServiceCommand = new RelayCommand((o) => OnOpenAddService(), null);
             OpenCategoryCommand = new RelayCommand((o) => OnOpenCategory(), null);
-            AddToCartCommand = new RelayCommand((o) => OnAddToCard(o), null);
+            AddToCartCommand = new RelayCommand((o) => OnAddToCart(o), null);
             EditProductCommand = new RelayCommand((o) => OnEditProduct(o), null);
             ImportProductCommand = new RelayCommand((o) => OnImportProduct(o), null);
             ExportProductCommand = new RelayCommand((o) => OnExportProduct(o), null);
@@ -420,7 +420,7 @@ namespace SelraNor.ViewModel
         /// The cast result is used without a null check, so obj must be a TempModel. Stock comes
         /// from the last refresh, which can be up to about 2 seconds old.
         /// </summary>
-        public void OnAddToCard(object obj)
+        public void OnAddToCart(object obj)
         {
             var selectedItem = obj as TempModel;
             if (selectedItem.Stock == 0)
@@ -491,8 +491,8 @@ namespace SelraNor.ViewModel
         }
         /// <summary>
         /// Deletion is allowed only when there is no stock and no unfinished order refers to the
-        /// product. Orders count as unfinished when their status is below HOAN_THANH. The checks
-        /// and the save run as separate statements on one context without a transaction.
+        /// product. Orders count as unfinished when their status is below RequestState.FINISH. The
+        /// checks and the save run as separate statements on one context without a transaction.
         /// </summary>
         private async void OnDeleteProduct(object obj)
         {

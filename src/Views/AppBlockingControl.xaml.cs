@@ -161,7 +161,7 @@ namespace SelraNor.Views
             if (dataAppBlock.Count > 0)
             {
                 db = new DBContext();
-                int countSucces = 0;
+                int countSuccess = 0;
                 foreach (var app in dataAppBlock)
                 {
                     // Duplicates are matched only on Name, and each check makes one database
@@ -177,14 +177,14 @@ namespace SelraNor.Views
                             Description = app.Description ?? "",
                             isActive = true
                         };
-                        countSucces += 1;
+                        countSuccess += 1;
                         db.AppManagements.Add(newapp);
                     }
                 }
                 // SaveChanges runs once for the whole batch, and only when at least one new row
                 // was added.
                 // The new rows are pushed to the client PCs, as after add, edit and delete.
-                if (countSucces > 0) { db.SaveChanges(); Helpers.UpdateDataHelper.UpdateBlocking(); UpdateData(); MessageBoxCustom.Show("Cập nhật dữ liệu thành công!"); } else { MessageBoxCustom.Show("Không có dữ liệu mới."); }
+                if (countSuccess > 0) { db.SaveChanges(); Helpers.UpdateDataHelper.UpdateBlocking(); UpdateData(); MessageBoxCustom.Show("Cập nhật dữ liệu thành công!"); } else { MessageBoxCustom.Show("Không có dữ liệu mới."); }
             }
             else
             {

@@ -193,11 +193,11 @@ namespace SelraNor.Views
         {
             if (dgRequestList.SelectedIndex < 0) return;
 
-            TempModel selectedClient = dgRequestList.SelectedItem as TempModel;
+            TempModel request = dgRequestList.SelectedItem as TempModel;
             DBContext db = new DBContext();
             try
             {
-                var order = await db.Orders.FirstOrDefaultAsync(x => x.Id == selectedClient.Id);
+                var order = await db.Orders.FirstOrDefaultAsync(x => x.Id == request.Id);
                 if (order == null)
                 {
                     await MessageDialog.ShowAsync("Không tìm thấy đơn hàng, hãy thử lại!");

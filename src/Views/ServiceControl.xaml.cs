@@ -84,9 +84,9 @@ namespace SelraNor.Views
                 return;
             }
 
-            AddServiceForm themDichVu = new AddServiceForm();
+            AddServiceForm addServiceForm = new AddServiceForm();
 
-            var result = themDichVu.ShowDialog();
+            var result = addServiceForm.ShowDialog();
 
             // ShowDialog returns a nullable bool. The list is reloaded only when the form reports
             // success.
