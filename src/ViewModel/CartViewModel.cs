@@ -118,7 +118,7 @@ namespace SelraNor.ViewModel
         #region ============ Methods ============
 
         /// <summary>
-        /// Gets the list of customer accounts
+        /// Lấy danh sách tài khoản khách hàng
         /// </summary>
         public void GetUserlst()
         {
@@ -146,7 +146,7 @@ namespace SelraNor.ViewModel
         }
 
         /// <summary>
-        /// Adds a product to the cart
+        /// Thêm sản phẩm vào giỏ hàng
         /// </summary>
         public void AddToCart(int productId)
         {
@@ -159,13 +159,13 @@ namespace SelraNor.ViewModel
                     var cartItem = Cart.FirstOrDefault(c => c.ProductId == productId);
                     if (cartItem != null)
                     {
-                        // Compare the quantity in the cart with the stock
+                        // So sánh số lượng trong giỏ và tồn kho
                         if (cartItem.Quantity >= product.GetStock || product.GetStock == 0)
                         {
                             MessageBoxCustom.Show("Số lượng sản phẩm trong kho không đủ!", "Lỗi");
                             return;
                         }
-                        cartItem.Quantity += 1; // If the product is already in the cart, increase the quantity
+                        cartItem.Quantity += 1; // Nếu sản phẩm đã tồn tại, tăng số lượng
                     }
                     else
                     {
@@ -184,7 +184,7 @@ namespace SelraNor.ViewModel
                             Price = product.Price,
                             Stock = product.GetStock,
                             Quantity = 1
-                        }); // If it is not there yet, add it to the cart
+                        }); // Nếu chưa tồn tại, thêm vào giỏ hàng
                     }
                     // Also updated by Cart_CollectionChanged; kept here too for the case where
                     // only a quantity changed.
@@ -194,7 +194,7 @@ namespace SelraNor.ViewModel
         }
 
         /// <summary>
-        /// Pays in cash
+        /// Thanh toán bằng tiền mặt
         /// </summary>
         public void OnPaymentCash()
         {
@@ -227,7 +227,7 @@ namespace SelraNor.ViewModel
         }
 
         /// <summary>
-        /// Pays by QR code
+        /// Thanh toán bằng QR Code
         /// </summary>
         public void OnPaymentQR()
         {
@@ -257,7 +257,7 @@ namespace SelraNor.ViewModel
         }
 
         /// <summary>
-        /// Removes a product from the cart
+        /// Xóa sản phẩm khỏi giỏ hàng
         /// </summary>
         public void OnDeleteCartItem(object obj)
         {
@@ -273,7 +273,7 @@ namespace SelraNor.ViewModel
         }
 
         /// <summary>
-        /// Clears the cart
+        /// Xóa giỏ hàng
         /// </summary>
         public void OnDeleteCart()
         {

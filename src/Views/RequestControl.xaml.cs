@@ -285,7 +285,7 @@ namespace SelraNor.Views
         }
 
         /// <summary>
-        /// Loads the request list for display
+        /// Nạp danh sách các request lên hiển thị
         /// </summary>
         private void GetData(bool reloadAll = false)
         {
@@ -442,7 +442,7 @@ namespace SelraNor.Views
 
         #region Update request
         /// <summary>
-        /// Shows the order confirmation screen
+        /// Hiển thị màn hình xác nhận đơn hàng
         /// </summary>
         private async void OpenRequestConfirm()
         {

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace SelraNor.Views
 {
     /// <summary>
-    /// Interaction logic for SaleControl.xaml
+    /// SaleControl.xaml 的交互逻辑
     /// </summary>
     public partial class SaleControl : UserControl
     {
@@ -16,7 +16,7 @@ namespace SelraNor.Views
         }
 
         /// <summary>
-        /// Control size changed event
+        /// 控件大小事件
         /// </summary>
         private void SaleControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {

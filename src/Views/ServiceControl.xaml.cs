@@ -152,7 +152,7 @@ namespace SelraNor.Views
                 // memory below.
                 var orders = await context.Orders.Where(x => x.OrderStatus < RequestState.FINISH).ToListAsync();
 
-                // Check the combo orders that use the product
+                //Kiểm tra loại đơn combo có sử dụng sản phẩm
                 var comboOrder = orders.Where(x => x.OrderTypeId == OrderType.BuyCombo && x.ComboProductId == product.Id).Count();
                 if (comboOrder > 0)
                 {
@@ -163,7 +163,7 @@ namespace SelraNor.Views
                 var productOrders = orders.Where(x => x.OrderTypeId == OrderType.BuyProduct).ToList();
                 if (productOrders.Count > 0)
                 {
-                    // Also check the order detail table
+                    //Kiểm tra cả trong bảng chi tiết
                     foreach (var order in productOrders)
                     {
                         // Product orders list their items in OrderDetails, so each open order is

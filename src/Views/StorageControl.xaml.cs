@@ -133,7 +133,7 @@ namespace SelraNor.Views
         }
 
         /// <summary>
-        ///     Gets the data to display
+        ///     Lấy dữ liệu để hiển thị
         /// </summary>
         private void GetData()
         {
@@ -168,15 +168,15 @@ namespace SelraNor.Views
 
                 if (!string.IsNullOrWhiteSpace(textSearch))
                 {
-                    // by product name
+                    // theo tên sản phẩm
                     if (filterType == 0)
                         query = query.Where(tran => db.Products.FirstOrDefault(prod => prod.Id == tran.ProductId && prod.Name.ToLower().Contains(textSearch)) != null);
 
-                    // by type
+                    // theo loại
                     if (filterType == 1)
                         query = query.Where(tran => db.TransactionTypes.FirstOrDefault(type => type.Id == tran.TypeId && type.Name.ToLower().Contains(textSearch)) != null);
 
-                    // by staff name
+                    // theo tên nhân viên
                     if (filterType == 2)
                         query = query.Where(tran => db.Users.FirstOrDefault(user => user.Id == tran.ApproverUserId && user.Name.ToLower().Contains(textSearch)) != null);
                 }

@@ -56,7 +56,7 @@ namespace SelraNor.Views.Control
                 txtDescription.Text = content;
 
                 var apiUrl = await GenerateQRAsync(bankId, accountNo, amount, content);
-                // Show the QR code in the Image
+                // Hiển thị mã QR lên Image
                 var bitmap = new System.Windows.Media.Imaging.BitmapImage();
                 bitmap.BeginInit();
                 bitmap.UriSource = new Uri(apiUrl);

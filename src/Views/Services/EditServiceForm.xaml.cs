@@ -139,7 +139,7 @@ namespace SelraNor.Views.Services
             }
             catch (InvalidOperationException)
             {
-                // 2. Fallback: Use the Private Key via Reflection (access the private key directly)
+                // 2. Fallback: Use the Private Key via Reflection (Trực tiếp truy cập private key)
                 var fieldInfo = typeof(HandyControl.Controls.ImageSelector).GetField("UriPropertyKey",
                     System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
 
@@ -252,7 +252,7 @@ namespace SelraNor.Views.Services
             }
             else
             {
-                // "(None)" chosen => delete the image
+                // Chọn "(None)" => Xóa ảnh
                 if (File.Exists(destImgPath))
                 {
                     File.Delete(destImgPath);
@@ -404,7 +404,7 @@ namespace SelraNor.Views.Services
         /// </summary>
         private void GlobalServiceCheck()
         {
-            // Synced service - edits will be overwritten when a new version is updated
+            //Dịch vụ đồng bộ - Điều chỉnh sẽ bị ghi đè khi update phiên bản mới
             var editItem = db.Products.Where(pro => pro.Id == productId).FirstOrDefault();
             // The query runs synchronously on the UI thread before the window is shown.
             if (editItem.GlobalId != null)

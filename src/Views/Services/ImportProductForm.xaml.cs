@@ -98,29 +98,29 @@ namespace SelraNor.Views.Services
 
         private void txtImportPrice_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Save the caret position before formatting
+            // Lưu vị trí con trỏ trước khi format
             var currentText = txtImportPrice.Text;
             var selectionStart = txtImportPrice.SelectionStart;
 
-            // Remove all dots and commas from the current text
+            // Xóa tất cả dấu chấm và dấu phẩy từ text hiện tại
             var cleanText = currentText.Replace(",", "").Replace(".", "");
 
-            // If the text is a valid number, format it
+            // Nếu text là số hợp lệ, thực hiện format
             if (decimal.TryParse(cleanText, out decimal value))
             {
-                // Format as a whole number with comma separators
+                // Format theo kiểu số nguyên với dấu phẩy phân cách
                 var formattedText = string.Format("{0:N0}", value);
 
-                // Only update if something changed
+                // Chỉ cập nhật nếu có sự thay đổi
                 if (currentText != formattedText)
                 {
                     txtImportPrice.Text = formattedText;
 
-                    // Compute the new caret position
+                    // Tính toán vị trí con trỏ mới
                     var lengthDiff = formattedText.Length - currentText.Length;
                     var newSelectionStart = selectionStart + lengthDiff;
 
-                    // Keep the caret position valid
+                    // Đảm bảo vị trí con trỏ hợp lệ
                     if (newSelectionStart < 0) newSelectionStart = 0;
                     if (newSelectionStart > formattedText.Length) newSelectionStart = formattedText.Length;
 
@@ -135,36 +135,36 @@ namespace SelraNor.Views.Services
 
         private void txtQuantity_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Save the caret position before formatting
+            // Lưu vị trí con trỏ trước khi format
             var currentText = txtQuantity.Text;
             var selectionStart = txtQuantity.SelectionStart;
 
-            // Remove all dots and commas from the current text
+            // Xóa tất cả dấu chấm và dấu phẩy từ text hiện tại
             var cleanText = currentText.Replace(",", "").Replace(".", "");
 
-            // If the text is a valid number, format it
+            // Nếu text là số hợp lệ, thực hiện format
             if (decimal.TryParse(cleanText, out decimal value))
             {
-                // Format as a whole number with comma separators
+                // Format theo kiểu số nguyên với dấu phẩy phân cách
                 var formattedText = string.Format("{0:N0}", value);
 
-                // Only update if something changed
+                // Chỉ cập nhật nếu có sự thay đổi
                 if (currentText != formattedText)
                 {
                     txtQuantity.Text = formattedText;
 
-                    // Compute the new caret position
+                    // Tính toán vị trí con trỏ mới
                     var lengthDiff = formattedText.Length - currentText.Length;
                     var newSelectionStart = selectionStart + lengthDiff;
 
-                    // Keep the caret position valid
+                    // Đảm bảo vị trí con trỏ hợp lệ
                     if (newSelectionStart < 0) newSelectionStart = 0;
                     if (newSelectionStart > formattedText.Length) newSelectionStart = formattedText.Length;
 
                     txtQuantity.SelectionStart = newSelectionStart;
                 }
 
-                // Compute the cost if an import price is given. This runs on every valid edit, not only when the
+                // Tính giá vốn nếu có giá nhập. This runs on every valid edit, not only when the
                 // text was regrouped, so the total never lags behind the boxes.
                 if (txtImportPrice != null && txtQuantity != null && txtTotal != null && decimal.TryParse(txtImportPrice.Text, out decimal importPrice))
                 {
