@@ -18,8 +18,8 @@ namespace SelraNor.Data
 
         private static Timer serviceControlMainTmr;
         public static Timer ServiceControlMainTmr { get => serviceControlMainTmr; set => serviceControlMainTmr = value; }
-        private static Timer serviceControl1MainTmr;
-        public static Timer ServiceControl1MainTmr { get => serviceControl1MainTmr; set => serviceControl1MainTmr = value; }
+        private static Timer saleControlMainTmr;
+        public static Timer SaleControlMainTmr { get => saleControlMainTmr; set => saleControlMainTmr = value; }
         private static Timer transactionControlMainTmr;
         public static Timer TransactionControlMainTmr { get => transactionControlMainTmr; set => transactionControlMainTmr = value; }
         private static Timer backupTmr;
@@ -34,7 +34,7 @@ namespace SelraNor.Data
             AccountControlMainTmr?.Stop();
             RequestControlMainTmr?.Stop();
             ServiceControlMainTmr?.Stop();
-            ServiceControl1MainTmr?.Stop();
+            SaleControlMainTmr?.Stop();
             TransactionControlMainTmr?.Stop();
             BackupTmr?.Stop();
         }

@@ -267,7 +267,7 @@ namespace SelraNor.ViewModel
 
             OpenAddServiceCommand = new RelayCommand((o) => OnOpenAddService(), null);
             OpenCategoryCommand = new RelayCommand((o) => OnOpenCategory(), null);
-            AddToCartCommand = new RelayCommand((o) => OnAddToCard(o), null);
+            AddToCartCommand = new RelayCommand((o) => OnAddToCart(o), null);
             EditProductCommand = new RelayCommand((o) => OnEditProduct(o), null);
             ImportProductCommand = new RelayCommand((o) => OnImportProduct(o), null);
             ExportProductCommand = new RelayCommand((o) => OnExportProduct(o), null);
@@ -281,17 +281,17 @@ namespace SelraNor.ViewModel
             GetUserlst();
             // The timer has its own static slot, apart from ServiceControl's, so StopAll stops
             // both. Each new instance stops the previous timer and replaces the reference.
-            StaticTimer.ServiceControl1MainTmr?.Stop();
-            StaticTimer.ServiceControl1MainTmr = new Timer();
-            StaticTimer.ServiceControl1MainTmr.Interval = 2000;
-            StaticTimer.ServiceControl1MainTmr.AutoReset = true;
+            StaticTimer.SaleControlMainTmr?.Stop();
+            StaticTimer.SaleControlMainTmr = new Timer();
+            StaticTimer.SaleControlMainTmr.Interval = 2000;
+            StaticTimer.SaleControlMainTmr.AutoReset = true;
             // Elapsed fires on a thread-pool thread. The handler marshals to the UI dispatcher
             // before calling GetData, which itself starts a background task.
-            StaticTimer.ServiceControl1MainTmr.Elapsed += (s, ev) => System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            StaticTimer.SaleControlMainTmr.Elapsed += (s, ev) => System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 GetData();
             });
-            StaticTimer.ServiceControl1MainTmr.Start();
+            StaticTimer.SaleControlMainTmr.Start();
         }
         public void GetData(bool reloadAll = false)
         {
@@ -402,7 +402,7 @@ namespace SelraNor.ViewModel
                             }
                             // Users with UserRoleId below 4 are excluded, as are soft-deleted
                             // users.
-                            if (user.UserRoleId < 4)
+                            if (user.UserRoleId < UserRoleType.Customer)
                             {
                                 continue;
                             }
@@ -420,7 +420,7 @@ namespace SelraNor.ViewModel
         /// The cast result is used without a null check, so obj must be a TempModel. Stock comes
         /// from the last refresh, which can be up to about 2 seconds old.
         /// </summary>
-        public void OnAddToCard(object obj)
+        public void OnAddToCart(object obj)
         {
             var selectedItem = obj as TempModel;
             if (selectedItem.Stock == 0)
@@ -433,14 +433,14 @@ namespace SelraNor.ViewModel
         private void OnOpenAddService()
         {
             AddServiceForm addServiceForm = new AddServiceForm();
-            addServiceForm.Owner = (System.Windows.Window)StaticData.MainWindow;
+            addServiceForm.Owner = StaticData.MainWindow;
             addServiceForm.ShowInTaskbar = false;
             addServiceForm.ShowDialog();
         }
         private void OnOpenCategory()
         {
             ServiceCategoriesForm serviceCategoriesForm = new ServiceCategoriesForm();
-            serviceCategoriesForm.Owner = (System.Windows.Window)StaticData.MainWindow;
+            serviceCategoriesForm.Owner = StaticData.MainWindow;
             serviceCategoriesForm.ShowInTaskbar = false;
             serviceCategoriesForm.ShowDialog();
         }
@@ -467,7 +467,7 @@ namespace SelraNor.ViewModel
                 return;
             var selectedItem = obj as TempModel;
             ImportProductForm importProductForm = new ImportProductForm(selectedItem.Id);
-            importProductForm.Owner = (System.Windows.Window)StaticData.MainWindow;
+            importProductForm.Owner = StaticData.MainWindow;
             importProductForm.ShowInTaskbar = false;
             importProductForm.ShowDialog();
             // Full reload after the modal dialog closes, because stock changes there.
@@ -484,15 +484,15 @@ namespace SelraNor.ViewModel
                 return;
             var selectedItem = obj as TempModel;
             ExportProductForm exportProductForm = new ExportProductForm(selectedItem.Id);
-            exportProductForm.Owner = (System.Windows.Window)StaticData.MainWindow;
+            exportProductForm.Owner = StaticData.MainWindow;
             exportProductForm.ShowInTaskbar = false;
             exportProductForm.ShowDialog();
             GetData(true);
         }
         /// <summary>
         /// Deletion is allowed only when there is no stock and no unfinished order refers to the
-        /// product. Orders count as unfinished when their status is below HOAN_THANH. The checks
-        /// and the save run as separate statements on one context without a transaction.
+        /// product. Orders count as unfinished when their status is below RequestState.FINISH. The
+        /// checks and the save run as separate statements on one context without a transaction.
         /// </summary>
         private async void OnDeleteProduct(object obj)
         {
@@ -523,15 +523,15 @@ namespace SelraNor.ViewModel
                         await MessageDialog.ShowAsync("Vẫn còn sản phẩm tồn, không thể xoá!");
                         return;
                     }
-                    List<Order> orders = await db.Orders.Where(x => x.OrderStatus < (byte)RequestState.FINISH).ToListAsync();
+                    List<Order> orders = await db.Orders.Where(x => x.OrderStatus < RequestState.FINISH).ToListAsync();
                     // Combo orders refer to the product through ComboProductId rather than through
                     // order details, so they are checked separately.
-                    if (orders.Where(x => x.OrderTypeId == (byte)OrderType.BuyCombo && x.ComboProductId == product.Id).Count() > 0)
+                    if (orders.Where(x => x.OrderTypeId == OrderType.BuyCombo && x.ComboProductId == product.Id).Count() > 0)
                     {
                         await MessageDialog.ShowAsync("Đang có đơn hàng liên quan đến sản phẩm này, không thể xoá!");
                         return;
                     }
-                    List<Order> productOrders = orders.Where(x => x.OrderTypeId == (byte)OrderType.BuyProduct).ToList();
+                    List<Order> productOrders = orders.Where(x => x.OrderTypeId == OrderType.BuyProduct).ToList();
                     if(productOrders.Count > 0)
                     {
                         foreach (var order in productOrders)
@@ -561,7 +561,7 @@ namespace SelraNor.ViewModel
         private void OpenEdit(int id)
         {
             EditServiceForm f = new EditServiceForm(id);
-            f.Owner = (System.Windows.Window)StaticData.MainWindow;
+            f.Owner = StaticData.MainWindow;
             f.ShowInTaskbar = false;
             f.ShowDialog();
             GetData(true);

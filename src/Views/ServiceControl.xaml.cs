@@ -84,9 +84,9 @@ namespace SelraNor.Views
                 return;
             }
 
-            AddServiceForm themDichVu = new AddServiceForm();
+            AddServiceForm addServiceForm = new AddServiceForm();
 
-            var result = themDichVu.ShowDialog();
+            var result = addServiceForm.ShowDialog();
 
             // ShowDialog returns a nullable bool. The list is reloaded only when the form reports
             // success.
@@ -150,17 +150,17 @@ namespace SelraNor.Views
 
                 // Orders with a status below 2 count as open. They are loaded once and checked in
                 // memory below.
-                var orders = await context.Orders.Where(x => x.OrderStatus < 2).ToListAsync();
+                var orders = await context.Orders.Where(x => x.OrderStatus < RequestState.FINISH).ToListAsync();
 
                 //Kiểm tra loại đơn combo có sử dụng sản phẩm
-                var comboOrder = orders.Where(x => x.OrderTypeId == (int)OrderType.BuyCombo && x.ComboProductId == product.Id).Count();
+                var comboOrder = orders.Where(x => x.OrderTypeId == OrderType.BuyCombo && x.ComboProductId == product.Id).Count();
                 if (comboOrder > 0)
                 {
                     await MessageDialog.ShowAsync("Đang có đơn hàng liên quan đến sản phẩm này, không thể xoá!");
                     return;
                 }
 
-                var productOrders = orders.Where(x => x.OrderTypeId == (int)OrderType.BuyProduct).ToList();
+                var productOrders = orders.Where(x => x.OrderTypeId == OrderType.BuyProduct).ToList();
                 if (productOrders.Count > 0)
                 {
                     //Kiểm tra cả trong bảng chi tiết
@@ -266,8 +266,6 @@ namespace SelraNor.Views
 
             var prod = dataGrid.SelectedItem as TempModel;
 
-            var productId = prod.Id;
-
             // The row value is used here, so this check reflects the last refresh.
             if (prod.HasIngredient)
             {
@@ -275,7 +273,7 @@ namespace SelraNor.Views
                 return;
             }
 
-            var importForm = new ImportProductForm(productId);
+            var importForm = new ImportProductForm(prod.Id);
             // ShowDialog blocks until the form closes, so the reload below sees any stock change
             // it saved.
             importForm.ShowDialog();
@@ -295,7 +293,6 @@ namespace SelraNor.Views
                 return;
 
             var prod = dataGrid.SelectedItem as TempModel;
-            var productId = prod.Id;
 
             if (prod.HasIngredient)
             {
@@ -303,10 +300,10 @@ namespace SelraNor.Views
                 return;
             }
 
-            var exportForm = new ExportProductForm(productId);
+            var exportForm = new ExportProductForm(prod.Id);
             // The dialog result is not used, so the grid is reloaded whether or not an export was
             // saved.
-            var result = exportForm.ShowDialog();
+            exportForm.ShowDialog();
 
             GetData(true);
         }
