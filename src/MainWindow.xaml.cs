@@ -243,7 +243,7 @@ namespace SelraNor
 
         private void btnTotalReport_Click(object sender, RoutedEventArgs e)
         {
-            var form = new ReportForm1();
+            var form = new GeneralReportForm();
             form.Owner = StaticData.MainWindow;
             form.ShowDialog();
         }

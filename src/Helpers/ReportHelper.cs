@@ -9,7 +9,7 @@ using SelraNor.Enums;
 using SelraNor.Models;
 using SelraNor.Views;
 using SelraNor.Views.Options;
-using static SelraNor.Views.Options.ReportForm1;
+using static SelraNor.Views.Options.GeneralReportForm;
 using static SelraNor.Views.Options.ProductReportForm1;
 
 namespace SelraNor.Helpers

@@ -1,4 +1,4 @@
-using static SelraNor.Views.Options.ReportForm1;
+using static SelraNor.Views.Options.GeneralReportForm;
 using ClosedXML.Excel;
 using System;
 using System.Collections.Generic;

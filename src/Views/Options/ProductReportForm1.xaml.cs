@@ -90,7 +90,7 @@ public partial class ProductReportForm1 : Window
         TimeSpan toShiftTime = this.tpToShiftRevenue.SelectedTime?.TimeOfDay ?? new TimeSpan(23, 59, 59);
         DateTime toDate = toShiftDate.Date + toShiftTime;
 
-        // "Doanh thu theo ngày" covers whole days from the day pickers, as in ReportForm1.
+        // "Doanh thu theo ngày" covers whole days from the day pickers, as in GeneralReportForm.
         if (rdoDayRevenue.IsChecked == true)
         {
             fromDate = (dtpFromDayRevenue.SelectedDate ?? DateTime2.Now).Date;

@@ -11,16 +11,16 @@ using System.Windows;
 namespace SelraNor.Views.Options
 {
     /// <summary>
-    /// Interaction logic for ReportForm1.xaml
+    /// Interaction logic for GeneralReportForm.xaml
     /// </summary>
-    public partial class ReportForm1 : Window
+    public partial class GeneralReportForm : Window
     {
         /// <summary>
         /// Filled in the constructor: the "Tất cả" placeholder with Id 0 comes first, then the
         /// staff users the current user may report on.
         /// </summary>
         public ObservableCollection<User> Employees { get; set; }
-        public ReportForm1()
+        public GeneralReportForm()
         {
             InitializeComponent();
             HandyControl.Tools.ConfigHelper.Instance.SetLang("en");
