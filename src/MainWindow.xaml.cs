@@ -236,7 +236,7 @@ namespace SelraNor
         }
         private async void mniProductReport_Click(object sender, RoutedEventArgs e)
         {
-            var form = new ProductReportForm1();
+            var form = new ServiceRevenueReportForm();
             form.Owner = StaticData.MainWindow;
             form.ShowDialog();
         }

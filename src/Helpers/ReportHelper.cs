@@ -10,7 +10,7 @@ using SelraNor.Models;
 using SelraNor.Views;
 using SelraNor.Views.Options;
 using static SelraNor.Views.Options.GeneralReportForm;
-using static SelraNor.Views.Options.ProductReportForm1;
+using static SelraNor.Views.Options.ServiceRevenueReportForm;
 
 namespace SelraNor.Helpers
 {

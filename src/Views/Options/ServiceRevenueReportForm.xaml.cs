@@ -17,12 +17,12 @@ using System.Windows.Controls;
 
 namespace SelraNor.Views.Options;
 
-public partial class ProductReportForm1 : Window
+public partial class ServiceRevenueReportForm : Window
 {
     public ObservableCollection<User> Employees { get; set; }
     public ObservableCollection<Category> Categories { get; set; }
 
-    public ProductReportForm1()
+    public ServiceRevenueReportForm()
     {
         InitializeComponent();
 
