@@ -250,7 +250,7 @@ namespace SelraNor
 
         private void btnPrinterDevice_Click(object sender, RoutedEventArgs e)
         {
-            var form = new PrinterSelectForm();
+            var form = new PrinterManagementForm();
             form.Owner = StaticData.MainWindow;
             form.ShowDialog();
         }

@@ -30,10 +30,10 @@ namespace SelraNor.Views
     /// <summary>
     /// Interaction logic for PrinterManagementForm.xaml
     /// </summary>
-    public partial class PrinterSelectForm : Window
+    public partial class PrinterManagementForm : Window
     {
         public ObservableCollection<TempModel> Printers { get; set; }
-        public PrinterSelectForm()
+        public PrinterManagementForm()
         {
             InitializeComponent();
             // The grid's Printers binding resolves against the form itself.
