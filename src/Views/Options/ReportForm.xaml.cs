@@ -51,11 +51,11 @@ namespace SelraNor.Views.Options
         /// </summary>
         private int? categoryId = null;
         /// <summary>
-        /// Biểu đồ doanh thu
+        /// Revenue chart
         /// </summary>
         public SeriesCollection SeriesCollection { get; set; }
         /// <summary>
-        /// Nhãn thời gian của biểu đồ
+        /// Time labels of the chart
         /// </summary>
         public ObservableCollection<string> Labels { get; set; }
         /// <summary>
@@ -64,7 +64,7 @@ namespace SelraNor.Views.Options
         /// </summary>
         public Func<double, string> Formatter { get; set; }
         /// <summary>
-        /// Tổng thu
+        /// Total money in
         /// </summary>
         public decimal In
         {
@@ -76,7 +76,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tổng chi
+        /// Total money out
         /// </summary>
         public decimal Out
         {
@@ -88,7 +88,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Doanh thu
+        /// Revenue
         /// </summary>
         public decimal Revenue
         {
@@ -100,7 +100,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Thu khác
+        /// Other receipts
         /// </summary>
         public decimal Receipt
         {
@@ -112,7 +112,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Chi khác
+        /// Other payments
         /// </summary>
         public decimal Payment
         {
@@ -124,7 +124,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tiền bán hàng
+        /// Sales money
         /// </summary>
         public decimal SoldPrice
         {
@@ -136,7 +136,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tiền bán theo combo
+        /// Combo sales money
         /// </summary>
         public decimal ComboPrice
         {
@@ -148,7 +148,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tiền nhập hàng
+        /// Money for imported goods
         /// </summary>
         public decimal ImportPrice
         {
@@ -160,7 +160,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tiền hàng xuất
+        /// Money for exported goods
         /// </summary>
         public decimal ExportPrice
         {
@@ -172,7 +172,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tổng thu
+        /// Total receipts
         /// </summary>
         public decimal TotalReceipt
         {
@@ -184,7 +184,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tổng chi
+        /// Total payments
         /// </summary>
         public decimal TotalPayment
         {
@@ -196,7 +196,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tiền khuyến mãi
+        /// Promotion money
         /// </summary>
         public decimal LostPromotionValue
         {
@@ -208,7 +208,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tổng số tiền 
+        /// Total amount
         /// </summary>
         public decimal TotalRevenue
         {
@@ -220,7 +220,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tổng số lượng nhập
+        /// Total quantity imported
         /// </summary>
         public double Product_TotalImportQuantity
         {
@@ -232,7 +232,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tổng số lượng xuất
+        /// Total quantity exported
         /// </summary>
         public double Product_TotalExportQuantity
         {
@@ -244,7 +244,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tổng số lượng bán
+        /// Total quantity sold
         /// </summary>
         public double Product_TotalSoldQuantity
         {
@@ -256,7 +256,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tổng số lượng tặng
+        /// Total quantity given
         /// </summary>
         public double Product_TotalIncludedQuantity
         {
@@ -268,7 +268,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tổng tồn kho
+        /// Total stock
         /// </summary>
         public double Product_TotalStock
         {
@@ -280,7 +280,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Tổng tiền đã bán
+        /// Total money from sales
         /// </summary>
         public decimal Product_TotalSoldPrice
         {

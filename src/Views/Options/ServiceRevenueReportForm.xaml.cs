@@ -26,15 +26,15 @@ public partial class ServiceRevenueReportForm : Window
     {
         InitializeComponent();
 
-        // [MỚI] Cấu hình hiển thị cho ComboBox Danh mục
-        cboCategory.DisplayMemberPath = "Name"; // Hiển thị tên
-        cboCategory.SelectedValuePath = "Id";   // Lấy giá trị là Id
+        // Display setup for the category ComboBox
+        cboCategory.DisplayMemberPath = "Name"; // Show the name
+        cboCategory.SelectedValuePath = "Id";   // Take the Id as the value
 
-        // [MỚI] Cấu hình hiển thị cho ComboBox Nhân viên
-        cboEmployee.DisplayMemberPath = "UserName"; // Hiển thị tên
-        cboEmployee.SelectedValuePath = "Id";   // Lấy giá trị là Id
+        // Display setup for the employee ComboBox
+        cboEmployee.DisplayMemberPath = "UserName"; // Show the name
+        cboEmployee.SelectedValuePath = "Id";   // Take the Id as the value
 
-        // Khởi tạo danh sách
+        // Create the lists
         Employees = new ObservableCollection<User>();
         Categories = new ObservableCollection<Category>();
         // The window binds to itself once both collections exist, so the ComboBox ItemsSource
@@ -46,7 +46,7 @@ public partial class ServiceRevenueReportForm : Window
         Categories.Add(new Category { Id = 0, Name = "Tất cả" }); // Option "Tất cả"
 
 
-        // Khởi tạo giá trị mặc định cho DatePicker/TimePicker
+        // Default values for the DatePicker/TimePicker controls
         this.dtpFromShiftRevenue.SelectedDate = DateTime2.Now.Date;
         this.tpFromShiftRevenue.SelectedTime = DateTime2.StartOfDay();
 
@@ -57,7 +57,7 @@ public partial class ServiceRevenueReportForm : Window
         this.dtpFromDayRevenue.SelectedDate = DateTime2.Now.Date;
         dtpToDayRevenue.SelectedDate = DateTime2.Now.Date;
 
-        // Tải dữ liệu
+        // Load the data
         using (DBContext db = new DBContext())
         {
             db.Categories.Where(x => x.DeletedAt == null).ToList().ForEach(Categories.Add);
@@ -67,16 +67,16 @@ public partial class ServiceRevenueReportForm : Window
         }
     }
 
-    // Sự kiện Hủy
+    // Cancel button
     private void btnCancel_Click(object sender, RoutedEventArgs e)
     {
         this.Close();
     }
 
-    // Sự kiện Tạo Báo cáo (gọi hàm in tương ứng)
+    // Generate report button (calls the matching print method)
     private void btnGenerateReport_Click(object sender, RoutedEventArgs e)
     {
-        // Logic Báo cáo Ca
+        // Shift report range
         DateTime fromShiftDate = this.dtpFromShiftRevenue.SelectedDate ?? DateTime.Now;
         TimeSpan fromShiftTime = this.tpFromShiftRevenue.SelectedTime?.TimeOfDay ?? TimeSpan.Zero;
         // Only the date part of the picker is kept and the chosen time is added, e.g. 05/03 plus
@@ -98,7 +98,7 @@ public partial class ServiceRevenueReportForm : Window
         }
 
         string employeeName = "Tất cả";
-        // [LOGIC MỚI] Lấy ID NHÂN VIÊN
+        // Employee id
         int selectedEmployeeIdReport = 0;
         // SelectedValue comes from SelectedValuePath "Id", so the cast to int holds for any User
         // item.
@@ -109,7 +109,7 @@ public partial class ServiceRevenueReportForm : Window
             employeeName = selectedEmp?.UserName ?? "Không xác định";
         }
 
-        // [LOGIC MỚI] Lấy ID Category
+        // Category id
         int selectedCategoryId = 0;
         string categoryName = "Tất cả";
         // Category 0 is treated like no selection, so categoryName stays "Tất cả".
@@ -129,7 +129,7 @@ public partial class ServiceRevenueReportForm : Window
     }
 
 
-    // Sự kiện khi cửa sổ được tải (để chọn mặc định ComboBox)
+    // Window loaded (selects the ComboBox defaults)
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
         // Role ids 0 and 1 may report on everyone; other roles are locked to their own id.
@@ -158,7 +158,7 @@ public partial class ServiceRevenueReportForm : Window
     }
 
 
-    // Các lớp Model ReportProductItem và ReportCategoryGroup phải được định nghĩa
+    // The ReportProductItem and ReportCategoryGroup model classes used by ReportHelper
     public class ReportProductItem
     {
         public string ProductName { get; set; }
