@@ -45,7 +45,7 @@ namespace SelraNor.Views.Options
             // Lists users with role id at most 3 and not below the current user's role id, so a
             // user only sees their own role level and higher-numbered roles.
             using (var db = new DBContext())
-                db.Users.Where(x => x.UserRoleId <= 3 && x.UserRoleId >= StaticData.User.UserRoleId).ToList().ForEach(Employees.Add);
+                db.Users.Where(x => x.UserRoleId <= UserRoleType.Staff && x.UserRoleId >= StaticData.User.UserRoleId).ToList().ForEach(Employees.Add);
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -88,7 +88,7 @@ namespace SelraNor.Views.Options
         {
             // Role ids 1 and 2 may pick any employee and start on "all". Any other role is locked
             // to its own user id.
-            if (StaticData.User.UserRoleId <= 2)
+            if (StaticData.User.UserRoleId <= UserRoleType.Manager)
             {
                 cboEmployee.SelectedValue = 0;
             }

@@ -339,20 +339,20 @@ namespace SelraNor.Views.Options
                     // ignored. Only money-out transactions carry a lost promotion value.
                     switch (tran.TypeId)
                     {
-                        case 1:
+                        case TransactionType.Topup:
                             In += tran.Value;
                             break;
 
-                        case 2:
+                        case TransactionType.Withdraw:
                             Out += tran.Value;
                             LostPromotionValue += tran.PromotionValueLost;
                             break;
 
-                        case 3:
+                        case TransactionType.BuyProduct:
                             SoldPrice += tran.Value;
                             break;
 
-                        case 4:
+                        case TransactionType.BuyCombo:
                             ComboPrice += tran.Value;
                             break;
                     }
@@ -366,7 +366,7 @@ namespace SelraNor.Views.Options
                 {
                     // Storage type 5 counts as an import, and every other storage type counts as
                     // an export.
-                    if (tran.TypeId == 5)
+                    if (tran.TypeId == TransactionType.Import)
                         ImportPrice += tran.Price;
                     else
                         ExportPrice += tran.Price;
@@ -375,7 +375,7 @@ namespace SelraNor.Views.Options
                 voucherList.ForEach(voucher =>
                 {
                     // A VoucherType of 1 is a receipt, and every other type is a payment.
-                    if (voucher.VoucherType == 1)
+                    if (voucher.VoucherType == VoucherType.Receipt)
                         Receipt += voucher.Amount;
                     else
                         Payment += voucher.Amount;
@@ -410,7 +410,7 @@ namespace SelraNor.Views.Options
                 // The query has no upper time bound on purpose. Orders and storage moves after
                 // endTime are still loaded, so their quantities can be added back to or taken off
                 // the current stock. That turns Stock into the level as it stood at endTime.
-                var transList = await db.Transactions.Where(x => startTime <= x.CreateAt && (x.TypeId == 3 || x.TypeId == 4)).ToListAsync();
+                var transList = await db.Transactions.Where(x => startTime <= x.CreateAt && (x.TypeId == TransactionType.BuyProduct || x.TypeId == TransactionType.BuyCombo)).ToListAsync();
                 var storageTransList = await db.StorageTransactions.Where(x => startTime <= x.CreateAt).ToListAsync();
                 var orderIds = transList.Select(x => x.OrderId).ToArray();
                 var orderList = await db.Orders.Where(x => orderIds.Contains(x.Id)).ToListAsync();
@@ -432,7 +432,7 @@ namespace SelraNor.Views.Options
 
                 foreach (var order in orderList)
                 {
-                    if (order.OrderTypeId == 4)
+                    if (order.OrderTypeId == OrderType.BuyCombo)
                     {
                         // A negative ComboProductId marks an order that has no combo product to
                         // count. Without this skip, FirstOrDefault would simply find nothing.
@@ -478,7 +478,7 @@ namespace SelraNor.Views.Options
                             }
                         }
                     }
-                    else if (order.OrderTypeId == 3)
+                    else if (order.OrderTypeId == OrderType.BuyProduct)
                     {
                         // This runs a synchronous query for each sold order inside the loop. The
                         // cost grows with the number of orders in the range.
@@ -527,7 +527,7 @@ namespace SelraNor.Views.Options
 
                 foreach (var trans in storageTransList)
                 {
-                    if (trans.TypeId == 5)
+                    if (trans.TypeId == TransactionType.Import)
                     {
                         var prod = prodList.FirstOrDefault(x => x.Id == trans.ProductId);
 
@@ -567,7 +567,7 @@ namespace SelraNor.Views.Options
                             }
                         }
                     }
-                    else if (trans.TypeId == 6)
+                    else if (trans.TypeId == TransactionType.Export)
                     {
                         var prod = prodList.FirstOrDefault(x => x.Id == trans.ProductId);
 

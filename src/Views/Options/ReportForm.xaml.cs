@@ -434,23 +434,23 @@ namespace SelraNor.Views.Options
                     // the totals below.
                     switch (tran.TypeId)
                     {
-                        case 1: In += tran.Value; break;
-                        case 2: Out += tran.Value; LostPromotionValue += tran.PromotionValueLost; break;
-                        case 3: SoldPrice += tran.Value; break;
-                        case 4: ComboPrice += tran.Value; break;
+                        case TransactionType.Topup: In += tran.Value; break;
+                        case TransactionType.Withdraw: Out += tran.Value; LostPromotionValue += tran.PromotionValueLost; break;
+                        case TransactionType.BuyProduct: SoldPrice += tran.Value; break;
+                        case TransactionType.BuyCombo: ComboPrice += tran.Value; break;
                     }
                 });
                 Revenue = In - Out;
                 storageTransList.ForEach(tran =>
                 {
                     // Storage type 5 counts as import. Every other storage type counts as export.
-                    if (tran.TypeId == 5) ImportPrice += tran.Price;
+                    if (tran.TypeId == TransactionType.Import) ImportPrice += tran.Price;
                     else ExportPrice += tran.Price;
                 });
                 voucherList.ForEach(voucher =>
                 {
                     // Voucher type 1 is a receipt. Any other type counts as a payment.
-                    if (voucher.VoucherType == 1) Receipt += voucher.Amount;
+                    if (voucher.VoucherType == VoucherType.Receipt) Receipt += voucher.Amount;
                     else Payment += voucher.Amount;
                 });
                 // Example: Revenue 1,000 + ExportPrice 200 + Receipt 50 gives TotalReceipt 1,250.
@@ -554,24 +554,24 @@ namespace SelraNor.Views.Options
             tempPayment = 0;
             // Only transaction types 1 and 2 enter the bucket, matching Revenue = In - Out in
             // GetData.
-            transList.Where(x => x.TypeId == 1 && startTime <= x.CreateAt && x.CreateAt <= endTime).ToList().ForEach(tran =>
+            transList.Where(x => x.TypeId == TransactionType.Topup && startTime <= x.CreateAt && x.CreateAt <= endTime).ToList().ForEach(tran =>
             {
                 tempIn += tran.Value;
             });
-            transList.Where(x => x.TypeId == 2 && startTime <= x.CreateAt && x.CreateAt <= endTime).ToList().ForEach(tran =>
+            transList.Where(x => x.TypeId == TransactionType.Withdraw && startTime <= x.CreateAt && x.CreateAt <= endTime).ToList().ForEach(tran =>
             {
                 tempOut += tran.Value;
             });
             revenue = tempIn - tempOut;
             storageList.Where(x => startTime <= x.CreateAt && x.CreateAt <= endTime).ToList().ForEach(x =>
             {
-                if (x.TypeId == 5) tempImport += x.Price;
+                if (x.TypeId == TransactionType.Import) tempImport += x.Price;
                 else tempExport += x.Price;
 
             });
             voucherList.Where(x => startTime <= x.CreatedAt && x.CreatedAt <= endTime).ToList().ForEach(x =>
             {
-                if (x.VoucherType == 1) tempReceipt += x.Amount;
+                if (x.VoucherType == VoucherType.Receipt) tempReceipt += x.Amount;
                 else tempPayment += x.Amount;
             });
             totalReceipt = revenue + tempExport + tempReceipt;
@@ -597,7 +597,7 @@ namespace SelraNor.Views.Options
                 #region temp product
                 // There is no upper bound on time here, on purpose. Records after endTime are
                 // needed to roll the current stock back to endTime.
-                var transList = await db.Transactions.Where(x => startTime <= x.CreateAt && (x.TypeId == 3 || x.TypeId == 4)).ToListAsync();
+                var transList = await db.Transactions.Where(x => startTime <= x.CreateAt && (x.TypeId == TransactionType.BuyProduct || x.TypeId == TransactionType.BuyCombo)).ToListAsync();
                 var storageTransList = await db.StorageTransactions.Where(x => startTime <= x.CreateAt).ToListAsync();
                 // Assumes every fetched type 3 or 4 transaction has an OrderId.
                 var orderIds = transList.Select(x => (int)x.OrderId).ToArray();
@@ -622,7 +622,7 @@ namespace SelraNor.Views.Options
                 foreach (var order in orderList)
                 {
                     #region Parse Combo
-                    if (order.OrderTypeId == 4)
+                    if (order.OrderTypeId == OrderType.BuyCombo)
                     {
                         // A negative ComboProductId means the order carries no combo product, so
                         // the order is skipped.
@@ -659,7 +659,7 @@ namespace SelraNor.Views.Options
                     }
                     #endregion
                     #region Parse Sell Order
-                    else if (order.OrderTypeId == 3)
+                    else if (order.OrderTypeId == OrderType.BuyProduct)
                     {
                         // Runs one synchronous query per sell order on the same context.
                         var details = db.OrderDetails.Where(x => x.OrderId == order.Id).ToList();
@@ -700,7 +700,7 @@ namespace SelraNor.Views.Options
                 foreach (var trans in storageTransList)
                 {
                     #region import transaction
-                    if (trans.TypeId == 5)
+                    if (trans.TypeId == TransactionType.Import)
                     {
                         var prod = prodList.FirstOrDefault(x => x.Id == trans.ProductId);
                         if (prod != null)
@@ -729,7 +729,7 @@ namespace SelraNor.Views.Options
                     }
                     #endregion
                     #region export transaction
-                    else if (trans.TypeId == 6)
+                    else if (trans.TypeId == TransactionType.Export)
                     {
                         var prod = prodList.FirstOrDefault(x => x.Id == trans.ProductId);
                         if (prod != null)

@@ -108,7 +108,7 @@ namespace SelraNor.Views.Options
                 }
 
                 // check combo using
-                List<Order> orders = db.Orders.Where(x => x.OrderStatus < 2 && x.OrderTypeId == 4 && x.ComboId == selectedItem.Id).ToList();
+                List<Order> orders = db.Orders.Where(x => x.OrderStatus < RequestState.FINISH && x.OrderTypeId == OrderType.BuyCombo && x.ComboId == selectedItem.Id).ToList();
                 if (orders.Count() > 0)
                 {
                     MessageBoxCustom.Show("Hiện đang có yêu cầu mua combo này, hãy xử lý hết yêu cầu trước khi xoá!");

@@ -1,5 +1,6 @@
 using SelraNor.Classes;
 using SelraNor.Data;
+using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using ClosedXML.Excel;
@@ -63,7 +64,7 @@ public partial class ServiceRevenueReportForm : Window
             db.Categories.Where(x => x.DeletedAt == null).ToList().ForEach(Categories.Add);
             // Only users whose role id lies between the current user's role id and 3 are listed,
             // so a user never sees staff with a lower role id than their own.
-            db.Users.Where(x => x.UserRoleId <= 3 && x.UserRoleId >= StaticData.User.UserRoleId).ToList().ForEach(Employees.Add);
+            db.Users.Where(x => x.UserRoleId <= UserRoleType.Staff && x.UserRoleId >= StaticData.User.UserRoleId).ToList().ForEach(Employees.Add);
         }
     }
 
@@ -133,7 +134,7 @@ public partial class ServiceRevenueReportForm : Window
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
         // Role ids 0 and 1 may report on everyone; other roles are locked to their own id.
-        if (StaticData.User.UserRoleId <= 1)
+        if (StaticData.User.UserRoleId <= UserRoleType.Admin)
         {
             cboEmployee.SelectedValue = 0;
         }
