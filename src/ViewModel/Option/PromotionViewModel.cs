@@ -93,8 +93,8 @@ namespace SelraNor.ViewModel.Option
                 return;
             }
 
-            var result = new SelectPromotionForm();
-            result.ShowDialog();
+            var form = new SelectPromotionForm();
+            form.ShowDialog();
 
             LoadData();
         }

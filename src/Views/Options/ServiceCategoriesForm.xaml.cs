@@ -67,8 +67,8 @@ namespace SelraNor.Views.Options
                 return;
             }
 
-            EditServiceCategoryForm addServiceCategoryForm = new EditServiceCategoryForm(category);
-            addServiceCategoryForm.ShowDialog();
+            EditServiceCategoryForm editServiceCategoryForm = new EditServiceCategoryForm(category);
+            editServiceCategoryForm.ShowDialog();
 
             GetData();
         }
@@ -88,8 +88,8 @@ namespace SelraNor.Views.Options
                 return;
             }
 
-            EditServiceCategoryForm addServiceCategoryForm = new EditServiceCategoryForm(category);
-            addServiceCategoryForm.ShowDialog();
+            EditServiceCategoryForm editServiceCategoryForm = new EditServiceCategoryForm(category);
+            editServiceCategoryForm.ShowDialog();
 
             GetData();
         }

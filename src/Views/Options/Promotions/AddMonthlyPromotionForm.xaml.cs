@@ -69,9 +69,9 @@ namespace SelraNor.Views.Options.Promotions
                 {
                     // When true, the bonus is a percentage and the fixed value stays 0. When
                     // false, the reverse holds. Only one of the two is ever non-zero on save.
-                    bool radioValue = (bool)radioPercent.IsChecked;
+                    bool isPercent = (bool)radioPercent.IsChecked;
                     decimal _promoValue = 0, _promotionPercent = 0;
-                    if (radioValue)
+                    if (isPercent)
                     {
                         // The disabled box was cleared by RadioCheckedChange, so only the enabled
                         // box is parsed here.

@@ -96,11 +96,9 @@ namespace SelraNor.Views.Options.Promotions
                 }
                 else
                 {
-                    // A true value here means percent mode, even though the local variable is
-                    // named radioValue.
-                    bool radioValue = (bool)radioPercent.IsChecked;
+                    bool isPercent = (bool)radioPercent.IsChecked;
                     decimal _promoValue = 0, _promotionPercent = 0;
-                    if (radioValue)
+                    if (isPercent)
                     {
                         _promotionPercent = decimal.Parse(txtPromoPercent.Text);
                     }

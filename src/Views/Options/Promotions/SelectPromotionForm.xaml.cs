@@ -18,21 +18,21 @@ namespace SelraNor.Views.Options.Promotions
         /// The chooser passes on the add form's result so the caller knows whether to reload, then
         /// closes itself.
         /// </summary>
-        private void txtWeekly_Click(object sender, RoutedEventArgs e)
+        private void btnWeekly_Click(object sender, RoutedEventArgs e)
         {
             var frm = new AddWeeklyPromotionForm();
             DialogResult = frm.ShowDialog();
             Close();
         }
 
-        private void txtMonthly_Click(object sender, RoutedEventArgs e)
+        private void btnMonthly_Click(object sender, RoutedEventArgs e)
         {
             var frm = new AddMonthlyPromotionForm();
             DialogResult = frm.ShowDialog();
             Close();
         }
 
-        private void txtPeriod_Click(object sender, RoutedEventArgs e)
+        private void btnPeriod_Click(object sender, RoutedEventArgs e)
         {
             var frm = new AddPeriodPromotionForm();
             DialogResult = frm.ShowDialog();
@@ -42,7 +42,7 @@ namespace SelraNor.Views.Options.Promotions
         /// <summary>
         /// Cancelling the chooser reports false, same as cancelling an add form.
         /// </summary>
-        private void txtClose_Click(object sender, RoutedEventArgs e)
+        private void btnClose_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
             Close();
