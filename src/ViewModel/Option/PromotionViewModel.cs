@@ -215,8 +215,7 @@ namespace SelraNor.ViewModel.Option
                         break;
                 }
             }
-            var result = String.Join(",", res);
-            return result;
+            return String.Join(",", res);
         }
 
         public class PromotionTempModel

@@ -232,8 +232,7 @@ public partial class PromotionForm : Window
                     break;
             }
         }
-        string result = string.Join(",", tmp);
-        return result;
+        return string.Join(",", tmp);
     }
 
     private class PromotionTempModel

@@ -262,8 +262,7 @@ namespace SelraNor.Views.Options.Promotions
             if (tg30.IsChecked.HasValue && tg30.IsChecked.Value) list.Add("30");
             if (tg31.IsChecked.HasValue && tg31.IsChecked.Value) list.Add("31");
 
-            var text = string.Join(",", list);
-            return text;
+            return string.Join(",", list);
         }
     }
 }

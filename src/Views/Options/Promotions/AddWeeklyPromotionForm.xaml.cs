@@ -209,8 +209,7 @@ namespace SelraNor.Views.Options.Promotions
             if (tg4.IsChecked == true) result.Add("5");
             if (tg5.IsChecked == true) result.Add("6");
             if (tg6.IsChecked == true) result.Add("7");
-            var str = String.Join(",", result);
-            return str;
+            return String.Join(",", result);
         }
     }
 }

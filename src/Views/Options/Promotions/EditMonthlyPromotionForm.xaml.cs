@@ -128,7 +128,7 @@ namespace SelraNor.Views.Options.Promotions
             pm.Type = PromotionType.Monthly;
             pm.DayOfMonth = dayOfMonthString;
             // IsChecked is a nullable bool, and an unset (null) checkbox is saved as inactive.
-            pm.IsActive = (chkActive.IsChecked.HasValue && chkActive.IsChecked.Value) ? true : false;
+            pm.IsActive = chkActive.IsChecked.HasValue && chkActive.IsChecked.Value;
             pm.UpdatedAt = DateTime2.Now;
             db.SaveChanges();
             MessageBoxCustom.Show("Áp dụng thay đổi thành công!");
@@ -373,8 +373,7 @@ namespace SelraNor.Views.Options.Promotions
             {
                 dayOfMonths.Add("31");
             }
-            var dayOfMonthString = String.Join(",", dayOfMonths);
-            return dayOfMonthString;
+            return String.Join(",", dayOfMonths);
         }
         /// <summary>
         /// Reads back the format written by GetDayOfMonthString. This only sets buttons to checked

@@ -248,8 +248,7 @@ namespace SelraNor.Views.Options.Promotions
             if (tg5.IsChecked.HasValue && tg5.IsChecked.Value) list.Add("6");
             if (tg6.IsChecked.HasValue && tg6.IsChecked.Value) list.Add("7");
 
-            var text = string.Join(",", list);
-            return text;
+            return string.Join(",", list);
         }
 
         /// <summary>
