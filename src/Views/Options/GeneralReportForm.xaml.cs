@@ -121,7 +121,7 @@ namespace SelraNor.Views.Options
             }
 
             int employeeId = 0;
-            string emplyeeName = "Tất cả";
+            string employeeName = "Tất cả";
 
             // Unboxes SelectedValue as int, which relies on SelectedValuePath being "Id". A null
             // or 0 value keeps the "all employees" report.
@@ -129,11 +129,11 @@ namespace SelraNor.Views.Options
             {
                 employeeId = (int)cboEmployee.SelectedValue;
                 if (cboEmployee.SelectedItem is User user)
-                    emplyeeName = user.UserName;
+                    employeeName = user.UserName;
             }
 
             ReportHelper printReport = new ReportHelper();
-            printReport.PrintGeneralReport(from, to, employeeId, emplyeeName);
+            printReport.PrintGeneralReport(from, to, employeeId, employeeName);
         }
     }
 }

@@ -90,11 +90,11 @@ namespace SelraNor.Views.Options.ClientType
                 // same number and gives the same string. N0 drops the fraction, so "12.5" shows as
                 // a whole number.
                 txtPrice.Text = string.Format("{0:N0}", n);
-                int newLegnth = txtPrice.Text.Length;
+                int newLength = txtPrice.Text.Length;
                 // A grouping separator added or removed shifts the caret by one, e.g. "1000" to
                 // "1,000" grows from 4 to 5 characters.
-                if (newLegnth > oldLength) oldCursor++;
-                if (newLegnth < oldLength) oldCursor--;
+                if (newLength > oldLength) oldCursor++;
+                if (newLength < oldLength) oldCursor--;
                 if (oldCursor < 0) oldCursor = 0;
                 txtPrice.SelectionStart = oldCursor;
             }

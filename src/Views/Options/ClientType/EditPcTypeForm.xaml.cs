@@ -106,14 +106,14 @@ namespace SelraNor.Views.Options.ClientType
             // gives the same text and ends.
             if (decimal.TryParse(txtPrice.Text, out decimal value))
             {
-                int previousTextLengh = txtPrice.Text.Length;
+                int previousTextLength = txtPrice.Text.Length;
                 int caretPosition = txtPrice.SelectionStart;
                 txtPrice.Text = string.Format("{0:N0}", value);
-                int currentTextLengh = txtPrice.Text.Length;
+                int currentTextLength = txtPrice.Text.Length;
                 // The caret moves by one at most, e.g. "1000" to "1,000" adds one char so it moves
                 // +1.
-                if (currentTextLengh > previousTextLengh) caretPosition++;
-                if (currentTextLengh < previousTextLengh) caretPosition--;
+                if (currentTextLength > previousTextLength) caretPosition++;
+                if (currentTextLength < previousTextLength) caretPosition--;
                 txtPrice.SelectionStart = caretPosition < 0 ? 0 : caretPosition;
             }
         }
