@@ -30,7 +30,7 @@ namespace SelraNor.Views
                 OnPropertyChanged(nameof(Enable));
             }
         }
-        public string FolderAdd;
+        public string FolderAddress;
         /// <summary>
         /// Display list for cboWeek, Monday first. The Weekly branch of Window_Loaded maps the
         /// saved ScheduledDayOfWeek back to an entry by Day, so each DayOfWeek must appear exactly
@@ -74,8 +74,8 @@ namespace SelraNor.Views
             var config = ConfigHelper.Load();
             if (config.FolderAddress != null)
             {
-                FolderAdd = config.FolderAddress;
-                txtBackupAdd.Text = FolderAdd;
+                FolderAddress = config.FolderAddress;
+                txtBackupAddress.Text = FolderAddress;
             }
             chkEnable.IsChecked = false;
             Enable = false;
@@ -130,8 +130,8 @@ namespace SelraNor.Views
             var result = folderDialog.ShowDialog();
             if(result == System.Windows.Forms.DialogResult.OK)
             {
-                FolderAdd = folderDialog.SelectedPath;
-                txtBackupAdd.Text = FolderAdd;
+                FolderAddress = folderDialog.SelectedPath;
+                txtBackupAddress.Text = FolderAddress;
             }
         }
 
@@ -142,12 +142,12 @@ namespace SelraNor.Views
         /// </summary>
         private void btnBackup_Click(object sender, RoutedEventArgs e)
         {
-            if(string.IsNullOrEmpty(FolderAdd))
+            if(string.IsNullOrEmpty(FolderAddress))
             {
                 MessageBoxCustom.Show("Vui lòng chọn thư mục lưu trữ!");
                 return;
             }
-            var destinationFile = DatabaseHelper.BackupToFolder(FolderAdd, DateTime.Now);
+            var destinationFile = DatabaseHelper.BackupToFolder(FolderAddress, DateTime.Now);
             if (destinationFile != null)
                 MessageBoxCustom.Show($"Sao lưu thành công!\n{destinationFile}");
             else
@@ -160,13 +160,13 @@ namespace SelraNor.Views
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrEmpty(FolderAdd))
+            if (string.IsNullOrEmpty(FolderAddress))
             {
                 MessageBoxCustom.Show("Vui lòng chọn thư mục lưu trữ!");
                 return;
             }
             var config = ConfigHelper.Load();
-            config.FolderAddress = FolderAdd;
+            config.FolderAddress = FolderAddress;
             if (Enable)
             {
                // A new UserInput replaces the old one, so fields from a previously saved method
