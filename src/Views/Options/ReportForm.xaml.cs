@@ -51,11 +51,11 @@ namespace SelraNor.Views.Options
         /// </summary>
         private int? categoryId = null;
         /// <summary>
-        /// Revenue chart
+        /// Biểu đồ doanh thu
         /// </summary>
         public SeriesCollection SeriesCollection { get; set; }
         /// <summary>
-        /// Time labels of the chart
+        /// Nhãn thời gian của biểu đồ
         /// </summary>
         public ObservableCollection<string> Labels { get; set; }
         /// <summary>
@@ -64,7 +64,7 @@ namespace SelraNor.Views.Options
         /// </summary>
         public Func<double, string> Formatter { get; set; }
         /// <summary>
-        /// Total money in
+        /// Tổng thu
         /// </summary>
         public decimal In
         {
@@ -76,7 +76,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Total money out
+        /// Tổng chi
         /// </summary>
         public decimal Out
         {
@@ -88,7 +88,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Revenue
+        /// Doanh thu
         /// </summary>
         public decimal Revenue
         {
@@ -100,7 +100,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Other receipts
+        /// Thu khác
         /// </summary>
         public decimal Receipt
         {
@@ -112,7 +112,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Other payments
+        /// Chi khác
         /// </summary>
         public decimal Payment
         {
@@ -124,7 +124,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Sales money
+        /// Tiền bán hàng
         /// </summary>
         public decimal SoldPrice
         {
@@ -136,7 +136,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Combo sales money
+        /// Tiền bán theo combo
         /// </summary>
         public decimal ComboPrice
         {
@@ -148,7 +148,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Money for imported goods
+        /// Tiền nhập hàng
         /// </summary>
         public decimal ImportPrice
         {
@@ -160,7 +160,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Money for exported goods
+        /// Tiền hàng xuất
         /// </summary>
         public decimal ExportPrice
         {
@@ -172,7 +172,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Total receipts
+        /// Tổng thu
         /// </summary>
         public decimal TotalReceipt
         {
@@ -184,7 +184,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Total payments
+        /// Tổng chi
         /// </summary>
         public decimal TotalPayment
         {
@@ -196,7 +196,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Promotion money
+        /// Tiền khuyến mãi
         /// </summary>
         public decimal LostPromotionValue
         {
@@ -208,7 +208,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Total amount
+        /// Tổng số tiền 
         /// </summary>
         public decimal TotalRevenue
         {
@@ -220,7 +220,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Total quantity imported
+        /// Tổng số lượng nhập
         /// </summary>
         public double Product_TotalImportQuantity
         {
@@ -232,7 +232,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Total quantity exported
+        /// Tổng số lượng xuất
         /// </summary>
         public double Product_TotalExportQuantity
         {
@@ -244,7 +244,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Total quantity sold
+        /// Tổng số lượng bán
         /// </summary>
         public double Product_TotalSoldQuantity
         {
@@ -256,7 +256,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Total quantity given
+        /// Tổng số lượng tặng
         /// </summary>
         public double Product_TotalIncludedQuantity
         {
@@ -268,7 +268,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Total stock
+        /// Tổng tồn kho
         /// </summary>
         public double Product_TotalStock
         {
@@ -280,7 +280,7 @@ namespace SelraNor.Views.Options
             }
         }
         /// <summary>
-        /// Total money from sales
+        /// Tổng tiền đã bán
         /// </summary>
         public decimal Product_TotalSoldPrice
         {

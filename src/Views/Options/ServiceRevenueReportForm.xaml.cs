@@ -27,15 +27,15 @@ public partial class ServiceRevenueReportForm : Window
     {
         InitializeComponent();
 
-        // Display setup for the category ComboBox
-        cboCategory.DisplayMemberPath = "Name"; // Show the name
-        cboCategory.SelectedValuePath = "Id";   // Take the Id as the value
+        // [MỚI] Cấu hình hiển thị cho ComboBox Danh mục
+        cboCategory.DisplayMemberPath = "Name"; // Hiển thị tên
+        cboCategory.SelectedValuePath = "Id";   // Lấy giá trị là Id
 
-        // Display setup for the employee ComboBox
-        cboEmployee.DisplayMemberPath = "UserName"; // Show the name
-        cboEmployee.SelectedValuePath = "Id";   // Take the Id as the value
+        // [MỚI] Cấu hình hiển thị cho ComboBox Nhân viên
+        cboEmployee.DisplayMemberPath = "UserName"; // Hiển thị tên
+        cboEmployee.SelectedValuePath = "Id";   // Lấy giá trị là Id
 
-        // Create the lists
+        // Khởi tạo danh sách
         Employees = new ObservableCollection<User>();
         Categories = new ObservableCollection<Category>();
         // The window binds to itself once both collections exist, so the ComboBox ItemsSource
@@ -47,7 +47,7 @@ public partial class ServiceRevenueReportForm : Window
         Categories.Add(new Category { Id = 0, Name = "Tất cả" }); // Option "Tất cả"
 
 
-        // Default values for the DatePicker/TimePicker controls
+        // Khởi tạo giá trị mặc định cho DatePicker/TimePicker
         this.dtpFromShiftRevenue.SelectedDate = DateTime2.Now.Date;
         this.tpFromShiftRevenue.SelectedTime = DateTime2.StartOfDay();
 
@@ -58,7 +58,7 @@ public partial class ServiceRevenueReportForm : Window
         this.dtpFromDayRevenue.SelectedDate = DateTime2.Now.Date;
         dtpToDayRevenue.SelectedDate = DateTime2.Now.Date;
 
-        // Load the data
+        // Tải dữ liệu
         using (DBContext db = new DBContext())
         {
             db.Categories.Where(x => x.DeletedAt == null).ToList().ForEach(Categories.Add);
@@ -68,16 +68,16 @@ public partial class ServiceRevenueReportForm : Window
         }
     }
 
-    // Cancel button
+    // Sự kiện Hủy
     private void btnCancel_Click(object sender, RoutedEventArgs e)
     {
         this.Close();
     }
 
-    // Generate report button (calls the matching print method)
+    // Sự kiện Tạo Báo cáo (gọi hàm in tương ứng)
     private void btnGenerateReport_Click(object sender, RoutedEventArgs e)
     {
-        // Shift report range
+        // Logic Báo cáo Ca
         DateTime fromShiftDate = this.dtpFromShiftRevenue.SelectedDate ?? DateTime.Now;
         TimeSpan fromShiftTime = this.tpFromShiftRevenue.SelectedTime?.TimeOfDay ?? TimeSpan.Zero;
         // Only the date part of the picker is kept and the chosen time is added, e.g. 05/03 plus
@@ -99,7 +99,7 @@ public partial class ServiceRevenueReportForm : Window
         }
 
         string employeeName = "Tất cả";
-        // Employee id
+        // [LOGIC MỚI] Lấy ID NHÂN VIÊN
         int selectedEmployeeIdReport = 0;
         // SelectedValue comes from SelectedValuePath "Id", so the cast to int holds for any User
         // item.
@@ -110,7 +110,7 @@ public partial class ServiceRevenueReportForm : Window
             employeeName = selectedEmp?.UserName ?? "Không xác định";
         }
 
-        // Category id
+        // [LOGIC MỚI] Lấy ID Category
         int selectedCategoryId = 0;
         string categoryName = "Tất cả";
         // Category 0 is treated like no selection, so categoryName stays "Tất cả".
@@ -130,7 +130,7 @@ public partial class ServiceRevenueReportForm : Window
     }
 
 
-    // Window loaded (selects the ComboBox defaults)
+    // Sự kiện khi cửa sổ được tải (để chọn mặc định ComboBox)
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
         // Role ids 0 and 1 may report on everyone; other roles are locked to their own id.
@@ -159,7 +159,7 @@ public partial class ServiceRevenueReportForm : Window
     }
 
 
-    // The ReportProductItem and ReportCategoryGroup model classes used by ReportHelper
+    // Các lớp Model ReportProductItem và ReportCategoryGroup phải được định nghĩa
     public class ReportProductItem
     {
         public string ProductName { get; set; }

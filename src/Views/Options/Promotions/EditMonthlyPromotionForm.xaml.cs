@@ -174,7 +174,7 @@ namespace SelraNor.Views.Options.Promotions
             // user is merged into the integer. For example "12.5" becomes 125, and N0 then shows
             // "125". Only whole numbers survive this formatting.
             string numericText = originalText.Replace(",", "").Replace(".", "");
-            //---check whether the text converts to a valid number
+            //---kiểm tra nếu chuỗi đó có thể chuyển đổi thành số hợp lệ hay không
             if (decimal.TryParse(numericText, out decimal numericValue))
             {
                 // N0 uses the current culture's group separator with no decimals. For example,
@@ -185,7 +185,7 @@ namespace SelraNor.Views.Options.Promotions
                 if (originalText != formattedText)
                 {
                     txtMinValue.Text = formattedText;
-                    //---compute the new caret position
+                    //---Tính toán vị trí con trỏ mới
                     int lengthDifference = formattedText.Length - originalText.Length;
                     int newCaretIndex = originalCaretIndex + lengthDifference;
                     // Clamped so that SelectionStart never falls outside the new text, such as
@@ -201,14 +201,14 @@ namespace SelraNor.Views.Options.Promotions
             string originalText = txtPromoValue.Text;
             int originalCaretIndex = txtPromoValue.SelectionStart;
             string numericText = originalText.Replace(",", "").Replace(".", "");
-            //---check whether the text converts to a valid number
+            //---kiểm tra nếu chuỗi đó có thể chuyển đổi thành số hợp lệ hay không
             if (decimal.TryParse(numericText, out decimal numericValue))
             {
                 string formattedText = string.Format("{0:N0}", numericValue);
                 if (originalText != formattedText)
                 {
                     txtPromoValue.Text = formattedText;
-                    //---compute the new caret position
+                    //---Tính toán vị trí con trỏ mới
                     int lengthDifference = formattedText.Length - originalText.Length;
                     int newCaretIndex = originalCaretIndex + lengthDifference;
                     if (newCaretIndex < 0) newCaretIndex = 0;
@@ -225,14 +225,14 @@ namespace SelraNor.Views.Options.Promotions
             // A decimal part is left as typed; only a whole percentage is regrouped.
             if (originalText.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) return;
             string numericText = originalText.Replace(",", "").Replace(".", "");
-            //---check whether the text converts to a valid number
+            //---kiểm tra nếu chuỗi đó có thể chuyển đổi thành số hợp lệ hay không
             if (decimal.TryParse(numericText, out decimal numericValue))
             {
                 string formattedText = string.Format("{0:N0}", numericValue);
                 if (originalText != formattedText)
                 {
                     txtPromoPercent.Text = formattedText;
-                    //---compute the new caret position
+                    //---Tính toán vị trí con trỏ mới
                     int lengthDifference = formattedText.Length - originalText.Length;
                     int newCaretIndex = originalCaretIndex + lengthDifference;
                     if (newCaretIndex < 0) newCaretIndex = 0;

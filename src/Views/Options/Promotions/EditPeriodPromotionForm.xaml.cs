@@ -185,21 +185,21 @@ namespace SelraNor.Views.Options.Promotions
             string text = textBox.Text;
             int caret = textBox.SelectionStart;
 
-            // Remove the separators, if any
+            // Xoá ký tự phân cách nếu có
             string raw = text.Replace(",", "").Replace(".", "");
             if (decimal.TryParse(raw, out decimal value))
             {
-                string formatted = string.Format("{0:N0}", value); // N0: no decimals
+                string formatted = string.Format("{0:N0}", value); // N0: không lẻ
                 // This comparison ends the recursion caused by setting Text below.
                 if (text != formatted)
                 {
                     textBox.Text = formatted;
 
-                    // Recompute the caret position
+                    // Tính lại vị trí con trỏ
                     int diff = formatted.Length - text.Length;
                     int newCaret = caret + diff;
 
-                    // Keep it within the text length
+                    // Đảm bảo không vượt ngoài độ dài chuỗi
                     if (newCaret < 0) newCaret = 0;
                     if (newCaret > formatted.Length) newCaret = formatted.Length;
 
@@ -217,20 +217,20 @@ namespace SelraNor.Views.Options.Promotions
             string text = textBox.Text;
             int caret = textBox.SelectionStart;
 
-            // Remove the separators, if any
+            // Xoá ký tự phân cách nếu có
             string raw = text.Replace(",", "").Replace(".", "");
             if (decimal.TryParse(raw, out decimal value))
             {
-                string formatted = string.Format("{0:N0}", value); // N0: no decimals
+                string formatted = string.Format("{0:N0}", value); // N0: không lẻ
                 if (text != formatted)
                 {
                     textBox.Text = formatted;
 
-                    // Recompute the caret position
+                    // Tính lại vị trí con trỏ
                     int diff = formatted.Length - text.Length;
                     int newCaret = caret + diff;
 
-                    // Keep it within the text length
+                    // Đảm bảo không vượt ngoài độ dài chuỗi
                     if (newCaret < 0) newCaret = 0;
                     if (newCaret > formatted.Length) newCaret = formatted.Length;
 
@@ -250,20 +250,20 @@ namespace SelraNor.Views.Options.Promotions
             int caret = textBox.SelectionStart;
             if (text.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) return;
 
-            // Remove the separators, if any
+            // Xoá ký tự phân cách nếu có
             string raw = text.Replace(",", "").Replace(".", "");
             if (decimal.TryParse(raw, out decimal value))
             {
-                string formatted = string.Format("{0:N0}", value); // N0: no decimals
+                string formatted = string.Format("{0:N0}", value); // N0: không lẻ
                 if (text != formatted)
                 {
                     textBox.Text = formatted;
 
-                    // Recompute the caret position
+                    // Tính lại vị trí con trỏ
                     int diff = formatted.Length - text.Length;
                     int newCaret = caret + diff;
 
-                    // Keep it within the text length
+                    // Đảm bảo không vượt ngoài độ dài chuỗi
                     if (newCaret < 0) newCaret = 0;
                     if (newCaret > formatted.Length) newCaret = formatted.Length;
 

@@ -99,7 +99,7 @@ namespace SelraNor.Views.Options.ServicesCombo
         private void txtPrice_TextChanged(object sender, TextChangedEventArgs e)
         {
             string currentText = txtPrice.Text;
-            int currentCaretIndex = txtPrice.SelectionStart; // Remember the current caret position
+            int currentCaretIndex = txtPrice.SelectionStart; // Lưu lại vị trí con trỏ hiện tại
 
             string numericText = currentText.Replace(",", "").Replace(".", "");
 
@@ -113,11 +113,11 @@ namespace SelraNor.Views.Options.ServicesCombo
                 {
                     txtPrice.Text = formattedText;
 
-                    // Compute the new position so the caret stays in place
+                    // Tính toán vị trí mới để giữ con trỏ đúng
                     int lengthDifference = formattedText.Length - currentText.Length;
                     int newCaretIndex = currentCaretIndex + lengthDifference;
 
-                    // Keep the caret position within the text
+                    // Đảm bảo vị trí con trỏ không vượt quá giới hạn chuỗi
                     if (newCaretIndex < 0) newCaretIndex = 0;
                     // The caret is clamped to 0..length before SelectionStart is assigned.
                     if (newCaretIndex > formattedText.Length) newCaretIndex = formattedText.Length;
