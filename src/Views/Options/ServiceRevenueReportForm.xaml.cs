@@ -27,11 +27,11 @@ public partial class ServiceRevenueReportForm : Window
     {
         InitializeComponent();
 
-        // [MỚI] Cấu hình hiển thị cho ComboBox Danh mục
+        // Cấu hình hiển thị cho ComboBox Danh mục
         cboCategory.DisplayMemberPath = "Name"; // Hiển thị tên
         cboCategory.SelectedValuePath = "Id";   // Lấy giá trị là Id
 
-        // [MỚI] Cấu hình hiển thị cho ComboBox Nhân viên
+        // Cấu hình hiển thị cho ComboBox Nhân viên
         cboEmployee.DisplayMemberPath = "UserName"; // Hiển thị tên
         cboEmployee.SelectedValuePath = "Id";   // Lấy giá trị là Id
 
@@ -99,7 +99,7 @@ public partial class ServiceRevenueReportForm : Window
         }
 
         string employeeName = "Tất cả";
-        // [LOGIC MỚI] Lấy ID NHÂN VIÊN
+        // Lấy ID NHÂN VIÊN
         int selectedEmployeeIdReport = 0;
         // SelectedValue comes from SelectedValuePath "Id", so the cast to int holds for any User
         // item.
@@ -110,7 +110,7 @@ public partial class ServiceRevenueReportForm : Window
             employeeName = selectedEmp?.UserName ?? "Không xác định";
         }
 
-        // [LOGIC MỚI] Lấy ID Category
+        // Lấy ID Category
         int selectedCategoryId = 0;
         string categoryName = "Tất cả";
         // Category 0 is treated like no selection, so categoryName stays "Tất cả".
