@@ -230,27 +230,27 @@ namespace SelraNor
                 await MessageDialog.ShowAsync("Bạn không có quyền truy cập!");
                 return;
             }
-            var form = new PriodicBackupForm();
+            var form = new PeriodicBackupForm();
             form.Owner = StaticData.MainWindow;
             form.ShowDialog();
         }
         private async void mniProductReport_Click(object sender, RoutedEventArgs e)
         {
-            var form = new ProductReportForm1();
+            var form = new ServiceRevenueReportForm();
             form.Owner = StaticData.MainWindow;
             form.ShowDialog();
         }
 
         private void btnTotalReport_Click(object sender, RoutedEventArgs e)
         {
-            var form = new ReportForm1();
+            var form = new GeneralReportForm();
             form.Owner = StaticData.MainWindow;
             form.ShowDialog();
         }
 
         private void btnPrinterDevice_Click(object sender, RoutedEventArgs e)
         {
-            var form = new PrinterSelectForm();
+            var form = new PrinterManagementForm();
             form.Owner = StaticData.MainWindow;
             form.ShowDialog();
         }

@@ -93,8 +93,8 @@ namespace SelraNor.ViewModel.Option
                 return;
             }
 
-            var result = new SelectPromotionForm();
-            result.ShowDialog();
+            var form = new SelectPromotionForm();
+            form.ShowDialog();
 
             LoadData();
         }
@@ -215,8 +215,7 @@ namespace SelraNor.ViewModel.Option
                         break;
                 }
             }
-            var result = String.Join(",", res);
-            return result;
+            return String.Join(",", res);
         }
 
         public class PromotionTempModel

@@ -96,11 +96,9 @@ namespace SelraNor.Views.Options.Promotions
                 }
                 else
                 {
-                    // A true value here means percent mode, even though the local variable is
-                    // named radioValue.
-                    bool radioValue = (bool)radioPercent.IsChecked;
+                    bool isPercent = (bool)radioPercent.IsChecked;
                     decimal _promoValue = 0, _promotionPercent = 0;
-                    if (radioValue)
+                    if (isPercent)
                     {
                         _promotionPercent = decimal.Parse(txtPromoPercent.Text);
                     }
@@ -250,8 +248,7 @@ namespace SelraNor.Views.Options.Promotions
             if (tg5.IsChecked.HasValue && tg5.IsChecked.Value) list.Add("6");
             if (tg6.IsChecked.HasValue && tg6.IsChecked.Value) list.Add("7");
 
-            var text = string.Join(",", list);
-            return text;
+            return string.Join(",", list);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using SelraNor.Classes;
 using SelraNor.Data;
+using SelraNor.Enums;
 using SelraNor.Helpers;
 using SelraNor.Models;
 using ClosedXML.Excel;
@@ -17,20 +18,20 @@ using System.Windows.Controls;
 
 namespace SelraNor.Views.Options;
 
-public partial class ProductReportForm1 : Window
+public partial class ServiceRevenueReportForm : Window
 {
     public ObservableCollection<User> Employees { get; set; }
     public ObservableCollection<Category> Categories { get; set; }
 
-    public ProductReportForm1()
+    public ServiceRevenueReportForm()
     {
         InitializeComponent();
 
-        // [MỚI] Cấu hình hiển thị cho ComboBox Danh mục
+        // Cấu hình hiển thị cho ComboBox Danh mục
         cboCategory.DisplayMemberPath = "Name"; // Hiển thị tên
         cboCategory.SelectedValuePath = "Id";   // Lấy giá trị là Id
 
-        // [MỚI] Cấu hình hiển thị cho ComboBox Nhân viên
+        // Cấu hình hiển thị cho ComboBox Nhân viên
         cboEmployee.DisplayMemberPath = "UserName"; // Hiển thị tên
         cboEmployee.SelectedValuePath = "Id";   // Lấy giá trị là Id
 
@@ -63,7 +64,7 @@ public partial class ProductReportForm1 : Window
             db.Categories.Where(x => x.DeletedAt == null).ToList().ForEach(Categories.Add);
             // Only users whose role id lies between the current user's role id and 3 are listed,
             // so a user never sees staff with a lower role id than their own.
-            db.Users.Where(x => x.UserRoleId <= 3 && x.UserRoleId >= StaticData.User.UserRoleId).ToList().ForEach(Employees.Add);
+            db.Users.Where(x => x.UserRoleId <= UserRoleType.Staff && x.UserRoleId >= StaticData.User.UserRoleId).ToList().ForEach(Employees.Add);
         }
     }
 
@@ -90,7 +91,7 @@ public partial class ProductReportForm1 : Window
         TimeSpan toShiftTime = this.tpToShiftRevenue.SelectedTime?.TimeOfDay ?? new TimeSpan(23, 59, 59);
         DateTime toDate = toShiftDate.Date + toShiftTime;
 
-        // "Doanh thu theo ngày" covers whole days from the day pickers, as in ReportForm1.
+        // "Doanh thu theo ngày" covers whole days from the day pickers, as in GeneralReportForm.
         if (rdoDayRevenue.IsChecked == true)
         {
             fromDate = (dtpFromDayRevenue.SelectedDate ?? DateTime2.Now).Date;
@@ -98,7 +99,7 @@ public partial class ProductReportForm1 : Window
         }
 
         string employeeName = "Tất cả";
-        // [LOGIC MỚI] Lấy ID NHÂN VIÊN
+        // Lấy ID NHÂN VIÊN
         int selectedEmployeeIdReport = 0;
         // SelectedValue comes from SelectedValuePath "Id", so the cast to int holds for any User
         // item.
@@ -109,7 +110,7 @@ public partial class ProductReportForm1 : Window
             employeeName = selectedEmp?.UserName ?? "Không xác định";
         }
 
-        // [LOGIC MỚI] Lấy ID Category
+        // Lấy ID Category
         int selectedCategoryId = 0;
         string categoryName = "Tất cả";
         // Category 0 is treated like no selection, so categoryName stays "Tất cả".
@@ -133,7 +134,7 @@ public partial class ProductReportForm1 : Window
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
         // Role ids 0 and 1 may report on everyone; other roles are locked to their own id.
-        if (StaticData.User.UserRoleId <= 1)
+        if (StaticData.User.UserRoleId <= UserRoleType.Admin)
         {
             cboEmployee.SelectedValue = 0;
         }

@@ -11,16 +11,16 @@ using System.Windows;
 namespace SelraNor.Views.Options
 {
     /// <summary>
-    /// Interaction logic for ReportForm1.xaml
+    /// Interaction logic for GeneralReportForm.xaml
     /// </summary>
-    public partial class ReportForm1 : Window
+    public partial class GeneralReportForm : Window
     {
         /// <summary>
         /// Filled in the constructor: the "Tất cả" placeholder with Id 0 comes first, then the
         /// staff users the current user may report on.
         /// </summary>
         public ObservableCollection<User> Employees { get; set; }
-        public ReportForm1()
+        public GeneralReportForm()
         {
             InitializeComponent();
             HandyControl.Tools.ConfigHelper.Instance.SetLang("en");
@@ -45,7 +45,7 @@ namespace SelraNor.Views.Options
             // Lists users with role id at most 3 and not below the current user's role id, so a
             // user only sees their own role level and higher-numbered roles.
             using (var db = new DBContext())
-                db.Users.Where(x => x.UserRoleId <= 3 && x.UserRoleId >= StaticData.User.UserRoleId).ToList().ForEach(Employees.Add);
+                db.Users.Where(x => x.UserRoleId <= UserRoleType.Staff && x.UserRoleId >= StaticData.User.UserRoleId).ToList().ForEach(Employees.Add);
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -88,7 +88,7 @@ namespace SelraNor.Views.Options
         {
             // Role ids 1 and 2 may pick any employee and start on "all". Any other role is locked
             // to its own user id.
-            if (StaticData.User.UserRoleId <= 2)
+            if (StaticData.User.UserRoleId <= UserRoleType.Manager)
             {
                 cboEmployee.SelectedValue = 0;
             }
@@ -121,7 +121,7 @@ namespace SelraNor.Views.Options
             }
 
             int employeeId = 0;
-            string emplyeeName = "Tất cả";
+            string employeeName = "Tất cả";
 
             // Unboxes SelectedValue as int, which relies on SelectedValuePath being "Id". A null
             // or 0 value keeps the "all employees" report.
@@ -129,11 +129,11 @@ namespace SelraNor.Views.Options
             {
                 employeeId = (int)cboEmployee.SelectedValue;
                 if (cboEmployee.SelectedItem is User user)
-                    emplyeeName = user.UserName;
+                    employeeName = user.UserName;
             }
 
             ReportHelper printReport = new ReportHelper();
-            printReport.PrintGeneralReport(from, to, employeeId, emplyeeName);
+            printReport.PrintGeneralReport(from, to, employeeId, employeeName);
         }
     }
 }
