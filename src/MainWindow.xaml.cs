@@ -230,7 +230,7 @@ namespace SelraNor
                 await MessageDialog.ShowAsync("Bạn không có quyền truy cập!");
                 return;
             }
-            var form = new PeriodicBackupForm();
+            var form = new PriodicBackupForm();
             form.Owner = StaticData.MainWindow;
             form.ShowDialog();
         }

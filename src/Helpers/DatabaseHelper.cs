@@ -49,7 +49,7 @@ namespace SelraNor.Helpers
 
         /// <summary>
         /// Makes StaticTimer.BackupTmr, which checks once a minute whether the schedule saved by
-        /// PeriodicBackupForm is due. The timer is stopped while a backup runs, so a slow backup
+        /// PriodicBackupForm is due. The timer is stopped while a backup runs, so a slow backup
         /// never overlaps the next check.
         /// </summary>
         public static void StartBackupTimer()

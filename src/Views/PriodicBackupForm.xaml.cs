@@ -13,7 +13,7 @@ using System.Windows.Controls;
 
 namespace SelraNor.Views
 {
-    public partial class PeriodicBackupForm : System.Windows.Window,INotifyPropertyChanged
+    public partial class PriodicBackupForm : System.Windows.Window,INotifyPropertyChanged
     {
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace SelraNor.Views
         /// Binds the weekday list before DataContext is set, so cboWeek's items exist before
         /// Window_Loaded tries to select one.
         /// </summary>
-        public PeriodicBackupForm()
+        public PriodicBackupForm()
         {
             InitializeComponent();
             cboWeek.ItemsSource = weeks;
