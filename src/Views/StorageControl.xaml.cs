@@ -183,7 +183,7 @@ namespace SelraNor.Views
 
                 // Page count is rounded up and never below 1, e.g. 51 rows with step 25 gives 3
                 // pages, 0 rows gives 1, so page can always be clamped to a valid value.
-                totalPage = Math.Ceiling((decimal) query.Count() / step);
+                totalPage = Math.Ceiling(query.Count() / step);
                 if (totalPage < 1) totalPage = 1;
 
                 Dispatcher.Invoke(() =>

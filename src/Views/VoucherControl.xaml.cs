@@ -261,7 +261,7 @@ namespace SelraNor.Views
                     // Rounds up so a partial last page counts. For example, 51 rows with a step of
                     // 25 gives 51 / 25 = 2.04, so 3 pages. With no rows the result is 0, so it is
                     // raised to 1 below.
-                    totalPage = Math.Ceiling((decimal)query.Count() / step);
+                    totalPage = Math.Ceiling(query.Count() / step);
 
                     if (totalPage < 1)
                         totalPage = 1;

@@ -102,7 +102,7 @@ namespace SelraNor.Views.Accounts
                 return;
             }
 
-            var birthdate = string.IsNullOrWhiteSpace(BirthDate.Text) ? (DateTime?)null : BirthDate.SelectedDate;
+            var birthdate = string.IsNullOrWhiteSpace(BirthDate.Text) ? null : BirthDate.SelectedDate;
 
             // Checked before insert, so two staff saving the same name at once can both pass.
             bool isAvailable = await db.Users.Where(x => x.UserName == UserName.Text).CountAsync() > 0 ? false : true;

@@ -68,7 +68,7 @@ namespace SelraNor.Views.Accounts
 
             // The picker's SelectedDate, which the save below reads too; its text is in the
             // picker's culture, which need not be the current one.
-            var birthdate = string.IsNullOrWhiteSpace(BirthDate.Text) ? (DateTime?)null : BirthDate.SelectedDate;
+            var birthdate = string.IsNullOrWhiteSpace(BirthDate.Text) ? null : BirthDate.SelectedDate;
 
             // Refetching through the same context returns the already tracked instance that the
             // bindings edited.
