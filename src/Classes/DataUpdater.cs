@@ -20,14 +20,14 @@ namespace SelraNor.Classes
                 try
                 {
                     // Kiểm tra và thêm quyền BONUS
-                    var bonusPermission = db.PermissionActions.FirstOrDefault(p => p.Id == 10);
-                    var bonusOrderType = db.OrderTypes.FirstOrDefault(p => p.Id == 5);
+                    var bonusPermission = db.PermissionActions.FirstOrDefault(p => p.Id == (int)Enums.PermissionAction.BONUS);
+                    var bonusOrderType = db.OrderTypes.FirstOrDefault(p => p.Id == Enums.OrderType.Bonus);
                     
                     if (bonusPermission == null)
                     {
                         db.PermissionActions.Add(new PermissionAction
                         {
-                            Id = 10,
+                            Id = (int)Enums.PermissionAction.BONUS,
                             Action = "BONUS"
                         });
                         // Each addition is saved on its own, so an error in a later step does not
@@ -39,7 +39,7 @@ namespace SelraNor.Classes
                     {
                         db.OrderTypes.Add(new OrderType
                         {
-                            Id = 5,
+                            Id = Enums.OrderType.Bonus,
                             Name = "Tặng tiền"
                         });
                         db.SaveChanges();
@@ -48,10 +48,9 @@ namespace SelraNor.Classes
                     // Kiểm tra và thêm PaymentMethod
                     if (db.PaymentMethods.Count() == 0)
                     {
-                        // Ids 0 to 2 must match the Enums.PaymentMethod constants.
-                        db.PaymentMethods.Add(new PaymentMethod { Id = 0, Name = "Tài khoản hội viên" });
-                        db.PaymentMethods.Add(new PaymentMethod { Id = 1, Name = "Tiền mặt" });
-                        db.PaymentMethods.Add(new PaymentMethod { Id = 2, Name = "Chuyển khoản" });
+                        db.PaymentMethods.Add(new PaymentMethod { Id = Enums.PaymentMethod.Balance, Name = "Tài khoản hội viên" });
+                        db.PaymentMethods.Add(new PaymentMethod { Id = Enums.PaymentMethod.Cash, Name = "Tiền mặt" });
+                        db.PaymentMethods.Add(new PaymentMethod { Id = Enums.PaymentMethod.BankTransfer, Name = "Chuyển khoản" });
                         db.SaveChanges();
                     }
                 }
