@@ -15,8 +15,7 @@ namespace SelraNor.Helpers
             {
                 byte[] b = new byte[password.Length];
                 b = System.Text.Encoding.UTF8.GetBytes(password);
-                string encryptedPassword = Convert.ToBase64String(b);
-                return encryptedPassword;
+                return Convert.ToBase64String(b);
             }
             catch (Exception ex)
             {
@@ -36,8 +35,7 @@ namespace SelraNor.Helpers
             int charCount = utf8Decode.GetCharCount(base64str, 0, base64str.Length);
             char[] decoded_char = new char[charCount];
             utf8Decode.GetChars(base64str, 0, base64str.Length, decoded_char, 0);
-            string result = new String(decoded_char);
-            return result;
+            return new String(decoded_char);
         }
         #endregion
     }
