@@ -755,8 +755,8 @@ namespace SelraNor.Helpers
                 if (order.OrderStatus > RequestState.DOING) return false;
 
                 // Only a DOING order has had its stock taken, and its price only with the Balance
-                // payment method, so only a DOING order gets them back. A PENDING order just changes
-                // status.
+                // payment method, so only a DOING order gets them back. A PENDING order just
+                // changes status.
                 if (order.OrderStatus == RequestState.DOING)
                 {
                     if (order.OrderPaymentMethodId == PaymentMethod.Balance)

@@ -33,8 +33,8 @@ namespace SelraNor.Views.Login
             // output for the same input.
             var psw = EncryptionHelper.Encrypt(Password.Password);
 
-            // Checks the current password against the signed-in user name. Customers are excluded, as
-            // at login.
+            // Checks the current password against the signed-in user name. Customers are excluded,
+            // as at login.
             User staff = await db.Users.Include(x => x.UserRole).Where(x => x.Active && x.DeletedAt == null
                     && x.UserName == StaticData.User.UserName
                     && x.Password == psw && x.UserRoleId != UserRoleType.Customer).FirstOrDefaultAsync();

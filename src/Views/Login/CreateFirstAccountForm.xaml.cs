@@ -151,7 +151,8 @@ namespace SelraNor.Views.Login
 
             DBContext db = new DBContext();
 
-            // The admin role is the one Login counts when it decides whether this is a first launch.
+            // The admin role is the one Login counts when it decides whether this is a first
+            // launch.
             User user = new User()
             {
                 UserName = Username,
